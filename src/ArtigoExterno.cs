@@ -1,5 +1,3 @@
-using Faturacao.BaseDados;
-using Faturacao.Validacoes;
 
 namespace Faturacao
 {

@@ -1,4 +1,3 @@
-using ServiceStack.DataAnnotations;
 using Faturacao.Helpers;
 
 namespace Faturacao

@@ -1,5 +1,4 @@
 using Faturacao.ExternalServices.WebServiceFaturacao;
-using Faturacao.ExternalServices.WebServiceFaturacao.Stocks;
 
 namespace Faturacao
 {

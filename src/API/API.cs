@@ -1,6 +1,4 @@
 using Faturacao.API.V2;
-using InovarMais.Core;
-using SisoDb.QueryTables;
 using System.Linq.Expressions;
 
 namespace Faturacao.API {

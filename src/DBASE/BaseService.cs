@@ -2,8 +2,10 @@ using Faturacao.DBASE.Models;
 using InovarMais.Core;
 using InovarMais.Core.Shared;
 using ServiceStack.OrmLite;
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Runtime.Serialization.Json;
 
 namespace Faturacao.DBASE
@@ -29,6 +31,19 @@ namespace Faturacao.DBASE
                 var Lst = Conn.Select<T>();
                 return Lst;
             }
+        }
+
+        protected T Get<T>(int id) where T : BaseModel
+        {
+            using (System.Data.IDbConnection Conn = DBFactory.OpenDbConnection())
+            {
+                return Conn.GetById<T>(id);
+            }
+        }
+
+        protected List<T> Get<T>(Expression<Func<T, bool>> predicate) where T : BaseModel
+        {
+            return Get<T>().Where(predicate.Compile()).ToList();
         }
 
         protected T Save<T>(T e, string Utilizador) where T : BaseModel, new()

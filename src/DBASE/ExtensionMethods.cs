@@ -1,6 +1,5 @@
 using Faturacao.DBASE.Models;
 using Faturacao.ExternalServices.Domain;
-using ServiceStack.DataAnnotations;
 using ServiceStack.OrmLite;
 
 namespace Faturacao.DBASE

@@ -1,6 +1,4 @@
 using Faturacao.DBASE.Models;
-using InovarMais.Core;
-using InovarMais.Core.Shared;
 using ServiceStack.OrmLite;
 using System.Collections.Generic;
 using System.Data;

@@ -1,5 +1,4 @@
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.Domain.DDResponse1;
 using Faturacao.Helpers;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;

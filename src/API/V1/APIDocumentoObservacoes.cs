@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Faturacao.DAL;
 using Faturacao.ExternalServices.Domain;
-using InovarMais.Core.AccessData;
-using SisoDb.Linq;
 using Faturacao.Services;
 
 namespace Faturacao.API.V1

@@ -6,7 +6,6 @@ using Faturacao.DAL;
 using System.Data;
 using Faturacao.ExternalServices.Domain;
 using ServiceStack.OrmLite;
-using Faturacao.DBASE.Util;
 using System.Data.Common;
 
 namespace Faturacao.API.V2

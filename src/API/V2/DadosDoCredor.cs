@@ -1,6 +1,4 @@
 using Faturacao.DAL;
-using InovarMais.Core.AccessData;
-using SisoDb.Linq;
 using Faturacao.Services;
 
 namespace Faturacao.API.V2

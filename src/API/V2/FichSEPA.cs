@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SisoDb;
-using SisoDb.QueryTables;
-using SisoDb.QueryTables.Dialects.SqlServer2005;
 using System.Linq.Expressions;
 using System.Transactions;
 using Faturacao.DAL;
 using System.Web;
 using System.Data.SqlClient;
-using InovarMais.Core;
 
 namespace Faturacao.API.V2 {
     /// <summary>

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Data.SqlClient;
 using Faturacao.DAL;
-using Faturacao.BLL.V2;
 using Faturacao.API.V2;
-using SisoDb;
 using System.Collections.Generic;
 
 namespace Faturacao.API.V2
@@ -34,7 +32,7 @@ namespace Faturacao.API.V2
         public List<Mandatos> Get()
         {
             using (var dbSession = DB.GetSession())
-                return dbSession.Query<Mandatos>().ToList();
+                return dbSession.Query<Mandatos>().ToList().ToList();
         }
 
         /// <summary>
@@ -109,7 +107,7 @@ namespace Faturacao.API.V2
         public List<Mandatos> GetNIF(String NIF)
         {
             using (var dbSession = DB.GetSession())
-                return dbSession.Query<Mandatos>().Where(x => x.NIF == NIF).ToList();
+                return dbSession.Query<Mandatos>().Where(x => x.NIF == NIF).ToList().ToList();
         }
 
         /// <summary>
@@ -120,7 +118,7 @@ namespace Faturacao.API.V2
         {
             List<Mandatos> listaMandatos;
             using (var dbSession = DB.GetSession())
-                listaMandatos = dbSession.Query<Mandatos>().Where(x => x.AutorizacaoAtiva == true).ToList();
+                listaMandatos = dbSession.Query<Mandatos>().Where(x => x.AutorizacaoAtiva == true).ToList().ToList();
             
             return listaMandatos;
         }
@@ -134,7 +132,7 @@ namespace Faturacao.API.V2
             List<Mandatos> listaMandatos;
             using (var dbSession = DB.GetSession())
                 listaMandatos = dbSession.Query<Mandatos>().Where(x => x.AutorizacaoAtiva == true 
-                                                                     && (x.EstadoEnvio == "" || x.EstadoEnvio == "FRST")).ToList();
+                                                                     && (x.EstadoEnvio == "" || x.EstadoEnvio == "FRST")).ToList().ToList();
 
             return listaMandatos;
         }

@@ -1,5 +1,3 @@
-using InovarMais.Core;
-using InovarMais.Core.Shared;
 using Newtonsoft.Json;
 using ServiceStack.DataAnnotations;
 using ServiceStack.OrmLite;

@@ -1,8 +1,6 @@
-using InovarMais.Core.Shared;
 using ServiceStack.DataAnnotations;
 using System;
 using ServiceStack.OrmLite;
-using ServiceStack.Text;
 
 namespace Faturacao.DBASE.Models
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using InovarMais.Core.ExternalServices;
 
 namespace Faturacao.ExternalServices.Domain
 {

@@ -2,15 +2,9 @@ using System;
 using System.Collections.Generic;
 using Faturacao.DAL;
 using Faturacao.Helpers;
-using Faturacao.DBASE.Models.Entidades;
-using Faturacao.DBASE.Models.Annual;
-using Faturacao.DBASE.Models.Definições;
 using Faturacao.DBASE.Models.Agenda;
-using Faturacao.DBASE.Models.Agenda.Fact;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
-using Faturacao.DBASE.Models.Agenda.Estado;
 using Faturacao.ExternalServices.Domain.SIGE;
-using Faturacao.Helpers.Logging;
 
 namespace Faturacao.ExternalServices.Domain
 {

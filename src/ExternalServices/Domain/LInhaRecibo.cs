@@ -6,6 +6,6 @@ namespace Faturacao.ExternalServices.Domain
     public class LinhaRecibo
     {
         public double Valor { get; set; }
-        public Faturacao.ExternalServices.Domain.InfoDocGerado DocOriginal { get; set; }
+        public Faturacao.InfoDocGerado DocOriginal { get; set; }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using Faturacao.DBASE.Models.Agenda;
-using Faturacao.DBASE.Models.Entidades;
-using Faturacao.DBASE.Models.Annual;
 using Faturacao.Helpers;
 
 namespace Faturacao.ExternalServices.Domain

@@ -1,4 +1,3 @@
-using Faturacao.Validacoes;
 using System;
 using System.Collections.Generic;
 

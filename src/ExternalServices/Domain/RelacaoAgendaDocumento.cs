@@ -1,5 +1,4 @@
 using ServiceStack.OrmLite;
-using ServiceStack.DataAnnotations;
 
 namespace Faturacao.ExternalServices.Domain
 {

@@ -1,6 +1,5 @@
 namespace Faturacao.DBASE.Models.Agenda
 {
-    using Faturacao.ExternalServices.Domain.Billing_Settings;
     using ServiceStack.DataAnnotations;
     using ServiceStack.OrmLite;
     using System;

@@ -1,7 +1,6 @@
 using System;
 using ServiceStack.DataAnnotations;
 using ServiceStack.OrmLite;
-using ServiceStack.Logging;
 
 
 namespace Faturacao.DBASE.Models.Documentos

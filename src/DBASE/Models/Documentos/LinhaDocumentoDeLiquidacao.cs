@@ -1,16 +1,6 @@
 using System;
-using ServiceStack.ServiceHost;
-using ServiceStack.ServiceInterface;
-using ServiceStack.ServiceClient;
-using ServiceStack.ServiceInterface.ServiceModel;
-using ServiceStack.ServiceInterface.Testing;
-using ServiceStack.ServiceModel.Extensions;
 using ServiceStack.OrmLite;
-using ServiceStack.Text;
-using ServiceStack.Common;
 using ServiceStack.DataAnnotations;
-using ServiceStack.Common.Utils;
-using ServiceStack.ServiceModel;
 
 namespace Faturacao.DBASE.Models.Documentos
 {

@@ -10,7 +10,7 @@ namespace Faturacao.DBASE.Models.Documentos
     /// </summary>
     [Alias("FATURACAO_LinhaDocumentoDeVenda")]
     [Schema("dbo")]
-    public class LinhaDocumentoDeVenda : BaseModels.BaseModel
+    public class LinhaDocumentoDeVenda : BaseModel
     {
         [PrimaryKey]
         [AutoIncrement]

@@ -10,7 +10,7 @@ namespace Faturacao.DBASE.Models.Documentos
     /// </summary>
     [Alias("FATURACAO_LinhaDocumentoPendenteCC")]
     [Schema("dbo")]
-    public class LinhaDocumentoPendenteCC : BaseModels.BaseModel
+    public class LinhaDocumentoPendenteCC : BaseModel
     {
         [PrimaryKey]
         [AutoIncrement]

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Faturacao.DBASE.Models.Stocks;
 using Faturacao.DBASE.Models.Documentos;
 
 namespace Faturacao.DBASE.Services.Documentos

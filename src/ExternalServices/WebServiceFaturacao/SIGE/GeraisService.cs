@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Net;
 using Faturacao.DBASE;
-using Faturacao.Domain;
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.WebServiceFaturacao.Gerais;
 using Faturacao.Helpers;
 using RestSharp;
 

@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Faturacao.Tests
+{
+    /// <summary>
+    /// One SQLite file for the whole test run, as the back office's database: the library keeps
+    /// process-wide state (connection strings, the migrations flag).
+    /// </summary>
+    public class BaseDados : IDisposable
+    {
+        public string Ficheiro { get; private set; }
+        public string Cnn { get; private set; }
+
+        public BaseDados()
+        {
+            Ficheiro = Path.Combine(Path.GetTempPath(), "faturacao-testes-" + Guid.NewGuid().ToString("N") + ".db");
+            Cnn = "Data Source=" + Ficheiro;
+        }
+
+        /// <summary>Runs a scalar query on the test database.</summary>
+        public object Escalar(string sql)
+        {
+            using (var cnn = Stubs.SqlServerNoSqlite.Open(Cnn))
+            using (var cmd = cnn.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                return cmd.ExecuteScalar();
+            }
+        }
+
+        public void Dispose()
+        {
+            if (File.Exists(Ficheiro))
+                File.Delete(Ficheiro);
+        }
+    }
+
+    [CollectionDefinition("Escola")]
+    public class EscolaCollection : ICollectionFixture<BaseDados> { }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Linq;
+using Faturacao.API.V2;
+using Xunit;
+
+namespace Faturacao.Tests
+{
+    [Collection("Escola")]
+    public class SEPATests
+    {
+        private readonly BaseDados bd;
+
+        public SEPATests(BaseDados bd)
+        {
+            this.bd = bd;
+        }
+
+        private static Mandatos Mandato(string nif, int idAluno)
+        {
+            return new Mandatos(0, "PT50000201231234567890154", "CGDIPTPL", new DateTime(2026, 9, 1), idAluno, 7, false, "Propinas", nif, "Ana Silva", "RCUR");
+        }
+
+        [Fact]
+        public void MandatosGuardaAtivaUmPorNIFEApaga()
+        {
+            var api = new MandatosCliente(bd.Cnn);
+            var m1 = api.Save(Mandato("200000001", 1));
+            var m2 = api.Save(Mandato("200000001", 2));
+            var outro = api.Save(Mandato("200000002", 3));
+            Assert.True(m1.Id > 0 && m2.Id > m1.Id);
+            Assert.Equal(2, api.GetNIF("200000001").Count);
+
+            api.SetAtivo(m1.Id);
+            api.SetAtivo(m2.Id);
+            Assert.Equal(m2.Id, api.GetNIFAtivo("200000001").Id);
+            Assert.Single(api.GetNIF("200000001").Where(x => x.AutorizacaoAtiva));
+            Assert.Null(api.GetNIFAtivo("200000002"));
+
+            Assert.Contains(api.GetAtivosPrimeiraCobranca(), x => x.Id == m2.Id);
+            api.MudaEstadoTipoCobranca(new System.Collections.Generic.List<int> { m2.Id });
+            Assert.Equal("RCUR", api.Get(m2.Id).EstadoEnvio);
+            Assert.DoesNotContain(api.GetAtivosPrimeiraCobranca(), x => x.Id == m2.Id);
+
+            api.Delete(outro.Id);
+            Assert.Null(api.Get(outro.Id));
+            Assert.Contains(api.Get(), x => x.Id == m1.Id);
+        }
+
+        [Fact]
+        public void DadosDoCredorGuardaELe()
+        {
+            var api = new DadosDoCredor(bd.Cnn);
+            var credor = api.Save(new DadosCredor(0, "Escola Básica", "PT12ZZZ123456", "PT50000201231234567890154", "CGDIPTPL"));
+            credor.NomeCredor = "Escola Básica de Teste";
+            api.Save(credor);
+
+            var lido = api.Get(credor.Id);
+            Assert.Equal("Escola Básica de Teste", lido.NomeCredor);
+            Assert.Equal("PT12ZZZ123456", lido.NumSEPA);
+        }
+
+        [Fact]
+        public void FicheiroSEPARecebeIdEMsgId()
+        {
+            var api = new FichSEPA(bd.Cnn);
+            var data = new DateTime(2026, 10, 5, 9, 30, 0);
+            var fich = api.Save(new FicheiroSEPA(0, "sepa.xml", data, "/tmp/sepa.xml"));
+
+            Assert.True(fich.Id > 0);
+            Assert.Equal("20261005093000-" + fich.Id, api.Get(fich.Id).MsgId);
+            Assert.Equal(fich.Id, api.GetMaxId());
+
+            api.Delete(fich.Id);
+            Assert.Null(api.Get(fich.Id));
+            Assert.True(api.GetMaxId() < fich.Id);
+        }
+    }
+}
