@@ -19,6 +19,10 @@ namespace Faturacao.Tests
         {
             Ficheiro = Path.Combine(Path.GetTempPath(), "faturacao-testes-" + Guid.NewGuid().ToString("N") + ".db");
             Cnn = "Data Source=" + Ficheiro;
+            // As the back office does at start: the billing connection, then a facade, which runs
+            // the migrations.
+            DBASE.BaseService.CheckConnection(Cnn);
+            new API.V2.APIMultas(Cnn);
         }
 
         /// <summary>Runs a scalar query on the test database.</summary>

@@ -1,6 +1,10 @@
 using System;
+using System.Linq;
 using Faturacao.API.V2;
+using Faturacao.DBASE;
+using Faturacao.DBASE.Models.Agenda;
 using InovarMais.Core;
+using ServiceStack.OrmLite;
 using Xunit;
 
 namespace Faturacao.Tests
@@ -29,6 +33,26 @@ namespace Faturacao.Tests
             new FichSEPA(bd.Cnn);
 
             Assert.Equal(2L, Convert.ToInt64(bd.Escalar("SELECT COUNT(*) FROM VersionedHistory WHERE Sistema = 'SistemaDeFaturacao'")));
+        }
+
+        [Fact]
+        public void MigracaoV1CriaAsTabelasQueOSchemaApiVeEAltera()
+        {
+            foreach (var tabela in new[] { "FATURACAO_Agenda", "FATURACAO_LinhaAgenda", "FATURACAO_DocumentoDeVenda", "FATURACAO_MBWayPedidos", "LogFat", "ReferenciaGeradaDocFat" })
+                Assert.Equal(1L, Convert.ToInt64(bd.Escalar("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = '" + tabela + "'")));
+
+            using (var db = BaseService.DBFactory.Open())
+            {
+                Assert.True(db.TableHasColumn("FATURACAO_Agenda", "IdAluno"));
+                Assert.False(db.ColumnExists<Agenda>("Inexistente"));
+
+                bd.Escalar("ALTER TABLE FATURACAO_Agenda DROP COLUMN Periodicidade");
+                Assert.False(db.ColumnExists<Agenda>("Periodicidade"));
+                var campo = ModelDefinition<Agenda>.Definition.FieldDefinitions.Single(f => f.FieldName == "Periodicidade");
+                db.AddColumnIfNotExists<Agenda>(campo);
+                db.AddColumnIfNotExists<Agenda>(campo);
+                Assert.True(db.ColumnExists<Agenda>("Periodicidade"));
+            }
         }
     }
 }

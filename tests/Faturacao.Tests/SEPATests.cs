@@ -33,7 +33,7 @@ namespace Faturacao.Tests
             api.SetAtivo(m1.Id);
             api.SetAtivo(m2.Id);
             Assert.Equal(m2.Id, api.GetNIFAtivo("200000001").Id);
-            Assert.Single(api.GetNIF("200000001").Where(x => x.AutorizacaoAtiva));
+            Assert.Single(api.GetNIF("200000001"), x => x.AutorizacaoAtiva);
             Assert.Null(api.GetNIFAtivo("200000002"));
 
             Assert.Contains(api.GetAtivosPrimeiraCobranca(), x => x.Id == m2.Id);

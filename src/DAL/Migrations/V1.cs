@@ -1,4 +1,10 @@
+using Faturacao.DBASE;
+using Faturacao.DBASE.Models;
+using Faturacao.DBASE.Models.Agenda;
+using Faturacao.DBASE.Models.Cliente;
+using Faturacao.DBASE.Models.Documentos;
 using Faturacao.DBASE.Services;
+using ServiceStack.OrmLite;
 using System.Data.SqlClient;
 
 namespace Faturacao.DAL.Migrations
@@ -18,6 +24,24 @@ namespace Faturacao.DAL.Migrations
         /// </summary>
         protected override void Run()
         {
+            using (var db = BaseService.DBFactory.Open())
+            {
+                db.CreateTableIfNotExists<Agenda>();
+                db.CreateTableIfNotExists<LinhaAgenda>();
+                db.CreateTableIfNotExists<AlunoCliente>();
+                db.CreateTableIfNotExists<AlunoEmailInstitucional>();
+                db.CreateTableIfNotExists<ConfProdutoCiclo>();
+                db.CreateTableIfNotExists<DocumentoDeVenda>();
+                db.CreateTableIfNotExists<LinhaDocumentoDeVenda>();
+                db.CreateTableIfNotExists<DocumentoPendenteCC>();
+                db.CreateTableIfNotExists<LinhaDocumentoPendenteCC>();
+                db.CreateTableIfNotExists<DocumentoDeLiquidacao>();
+                db.CreateTableIfNotExists<LinhaDocumentoDeLiquidacao>();
+                db.CreateTableIfNotExists<DocumentoIncobravel>();
+                db.CreateTableIfNotExists<MBWayPedidos>();
+                db.CreateTableIfNotExists<ReferenciaGeradaDocFat>();
+                db.CreateTableIfNotExists<LogFat>();
+            }
         }
     }
 }
