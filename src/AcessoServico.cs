@@ -1,7 +1,6 @@
 using Faturacao.ExternalServices;
 using Faturacao.Helpers;
 using System.Collections.Generic;
-using InovarMais.Core.Extensions.Data;
 
 namespace Faturacao
 {

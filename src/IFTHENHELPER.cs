@@ -102,7 +102,7 @@ namespace Faturacao
 
             // The reference is built from the amount without the surcharge. The surcharged amount
             // is only stored alongside it.
-            string reference = Helpers.BRARATIXHelper.ReferenciaMB(entidade, "2022" + processo.PadLeft(4, '0'), mes, valorFaturaSemSeparador);
+            string reference = BRARATIXHelper.ReferenciaMB(entidade, "2022" + processo.PadLeft(4, '0'), mes, valorFaturaSemSeparador);
             if (reference.Length == 9)
             {
                 var parte1 = string.Concat(reference.Take(3));

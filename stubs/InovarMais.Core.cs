@@ -1,9 +1,12 @@
-// Stand-in for InovarMais.Core, the back office's own core library (not served by any registry):
-// the connection strings per database (SQL), the database enum (Shared.BdItem) and the migration
-// history (VersionedHistoryRegistry), all over SQLite.
+// Stand-in for InovarMais.Core, the back office's own core library (not served by any registry;
+// MilaLia.Core is its older name): the connection strings per database and raw queries (SQL), the
+// database enum (Shared.BdItem), the migration history (VersionedHistoryRegistry), the DataRow and
+// DataTable helpers (Extensions.Data) and EscapeToSql (Extensions), all over SQLite.
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
+using System.Linq;
 using InovarMais.Core.Shared;
 
 namespace InovarMais.Core.Shared
@@ -11,7 +14,8 @@ namespace InovarMais.Core.Shared
     public enum BdItem
     {
         BDMais = 0,
-        Faturacao = 1
+        Faturacao = 1,
+        EscolaFull = 2
     }
 }
 
@@ -36,6 +40,35 @@ namespace InovarMais.Core
                 if (ligacoes.TryGetValue(item, out cnn) || ligacoes.TryGetValue(BdItem.BDMais, out cnn))
                     return cnn;
                 return null;
+            }
+        }
+
+        /// <summary>Runs the query on the database of the item and returns its rows.</summary>
+        public static DataTable Q(BdItem item, string sql)
+        {
+            return Q(GetConnectionString(item), sql);
+        }
+
+        /// <summary>Runs the query on the database of the connection string and returns its rows.</summary>
+        public static DataTable Q(string connectionString, string sql)
+        {
+            using (var cnn = Stubs.SqlServerNoSqlite.Open(connectionString))
+            using (var cmd = cnn.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                var tabela = new DataTable();
+                using (var r = cmd.ExecuteReader())
+                {
+                    for (int i = 0; i < r.FieldCount; i++)
+                        tabela.Columns.Add(r.GetName(i), typeof(object));
+                    while (r.Read())
+                    {
+                        var valores = new object[r.FieldCount];
+                        r.GetValues(valores);
+                        tabela.Rows.Add(valores);
+                    }
+                }
+                return tabela;
             }
         }
     }
@@ -115,6 +148,63 @@ namespace InovarMais.Core
                 Parametro(cmd, "@data", DateTime.Now.ToString("o"));
                 cmd.ExecuteNonQuery();
             }
+        }
+    }
+}
+
+namespace InovarMais.Core.Extensions
+{
+    public static class StringExtensions
+    {
+        /// <summary>The text as the inside of a SQL string literal: single quotes doubled.</summary>
+        public static string EscapeToSql(this string value)
+        {
+            return value == null ? "" : value.Replace("'", "''");
+        }
+    }
+}
+
+namespace InovarMais.Core.Extensions.Data
+{
+    public static class DataExtensions
+    {
+        /// <summary>The column's value converted to T, or defaultValue when the column is missing, null or not convertible.</summary>
+        public static T Try<T>(this DataRow row, string column, T defaultValue)
+        {
+            if (row == null || !row.Table.Columns.Contains(column) || row[column] == null || row[column] is DBNull)
+                return defaultValue;
+            object valor = row[column];
+            if (valor is T)
+                return (T)valor;
+            var tipo = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+            try
+            {
+                if (tipo.IsEnum)
+                    return (T)Enum.ToObject(tipo, Convert.ToInt64(valor, CultureInfo.InvariantCulture));
+                return (T)Convert.ChangeType(valor, tipo, CultureInfo.InvariantCulture);
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+            {
+                return defaultValue;
+            }
+        }
+
+        /// <summary>The column's value as text, or "" when it is missing or null.</summary>
+        public static string Try(this DataRow row, string column)
+        {
+            return Try(row, column, "");
+        }
+
+        /// <summary>The values of the column, one per row, converted to T.</summary>
+        public static List<T> ColumnAsList<T>(this DataTable table, string column)
+        {
+            return table.Rows.Cast<DataRow>().Select(r => Try(r, column, default(T))).ToList();
+        }
+
+        /// <summary>The distinct whole-number values of the column.</summary>
+        public static IEnumerable<int> Distinct(this DataTable table, string column)
+        {
+            return table.ColumnAsList<int>(column).Distinct();
         }
     }
 }

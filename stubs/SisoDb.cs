@@ -20,6 +20,7 @@ namespace SisoDb
     public interface ISisoDatabaseMaintenance
     {
         void Reset();
+        void RegenerateQueryIndexesFor<T>() where T : class;
     }
 
     public interface ISisoDatabase
@@ -34,10 +35,12 @@ namespace SisoDb
         ISisoQueryable<T> Where(params Expression<Func<T, bool>>[] expression);
         IList<T> ToList();
         T FirstOrDefault();
+        int Count();
     }
 
     public interface ISession : IDisposable
     {
+        ISisoDatabase Db { get; }
         ISisoQueryable<T> Query<T>() where T : class;
         bool Any<T>() where T : class;
         bool Exists<T>(object id) where T : class;
@@ -45,6 +48,16 @@ namespace SisoDb
         ISession Insert<T>(T item) where T : class;
         ISession Update<T>(T item) where T : class;
         ISession DeleteById<T>(object id) where T : class;
+        ISession Clear<T>() where T : class;
+    }
+
+    public static class SingleValueTypeQueryExtensions
+    {
+        /// <summary>True when the value is one of the given ones.</summary>
+        public static bool QxIn(this string m, params string[] s)
+        {
+            return s.Contains(m);
+        }
     }
 
     internal class SisoDatabase : ISisoDatabase, ISisoDatabaseMaintenance
@@ -71,6 +84,11 @@ namespace SisoDb
         public ISession BeginSession()
         {
             return new Sessao(this);
+        }
+
+        /// <summary>The documents are read whole from their JSON, so there is no query index to rebuild.</summary>
+        public void RegenerateQueryIndexesFor<T>() where T : class
+        {
         }
 
         /// <summary>Deletes every document of every structure.</summary>
@@ -160,6 +178,8 @@ namespace SisoDb
             return lista;
         }
 
+        public ISisoDatabase Db { get { return db; } }
+
         public ISisoQueryable<T> Query<T>() where T : class
         {
             return new Consulta<T>(this);
@@ -215,6 +235,12 @@ namespace SisoDb
             return this;
         }
 
+        public ISession Clear<T>() where T : class
+        {
+            Executa(cnn, db.Driver, "DELETE FROM [" + Tabela<T>() + "]");
+            return this;
+        }
+
         public void Dispose()
         {
             cnn.Dispose();
@@ -251,6 +277,11 @@ namespace SisoDb
         public T FirstOrDefault()
         {
             return Resultado().FirstOrDefault();
+        }
+
+        public int Count()
+        {
+            return Resultado().Count();
         }
     }
 }

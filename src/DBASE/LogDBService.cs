@@ -1,5 +1,6 @@
 using Faturacao.DBASE.Models;
 using ServiceStack.OrmLite;
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -19,6 +20,48 @@ namespace Faturacao.DBASE
                 return list;
             }
         }
+        /// <summary>
+        /// The rows of the given classes.
+        /// </summary>
+        public IEnumerable<LogFat> ReadAll(string[] classNames)
+        {
+            return ReadAll().Where(x => classNames.Contains(x.ClassName)).ToList();
+        }
+
+        public IEnumerable<LogFat> ReadAll(string[] classNames, string idUtilizador)
+        {
+            return ReadAll(classNames).Where(x => x.IDUtilizador == idUtilizador).ToList();
+        }
+
+        /// <summary>
+        /// The rows of the given classes created after desde.
+        /// </summary>
+        public IEnumerable<LogFat> ReadAll(string[] classNames, DateTime desde)
+        {
+            return ReadAll(classNames).Where(x => x.CreatedOn > desde).ToList();
+        }
+
+        /// <summary>
+        /// The rows of the given classes created from inicio to fim, both included.
+        /// </summary>
+        public IEnumerable<LogFat> ReadAll(string[] classNames, DateTime inicio, DateTime fim)
+        {
+            return ReadAll(inicio, fim).Where(x => classNames.Contains(x.ClassName)).ToList();
+        }
+
+        public IEnumerable<LogFat> ReadAll(DateTime inicio, DateTime fim)
+        {
+            return ReadAll().Where(x => x.CreatedOn >= inicio && x.CreatedOn <= fim).ToList();
+        }
+
+        /// <summary>
+        /// The distinct user ids of the rows of the given classes created from inicio to fim.
+        /// </summary>
+        public IEnumerable<string> Users(string[] classNames, DateTime inicio, DateTime fim)
+        {
+            return ReadAll(classNames, inicio, fim).Select(x => x.IDUtilizador).Distinct().ToList();
+        }
+
         /// <summary>
         /// Returns each distinct user id that appears in the log. ToArray loads all rows before the
         /// connection is disposed, and Distinct runs over that array afterwards.

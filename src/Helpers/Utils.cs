@@ -263,6 +263,18 @@ namespace Faturacao.Helpers
         }
 
         /// <summary>
+        /// True when the access data to the invoicing web service is filled in: the NIF and Secret of
+        /// the basic authentication and the WsUrl that every call uses. Null gives false.
+        /// </summary>
+        public static bool TemDadosAcesso(AcessoServico dadosAcesso)
+        {
+            return dadosAcesso != null
+                && !string.IsNullOrWhiteSpace(dadosAcesso.Nif)
+                && !string.IsNullOrWhiteSpace(dadosAcesso.Secret)
+                && !string.IsNullOrWhiteSpace(dadosAcesso.WsUrl);
+        }
+
+        /// <summary>
         /// Joins the PDFs into one, the pages in the order given. The streams are read from the start
         /// and left open. A null or empty list gives null.
         /// </summary>

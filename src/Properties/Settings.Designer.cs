@@ -12,5 +12,13 @@ namespace Faturacao.Properties {
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://izipay.example/api/")]
+        public string IZIPayUrl {
+            get {
+                return ((string)(this["IZIPayUrl"]));
+            }
+        }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Faturacao.ExternalServices.Domain;
-using ERetailBase.Domain.DTO;
 using Faturacao.API.V1;
 
 namespace Faturacao.Services

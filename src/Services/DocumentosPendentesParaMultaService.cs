@@ -1,12 +1,8 @@
 using Faturacao.API.V1;
 using Faturacao.ExternalServices;
-using Faturacao.ExternalServices.Communication.Auxiliar.Responses;
-using Faturacao.ExternalServices.Communication.Entidade;
-using Faturacao.ExternalServices.Communication.Servicos.Contratacao;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.Helpers;
-using InovarMais.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,7 +46,7 @@ namespace Faturacao.Services
 
             //calcular os artigos validos (com dim válida)
             ArtigosServicos srcArt = new ArtigosServicos(CnnIdent);
-            Dictionary<string, ExternalServices.Artigos> dcArt = new Dictionary<string, ExternalServices.Artigos>();
+            Dictionary<string, Artigos> dcArt = new Dictionary<string, Artigos>();
             //nota: aqui vamos buscar os artigos inclusivo os inactivos ... pq? pq os documentos problema - são documentos passados que podem utilizar 
             //artigos inactivos e a grande maioria é referência da inscrição.
             var dcArtServ = srcArt.GetDcArtigosReferencia(false);

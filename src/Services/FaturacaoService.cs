@@ -4,10 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using RestSharp;
-using MilaLia.Core;
-using MilaLia.Core.Extensions;
-using MilaLia.Core.Extensions.Data;
-using MilaLia.Core.Shared;
+using InovarMais.Core;
+using InovarMais.Core.Extensions;
+using InovarMais.Core.Extensions.Data;
+using InovarMais.Core.Shared;
 using Faturacao.ExternalServices;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao;
@@ -21,6 +21,7 @@ using Faturacao.API.V1;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.Logs.Models;
 using System.Data;
+using Documento = Faturacao.ExternalServices.Domain.Documento;
 
 namespace Faturacao.Services
 {

@@ -4,7 +4,6 @@ using Faturacao.Helpers;
 using Faturacao.ExternalServices.Domain;
 using InovarMais.Core;
 using InovarMais.Core.Extensions.Data;
-using SisoDb.Querying;
 using System;
 using System.Collections.Generic;
 using System.Data;

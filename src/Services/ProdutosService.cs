@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ExternalServices;
-using Services;
 using Faturacao.DAL;
-using AcessoDadosDiversos;
-using ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao.Produtos;
 namespace Faturacao.Services
 {

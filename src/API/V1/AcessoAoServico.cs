@@ -138,7 +138,7 @@ namespace Faturacao.API.V1
                 Alterou = true;
                 LstTiposDocs.Add(new ConfigTipoDoc(CodTipoFatura, CodTipoFatura, "Fatura", "", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.Fatura, "D"));
             }
-            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Outro || string.IsNullOrEmpty(ConfigTipo.Natureza))
+            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Indefinido || string.IsNullOrEmpty(ConfigTipo.Natureza))
             {
                 Alterou = true;
                 ConfigTipo.Modulo = ExternalServices.Domain.ModuloFaturacao.Vendas;
@@ -152,7 +152,7 @@ namespace Faturacao.API.V1
                 Alterou = true;
                 LstTiposDocs.Add(new ConfigTipoDoc(CodTipoFaturaRec, CodTipoFaturaRec, "Fatura Recibo", "", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.FaturaRecibo, "D"));
             }
-            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Outro || string.IsNullOrEmpty(ConfigTipo.Natureza))
+            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Indefinido || string.IsNullOrEmpty(ConfigTipo.Natureza))
             {
                 Alterou = true;
                 ConfigTipo.Modulo = ExternalServices.Domain.ModuloFaturacao.Vendas;
@@ -166,7 +166,7 @@ namespace Faturacao.API.V1
                 Alterou = true;
                 LstTiposDocs.Add(new ConfigTipoDoc(CodTipoFaturaProF, CodTipoFaturaProF, "Fatura-Próforma", "", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.Proforma, "D"));
             }
-            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Outro || string.IsNullOrEmpty(ConfigTipo.Natureza))
+            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Indefinido || string.IsNullOrEmpty(ConfigTipo.Natureza))
             {
                 Alterou = true;
                 ConfigTipo.Modulo = ExternalServices.Domain.ModuloFaturacao.Vendas;
@@ -180,7 +180,7 @@ namespace Faturacao.API.V1
                 Alterou = true;
                 LstTiposDocs.Add(new ConfigTipoDoc(CodTipoNC, CodTipoNC, "Nota de crédito", "", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.NotaCredito, "C"));
             }
-            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Outro || string.IsNullOrEmpty(ConfigTipo.Natureza))
+            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Indefinido || string.IsNullOrEmpty(ConfigTipo.Natureza))
             {
                 Alterou = true;
                 ConfigTipo.Modulo = ExternalServices.Domain.ModuloFaturacao.Vendas;
@@ -193,7 +193,7 @@ namespace Faturacao.API.V1
                 Alterou = true;
                 LstTiposDocs.Add(new ConfigTipoDoc(CodTipoND, CodTipoND, "Nota de débito", "", ExternalServices.Domain.ModuloFaturacao.Vendas, ExternalServices.TipoDoc.NotaDebito, "D"));
             }
-            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Outro || string.IsNullOrEmpty(ConfigTipo.Natureza))
+            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Indefinido || string.IsNullOrEmpty(ConfigTipo.Natureza))
             {
                 Alterou = true;
                 ConfigTipo.Modulo = ExternalServices.Domain.ModuloFaturacao.Vendas;
@@ -207,7 +207,7 @@ namespace Faturacao.API.V1
                 Alterou = true;
                 LstTiposDocs.Add(new ConfigTipoDoc(CodTipoRec, CodTipoRec, "Recibo", "", ExternalServices.Domain.ModuloFaturacao.ContaCorrente, ExternalServices.TipoDoc.Recibo, "C"));
             }
-            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Outro || string.IsNullOrEmpty(ConfigTipo.Natureza))
+            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Indefinido || string.IsNullOrEmpty(ConfigTipo.Natureza))
             {
                 Alterou = true;
                 ConfigTipo.Modulo = ExternalServices.Domain.ModuloFaturacao.ContaCorrente;
@@ -221,7 +221,7 @@ namespace Faturacao.API.V1
                 Alterou = true;
                 LstTiposDocs.Add(new ConfigTipoDoc(CodTipoAul, CodTipoAul, "Auto-Liquidação", "", ExternalServices.Domain.ModuloFaturacao.ContaCorrente, ExternalServices.TipoDoc.AutoLiquidacao, "C"));
             }
-            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Outro || string.IsNullOrEmpty(ConfigTipo.Natureza))
+            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Indefinido || string.IsNullOrEmpty(ConfigTipo.Natureza))
             {
                 Alterou = true;
                 ConfigTipo.Modulo = ExternalServices.Domain.ModuloFaturacao.ContaCorrente;
@@ -237,7 +237,7 @@ namespace Faturacao.API.V1
                 // nature, D here and C below.
                 LstTiposDocs.Add(new ConfigTipoDoc(CodTipoFac, CodTipoFac, "Mov. a débito - Acertos CC", "", ExternalServices.Domain.ModuloFaturacao.ContaCorrente, ExternalServices.TipoDoc.DocInterno, "D"));
             }
-            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Outro || string.IsNullOrEmpty(ConfigTipo.Natureza))
+            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Indefinido || string.IsNullOrEmpty(ConfigTipo.Natureza))
             {
                 Alterou = true;
                 ConfigTipo.Modulo = ExternalServices.Domain.ModuloFaturacao.ContaCorrente;
@@ -251,7 +251,7 @@ namespace Faturacao.API.V1
                 Alterou = true;
                 LstTiposDocs.Add(new ConfigTipoDoc(CodTipoRGC, CodTipoRGC, "Mov. a crédito - Acertos CC", "", ExternalServices.Domain.ModuloFaturacao.ContaCorrente, ExternalServices.TipoDoc.DocInterno, "C"));
             }
-            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Outro || string.IsNullOrEmpty(ConfigTipo.Natureza))
+            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Indefinido || string.IsNullOrEmpty(ConfigTipo.Natureza))
             {
                 Alterou = true;
                 ConfigTipo.Modulo = ExternalServices.Domain.ModuloFaturacao.ContaCorrente;
@@ -266,7 +266,7 @@ namespace Faturacao.API.V1
                 Alterou = true;
                 LstTiposDocs.Add(new ConfigTipoDoc(CodTipoNPC, CodTipoNPC, "Pagamento a cliente", "", ExternalServices.Domain.ModuloFaturacao.ContaCorrente, ExternalServices.TipoDoc.PagamentoCliente, "D"));
             }
-            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Outro || string.IsNullOrEmpty(ConfigTipo.Natureza))
+            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Indefinido || string.IsNullOrEmpty(ConfigTipo.Natureza))
             {
                 Alterou = true;
                 ConfigTipo.Modulo = ExternalServices.Domain.ModuloFaturacao.ContaCorrente;
@@ -282,7 +282,7 @@ namespace Faturacao.API.V1
                 // TipoIdent alone cannot tell them apart.
                 LstTiposDocs.Add(new ConfigTipoDoc(CodTipoRec2, CodTipoRec2, "REC - Recebimento", "", ExternalServices.Domain.ModuloFaturacao.ContaCorrente, ExternalServices.TipoDoc.Recibo, "C"));
             }
-            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Outro || string.IsNullOrEmpty(ConfigTipo.Natureza))
+            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Indefinido || string.IsNullOrEmpty(ConfigTipo.Natureza))
             {
                 Alterou = true;
                 ConfigTipo.Modulo = ExternalServices.Domain.ModuloFaturacao.ContaCorrente;
@@ -310,7 +310,7 @@ namespace Faturacao.API.V1
                 Alterou = true;
                 LstTiposDocs.Add(new ConfigTipoDoc(CodTipoReciboAdiantamentos, CodTipoReciboAdiantamentos, "Recibo de Adiantamento", "", ExternalServices.Domain.ModuloFaturacao.ContaCorrente, ExternalServices.TipoDoc.Adiantamento, "C"));
             }
-            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Outro || string.IsNullOrEmpty(ConfigTipo.Natureza))
+            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Indefinido || string.IsNullOrEmpty(ConfigTipo.Natureza))
             {
                 Alterou = true;
                 ConfigTipo.Modulo = ExternalServices.Domain.ModuloFaturacao.ContaCorrente;
@@ -324,7 +324,7 @@ namespace Faturacao.API.V1
                 Alterou = true;
                 LstTiposDocs.Add(new ConfigTipoDoc(CodTipoReciboExcesso, CodTipoReciboExcesso, "Recibo de valor em excesso", "", ExternalServices.Domain.ModuloFaturacao.ContaCorrente, ExternalServices.TipoDoc.ValorExcesso, "C"));
             }
-            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Outro || string.IsNullOrEmpty(ConfigTipo.Natureza))
+            else if (ConfigTipo.TipoIdent == ExternalServices.TipoDoc.Indefinido || string.IsNullOrEmpty(ConfigTipo.Natureza))
             {
                 Alterou = true;
                 ConfigTipo.Modulo = ExternalServices.Domain.ModuloFaturacao.ContaCorrente;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Faturacao.DAL;
 using Faturacao.Services;
-using InovarMais.Core.AccessData;
-using SisoDb.Linq;
 
 namespace Faturacao.API.V1
 {
@@ -89,6 +87,19 @@ namespace Faturacao.API.V1
         /// </summary>
         public Dictionary<string, Artigos> GetDcArtigosReferencia(bool ApenasAtivos) {
             return Get(ApenasAtivos).ToDictionary(key => key.Referencia, v => v); ;
+        }
+
+        /// <summary>
+        /// The ids of the list whose item is voided.
+        /// </summary>
+        public List<int> GetLstIdsProdutosAnuladosDaLista(List<int> lstIdProds)
+        {
+            using (var session = Faturacao.DAL.DB.GetSession())
+            {
+                return session.Query<Artigos>()
+                    .Where(x => x.Anulado && lstIdProds.Contains(x.Id))
+                    .ToList().Select(x => x.Id).ToList();
+            }
         }
 
         public void Delete(int IdProduto)

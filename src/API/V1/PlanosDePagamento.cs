@@ -150,6 +150,20 @@ namespace Faturacao.API.V1 {
 			}
 		}
 		/// <summary>
+		/// Planos de pagamento com estes identificadores
+		/// </summary>
+		public List<PlanoPagamento> GetPorIds(List<int> ids) {
+			using (ISession session = DB.GetSession()) {
+				return session.Query<PlanoPagamento>().Where(x => ids.Contains(x.Id)).ToList().ToList();
+			}
+		}
+		/// <summary>
+		/// Verifica se algum plano de pagamento tem uma linha com este produto
+		/// </summary>
+		public bool ExitePlanosComProduto(int idProduto) {
+			return this.Get().Any(x => x.LinhasPlano != null && x.LinhasPlano.Any(y => y.IdProduto == idProduto));
+		}
+		/// <summary>
 		/// Obter os planos de pagamento pelo estado ativo ou inativo
 		/// </summary>
 		/// <param name="Ativos">Ativo ou inativo</param>

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SisoDb;
-using SisoDb.QueryTables;
-using SisoDb.QueryTables.Dialects.SqlServer2005;
 using System.Linq.Expressions;
 using System.Transactions;
 using Faturacao.DAL;

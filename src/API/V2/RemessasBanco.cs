@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Faturacao.DBASE.Services.Genericos;
 using Faturacao.ExternalServices.Domain;
 using SisoDb;
 
@@ -300,7 +299,7 @@ namespace Faturacao.API.V2
         /// referenced by agenda lines of students linked to a responsible party. When
         /// VerificaSeTemRecibos is true, documents that already have receipts are skipped.
         /// </summary>
-        List<Documento> GetDocumentosVendaDebitoDireto(List<Faturacao.DBASE.Models.Agenda.Agenda> LstAgendas, Dictionary<int, Faturacao.ExternalServices.Domain.Responsavel> DcRes, bool VerificaSeTemRecibos)
+        List<Documento> GetDocumentosVendaDebitoDireto(List<Faturacao.DBASE.Models.Agenda.Agenda> LstAgendas, Dictionary<int, Faturacao.Responsavel> DcRes, bool VerificaSeTemRecibos)
         {
             Faturacao.DBASE.Services.Documentos.DocumentosVendaService _doc_serv = new DBASE.Services.Documentos.DocumentosVendaService();
 
@@ -414,7 +413,7 @@ namespace Faturacao.API.V2
             Faturacao.API.V1.ResponsaveisFinanceiros _apiRespFin = new Faturacao.API.V1.ResponsaveisFinanceiros(CnnStr);
             Faturacao.API.V2.MandatosCliente _mands = new MandatosCliente(CnnStr);
 
-            Dictionary<int, Faturacao.ExternalServices.Domain.Responsavel> dcRes = _apiRespFin.GetDc();
+            Dictionary<int, Faturacao.Responsavel> dcRes = _apiRespFin.GetDc();
             Dictionary<string, Mandatos> dcNifsMandAtivos = _mands.GetDcNifsAtivos();
             List<int> _lstIdAluno = dcRes.Select(x => x.Value.IdAluno).Distinct().ToList();
             List<Faturacao.DBASE.Models.Agenda.Agenda> LstAgendas = _agServ.GetAgendasLstIdsAlunos(_lstIdAluno);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ICSharpCode.SharpZipLib.GZip;
 using Faturacao.ExternalServices.WebServiceFaturacao.SIGE;
 
 namespace Faturacao.ExternalServices.WebServiceFaturacao

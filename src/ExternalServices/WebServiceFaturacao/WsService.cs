@@ -1,5 +1,4 @@
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.Requests;
 using Faturacao.Helpers;
 using Newtonsoft.Json;
 using RestSharp;

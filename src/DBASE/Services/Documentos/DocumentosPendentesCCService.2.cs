@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Faturacao.DBASE.Models.Documentos;
 
@@ -11,6 +12,11 @@ namespace Faturacao.DBASE.Services.Documentos
         public DocumentoPendenteCC GetDocumento(string idDoc)
         {
             return Get<DocumentoPendenteCC>(x => x.ExternalIDdoc == idDoc).FirstOrDefault();
+        }
+
+        public List<DocumentoPendenteCC> GetDocumentosAgenda(int idAgenda)
+        {
+            return Get<DocumentoPendenteCC>(x => x.IdAgenda == idAgenda);
         }
 
         /// <summary>

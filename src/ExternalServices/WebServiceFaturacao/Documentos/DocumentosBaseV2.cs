@@ -44,7 +44,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Documentos
         /// IdVia defaults to 1 here; a caller going through the IDocumentosV2 interface gets the
         /// interface's default instead, since C# optional values bind to the declared type.
         /// </summary>
-        public byte[] ImprimirRecibo(Recibos Rec, bool A5, bool ComLogotipo, int IdVia = 1)
+        public byte[] ImprimirRecibo(Domain.Recibos Rec, bool A5, bool ComLogotipo, int IdVia = 1)
         {
             return Service.ImprimirRecibo(Rec, A5, ComLogotipo, IdVia);
         }
@@ -106,7 +106,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Documentos
             return Service.ImprimirListaDocumentosVendaS(LstDocs, IdVia, A5, ComLogotipo, IBAN, cnnIdent, txaEuroMetical);
         }
 
-        public byte[] ImprimirListaDocumentosRecibo(List<Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
+        public byte[] ImprimirListaDocumentosRecibo(List<Domain.Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
         {
             return Service.ImprimirListaDocumentosRecibo(LstDocs, IdVia, A5, ComLogotipo);
         }

@@ -1,4 +1,3 @@
-using ExternalServices.WebServiceFaturacao;
 using Faturacao.DBASE;
 
 namespace Faturacao.ExternalServices.WebServiceFaturacao.Familias

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using ServiceStack.ServiceInterface;
-using ServiceStack.ServiceHost;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao;
-using Milalia.Core.ValueObject;
 using Faturacao.API.V1;
 
 namespace Faturacao.ExternalServices.WebServiceFaturacao.Mapas

@@ -1,9 +1,6 @@
 using System.ServiceModel;
 using RestSharp;
-using Faturacao.ExternalServices.Domain.TiposDomain;
-using Faturacao.ExternalServices.Domain.MapeamentosDomain;
 using Faturacao.ExternalServices.WebServiceFaturacao;
-using ServiceStack.Text;
 using Faturacao.Helpers;
 using ServiceStack.OrmLite;
 using Faturacao.DAL;

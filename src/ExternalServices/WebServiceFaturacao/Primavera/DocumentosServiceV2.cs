@@ -1,31 +1,21 @@
 using ServiceStack.OrmLite;
 using Faturacao.ExternalServices.Domain;
-using IFTHENPAY;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.Helpers;
-using MilaLia.Core.ExternalServices;
-using MilaLia.Core.OperationsResult;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Net;
-using Faturacao.Settings;
 using RestSharp;
 using RestSharp.Authenticators;
 using System.IO;
 using Faturacao.Services;
 using System;
-using ServiceStack.OrmLite.SqlServer;
 using Faturacao.DBASE;
 using System.Linq;
-using PrimaveraWebApi2v3;
 using System.Data;
 using Faturacao.API.V2;
-using Faturacao.DBASE.Models.Conta.Corrente.V2;
-using Faturacao.ExternalServices.PlataformaCentral;
 using Faturacao.DBASE.Models;
-using Faturacao.DBASE.Models.Leitura.Mobilidade;
 using static Faturacao.Helpers.Utils;
-using Faturacao.DBASE.Models.Conta.Corrente;
 using Faturacao.DBASE.Models.Documentos;
 using Faturacao.DBASE.Services.Documentos;
 using Faturacao.DBASE.Services.Agendas;
@@ -333,7 +323,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             return response.Data;
         }
 
-        public byte[] ImprimirRecibo(Recibos Rec, bool A5, bool ComLogotipo, int IdVia = 1)
+        public byte[] ImprimirRecibo(Domain.Recibos Rec, bool A5, bool ComLogotipo, int IdVia = 1)
         {
             return ImprimirRecibo(Rec.Id, A5, ComLogotipo, IdVia);
         }
@@ -891,7 +881,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             return LstDocsPDF;
         }
 
-        public byte[] ImprimirListaDocumentosRecibo(List<Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
+        public byte[] ImprimirListaDocumentosRecibo(List<Domain.Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
         {
             List<Stream> Lst = new List<Stream>();
 

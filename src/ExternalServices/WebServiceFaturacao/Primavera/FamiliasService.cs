@@ -1,6 +1,4 @@
 using Faturacao.ExternalServices.Domain;
-using Faturacao.Tarefas;
-using Faturacao.Validacoes;
 using RestSharp;
 using RestSharp.Authenticators;
 using System.Collections.Generic;

@@ -166,7 +166,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         /// </summary>
         public APIResponse<List<CamposUtilizador>> CriaCampoUtilizador(List<CamposUtilizador> LstCampos)
         {
-            var ws = new Primavera.WSPrimavera.WsService(_dadosAcesso, "api/Primavera/Configuracoes/CamposUtilizador/Criar");
+            var ws = new WsService(_dadosAcesso, "api/Primavera/Configuracoes/CamposUtilizador/Criar");
             var resp = ws.POST_Dados<List<CamposUtilizador>>(LstCampos);
             return resp;
         }

@@ -6,13 +6,9 @@ using System.Linq;
 using System.Web;
 using Faturacao.ExternalServices;
 using Faturacao.DAL;
-using Faturacao.ExternalServices.API;
 using ServiceStack.OrmLite;
 using Faturacao.Helpers;
-using Faturacao.DBASE.Models.Agenda.Fact;
 using Faturacao.DBASE.Models.Agenda;
-using Faturacao.ExternalServices.Util;
-using Faturacao.DBASE.Models.Agenda.Antecipado;
 using Faturacao.ExternalServices.WebServiceFaturacao.Clientes;
 using Faturacao.ExternalServices.Domain;
 

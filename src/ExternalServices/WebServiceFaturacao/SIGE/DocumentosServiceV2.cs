@@ -10,13 +10,7 @@ using System.Net;
 using Newtonsoft.Json;
 using RestSharp.Authenticators;
 using RestSharp;
-using SisoDb;
-using Faturacao.Domain.Sisodb.Pendentes2_0;
-using Faturacao.Domain.Sisodb.ContaCorrenteEstruturada2_0;
-using DORVIRIX.Faturacao.Domain;
-using SaftRecibo.ESC.Implements;
 using System.Xml.Serialization;
-using SaftRecibos;
 using Newtonsoft.Json.Linq;
 
 namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
@@ -126,7 +120,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
         /// <param name="ComLogotipo">se deve adicionar o logotipo</param>
         /// <param name="IdVia">1-Original, 2-Duplicado, 3-QuadrduplicadoTriplicado</param>
         /// <returns>Bits</returns>
-        public byte[] ImprimirRecibo(Recibos Rec, bool A5, bool ComLogotipo, int IdVia = 1)
+        public byte[] ImprimirRecibo(Domain.Recibos Rec, bool A5, bool ComLogotipo, int IdVia = 1)
         {
             return ImprimirRecibo(Rec.Id, A5, ComLogotipo, IdVia);
         }
@@ -157,16 +151,16 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             APIResponse<Documento> apiResponse = new APIResponse<Documento>();
 
             // FR, FP and ND are rejected before any service call.
-            if (Doc.TipoDocumento == TipoDocumento.FR.ToString() ||
-                Doc.TipoDocumento == TipoDocumento.FP.ToString() ||
-                Doc.TipoDocumento == TipoDocumento.ND.ToString())
+            if (Doc.TipoDocumento == TipoDocumento.FaturaRecibo.GetEnumDescription() ||
+                Doc.TipoDocumento == TipoDocumento.FaturaProForma.GetEnumDescription() ||
+                Doc.TipoDocumento == TipoDocumento.NotaDeDebito.GetEnumDescription())
             {
                 apiResponse.SetValores(null, false, "Tipo de documento não suportado neste momento", "", HttpStatusCode.BadRequest);
                 return apiResponse;
             }
             // A credit note must reference exactly one source document. All its lines must carry
             // the same IDDoc, which becomes RefDocOrig. Zero or several distinct ids are rejected.
-            if (Doc.TipoDocumento == TipoDocumento.NC.ToString())
+            if (Doc.TipoDocumento == TipoDocumento.NotaDeCredito.GetEnumDescription())
             {
                 List<string> temp = Doc.LinhasDoc.Select(x => x.IDDoc).Distinct().ToList();
 
@@ -198,7 +192,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             }
             // Maps internal type codes to the service's document-type enum. Types missing from the
             // map are rejected here.
-            Dictionary<string, Domain.SeriesDocs.SIGE.TiposDoc> DicTiposDoc = SeriesDocs.GetTipoDocInovar_SIGE();
+            Dictionary<string, Domain.SeriesDocs.SIGE.TiposDoc> DicTiposDoc = SeriesDocs.GetTipoDocGalmelio_SIGE();
 
             if (!DicTiposDoc.ContainsKey(Doc.TipoDocumento))
             {
@@ -291,7 +285,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
                     return null;
                 }
             }
-            Domain.SeriesDocs.SIGE.TiposDoc tipo = Doc.TipoDocumento == "DIC" ? Domain.SeriesDocs.SIGE.TiposDoc.DocumentoInterno_Credito :
+            Domain.SeriesDocs.SIGE.TiposDoc tipo = Doc.TipoDocumento == "DIC" ? Domain.SeriesDocs.SIGE.TiposDoc.DocumentoInternoEstorno :
                 Domain.SeriesDocs.SIGE.TiposDoc.DocumentoInterno;
 
             long? serieId = GetIdSerie(Doc.TipoDocumento, Doc.Serie, tipo);
@@ -305,7 +299,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
                 DateTime dataInicio = new DateTime(datetime.Year, 1, 1);
                 DateTime dataFim = new DateTime(Doc.DataDoc.Year, 12, 31);
                 SeriesDocs serieDocPendente = GravaSerieDocumentoPendente(out Msg,
-                    new SeriesDocs(Doc.TipoDocumento, siglaSerie, siglaSerie, Doc.Serie, dataInicio, dataFim, siglaSerie));
+                    new SeriesDocs(Doc.TipoDocumento, siglaSerie, siglaSerie, Doc.Serie, dataInicio, dataFim, siglaSerie, ""));
                 if (serieDocPendente == null || string.IsNullOrEmpty(serieDocPendente.IdExterno))
                 {
                     Msg = "Série inválida";
@@ -382,7 +376,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
                 }
             }
 
-            Dictionary<string, Domain.SeriesDocs.SIGE.TiposDoc> DicTiposDoc = SeriesDocs.GetTipoDocInovar_SIGE();
+            Dictionary<string, Domain.SeriesDocs.SIGE.TiposDoc> DicTiposDoc = SeriesDocs.GetTipoDocGalmelio_SIGE();
 
             if (!DicTiposDoc.ContainsKey(Doc.TipoDocumento))
             {
@@ -469,7 +463,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
         /// </summary>
         public Documento CriaRecibo(List<Documento> LstDoc, string ModoPag, string serie, string TipoDoc, out string Msg, string ContaBancaria, DateTime DataDocumento, string utilizador, string Observacoes)
         {
-            if (TipoDoc == TipoDocumento.RGA.ToString())
+            if (TipoDoc == TipoDocumento.RegularizacaoDeAdiantamentos.GetEnumDescription())
             {
                 Msg = "Tipo de documento não permitido neste momento";
                 return null;
@@ -501,7 +495,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
                 return null;
             }
 
-            Dictionary<string, Domain.SeriesDocs.SIGE.TiposDoc> DicTiposDoc = SeriesDocs.GetTipoDocInovar_SIGE();
+            Dictionary<string, Domain.SeriesDocs.SIGE.TiposDoc> DicTiposDoc = SeriesDocs.GetTipoDocGalmelio_SIGE();
 
             if (!DicTiposDoc.ContainsKey(TipoDoc))
             {
@@ -738,7 +732,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
         /// <param name="A5">Tamanho A5 ?</param>
         /// <param name="ComLogotipo">Com logotipo ?</param>
         /// <returns></returns>
-        public byte[] ImprimirListaDocumentosRecibo(List<Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
+        public byte[] ImprimirListaDocumentosRecibo(List<Domain.Recibos> LstDocs, int IdVia, bool A5, bool ComLogotipo)
         {
             List<Stream> itextPdfs = new List<Stream>();
             foreach (var DocItem in LstDocs)
@@ -804,8 +798,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
                 mostraTodos = false;
             }
             // The statement covers FA, FR, ND, NC, RE, DI, DIC and RAD, filtered by document date.
-            DadosFiltro dadosFiltro = new DadosFiltro(NIFs, DataInicio, DataFim, mostraTodos, new List<string>() { TipoDocumento.FA.ToString(), TipoDocumento.FR.ToString(),
-                TipoDocumento.ND.ToString(), TipoDocumento.NC.ToString(), TipoDocumento.RE.ToString(), TipoDocumento.DI.ToString(), TipoDocumento.DIC.ToString(), TipoDocumento.RAD.ToString() },
+            DadosFiltro dadosFiltro = new DadosFiltro(NIFs, DataInicio, DataFim, mostraTodos, new List<string>() { TipoDocumento.Fatura.GetEnumDescription(), TipoDocumento.FaturaRecibo.GetEnumDescription(),
+                TipoDocumento.NotaDeDebito.GetEnumDescription(), TipoDocumento.NotaDeCredito.GetEnumDescription(), TipoDocumento.Recibo.GetEnumDescription(), "DI", "DIC", TipoDocumento.ReciboDeAdiantamentos.GetEnumDescription() },
                 null, DadosFiltro.DataPesquisa.DataDoc);
 
             List<DocumentosHistorico> lstDocs = GetDocumentosHistorico(ref Msg, dadosFiltro);
@@ -905,7 +899,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
         public List<SeriesDocs.SIGEsimplificado> GetSeries(out string Msg, List<string> lstTipos)
         {
             List<SeriesDocs.SIGEsimplificado> lstSeries = new List<SeriesDocs.SIGEsimplificado>();
-            Dictionary<string, Domain.SeriesDocs.SIGE.TiposDoc> DicTiposDoc = SeriesDocs.GetTipoDocInovar_SIGE();
+            Dictionary<string, Domain.SeriesDocs.SIGE.TiposDoc> DicTiposDoc = SeriesDocs.GetTipoDocGalmelio_SIGE();
 
             WsService ws = null;
             Msg = "";
@@ -1017,7 +1011,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             Msg = "";
             // FA, NC, ND and FR documents with no date field applied to the search.
             DadosFiltro dadosFiltroGetHis = new DadosFiltro(null, DataInicio, DataFim, true,
-                new List<string>() { TipoDocumento.FA.ToString(), TipoDocumento.NC.ToString(), TipoDocumento.ND.ToString(), TipoDocumento.FR.ToString() }, null, DadosFiltro.DataPesquisa.Nenhum);
+                new List<string>() { TipoDocumento.Fatura.GetEnumDescription(), TipoDocumento.NotaDeCredito.GetEnumDescription(), TipoDocumento.NotaDeDebito.GetEnumDescription(), TipoDocumento.FaturaRecibo.GetEnumDescription() }, null, DadosFiltro.DataPesquisa.Nenhum);
 
             List<DocumentosHistorico> lstHistorico = GetDocumentosHistorico(ref Msg, dadosFiltroGetHis);
             if (lstHistorico.Count == 0)
@@ -1399,7 +1393,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 
             bool mostraTudo = true;
             // All clients' receipts (RE) with no date limits.
-            DadosFiltro dadosFiltroGetHis = new DadosFiltro(null, mostraTudo, new List<string>() { TipoDocumento.RE.ToString() }, null);
+            DadosFiltro dadosFiltroGetHis = new DadosFiltro(null, mostraTudo, new List<string>() { TipoDocumento.Recibo.GetEnumDescription() }, null);
 
             List<DocumentosHistorico> lstHistorico = GetDocumentosHistorico(ref Msg, dadosFiltroGetHis);
 
@@ -1426,7 +1420,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             }
 
             bool mostraTudo = true;
-            DadosFiltro dadosFiltroGetHis = new DadosFiltro(null, mostraTudo, new List<string>() { TipoDocumento.RE.ToString() }, idsRecibo);
+            DadosFiltro dadosFiltroGetHis = new DadosFiltro(null, mostraTudo, new List<string>() { TipoDocumento.Recibo.GetEnumDescription() }, idsRecibo);
 
             List<DocumentosHistorico> lstHistorico = GetDocumentosHistorico(ref Msg, dadosFiltroGetHis);
 
@@ -1444,7 +1438,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             Msg = "";
             // Receipts of one client only, because mostraTudo is false.
             DadosFiltro dadosFiltroGetHis = new DadosFiltro(new List<string>() { CodEntidade },
-                false, new List<string>() { TipoDocumento.RE.ToString() }, null);
+                false, new List<string>() { TipoDocumento.Recibo.GetEnumDescription() }, null);
 
             List<DocumentosHistorico> lstHistorico = GetDocumentosHistorico(ref Msg, dadosFiltroGetHis);
 
@@ -1497,7 +1491,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
         /// <returns>Id do tipo do documento</returns>
         public long? GetIdTipoDoc(string tipoDoc)
         {
-            Dictionary<string, Domain.SeriesDocs.SIGE.TiposDoc> DicTiposDoc = SeriesDocs.GetTipoDocInovar_SIGE();
+            Dictionary<string, Domain.SeriesDocs.SIGE.TiposDoc> DicTiposDoc = SeriesDocs.GetTipoDocGalmelio_SIGE();
 
             // Unknown codes return null without a service call.
             if (!DicTiposDoc.ContainsKey(tipoDoc))

@@ -2,7 +2,6 @@ using Faturacao.DBASE.Models.Documentos;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.Helpers;
-using ServiceStack.Common.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

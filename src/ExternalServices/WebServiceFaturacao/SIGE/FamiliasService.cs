@@ -1,4 +1,3 @@
-using Faturacao.Domain;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao.Familias;
 using System.Collections.Generic;

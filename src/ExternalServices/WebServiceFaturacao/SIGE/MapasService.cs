@@ -84,7 +84,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
         public APIResponse<DadosEmpresa> GetDadosEmpresa()
         {
             var resp = new APIResponse<DadosEmpresa>();
-            var ws = new WSSIGE.WsService(_dadosAcesso, "FaturacaoAPI/Relatorios/GetDadosCabecalho");
+            var ws = new WsService(_dadosAcesso, "FaturacaoAPI/Relatorios/GetDadosCabecalho");
             var respEmpresaFaturacao = ws.GET_GeralV2<SIGEResponse<DadosEmpresa.SIGE>>();
             // Checks both the transport result and the payload, since either can be missing.
             if (respEmpresaFaturacao.Dados == null || respEmpresaFaturacao.Dados.Value == null)
