@@ -10,11 +10,6 @@ namespace Stubs
 {
     public static class SqlServerNoSqlite
     {
-        static SqlServerNoSqlite()
-        {
-            SqliteFunction.RegisterFunction(typeof(IsNull));
-        }
-
         /// <summary>Opens the SQLite database named by the connection string.</summary>
         public static IDbConnection Open(string connectionString)
         {
@@ -25,6 +20,9 @@ namespace Stubs
             return cnn;
         }
 
+        // ISNULL is a keyword of SQLite, so the T-SQL function is sent as its SQLite twin IFNULL.
+        private static readonly Regex IsNull = new Regex(@"\bISNULL\s*\(", RegexOptions.IgnoreCase);
+
         private static readonly Regex SpColumns = new Regex(@"^\s*exec\s+sp_columns\s+@table_name\s*=\s*(@\w+)\s*;?\s*$", RegexOptions.IgnoreCase);
 
         internal static string Traduz(string sql)
@@ -32,16 +30,7 @@ namespace Stubs
             var m = SpColumns.Match(sql ?? "");
             if (m.Success)
                 return "SELECT name AS COLUMN_NAME FROM pragma_table_info(" + m.Groups[1].Value + ")";
-            return sql;
-        }
-
-        [SqliteFunction(Name = "ISNULL", Arguments = 2, FuncType = FunctionType.Scalar)]
-        private class IsNull : SqliteFunction
-        {
-            public override object Invoke(object[] args)
-            {
-                return args[0] == null || args[0] is DBNull ? args[1] : args[0];
-            }
+            return sql == null ? null : IsNull.Replace(sql, "IFNULL(");
         }
 
         private class Ligacao : IDbConnection

@@ -19,8 +19,11 @@ namespace Faturacao.Tests
         {
             Ficheiro = Path.Combine(Path.GetTempPath(), "faturacao-testes-" + Guid.NewGuid().ToString("N") + ".db");
             Cnn = "Data Source=" + Ficheiro;
-            // As the back office does at start: the billing connection, then a facade, which runs
-            // the migrations.
+            // The back office's own tables, then what it does at start: the billing connection and
+            // a facade, which runs the migrations.
+            foreach (var sql in File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "escola.sql")).Split(';'))
+                if (sql.Trim().Length > 0)
+                    Escalar(sql);
             DBASE.BaseService.CheckConnection(Cnn);
             new API.V2.APIMultas(Cnn);
         }
