@@ -74,5 +74,23 @@ namespace Faturacao.Tests
             Assert.Null(api.Get(fich.Id));
             Assert.True(api.GetMaxId() < fich.Id);
         }
+
+        [Fact]
+        public void ContasBancariasValidadasAntesDoFicheiro()
+        {
+            new DadosDoCredor(bd.Cnn).Save(new DadosCredor(1, "Escola Básica", "PT12ZZZ123456", "PT50000201231234567890154", "CGDIPTPL"));
+            var mandatos = new MandatosCliente(bd.Cnn);
+            var bom = mandatos.Save(Mandato("200000011", 11));
+            var mau = mandatos.Save(new Mandatos(0, "PT50 0002 0123 1234 5678 9015 5", "CGD", new DateTime(2026, 9, 1), 12, 7, false, "Propinas", "200000012", "Rui Mau", "RCUR"));
+            mandatos.SetAtivo(bom.Id);
+            mandatos.SetAtivo(mau.Id);
+
+            var erros = new Faturacao.Services.FaturacaoService().ValidaContasBancarias(new System.Collections.Generic.List<string> { "200000011", "200000012" }, bd.Cnn);
+
+            Assert.Equal(2, erros.Count);
+            Assert.Contains("Rui Mau", erros[0]);
+            Assert.EndsWith("Tem o IBAN inválido.", erros[0]);
+            Assert.EndsWith("Tem o B.I.C inválido.", erros[1]);
+        }
     }
 }
