@@ -57,6 +57,18 @@ namespace Faturacao.Tests
         }
 
         [Fact]
+        public void DocumentoIncobravelMarcadoPorTipoSerieENumero()
+        {
+            new DocumentosVendaService().SaveDocumento(new DocumentoDeVenda(0, "V.FA.40", "C040", "Rita", "245879641", "FA", "FT", "B", 40, DateTime.Today, null, 60, false, "", "", "", "", null, null, 0, "", "", false), "ana");
+            var srv = new DocumentosGeralService();
+
+            Assert.NotNull(srv.SaveDocumentoIncobravel("FA", "B", 40, "ana"));
+            Assert.Null(srv.SaveDocumentoIncobravel("FA", "B", 41, "ana"));
+            Assert.Contains("V.FA.40", srv.GetIdsDocsIncobraveis());
+            Assert.Contains("FT B/40", srv.GetNomesDocsIncobraveis());
+        }
+
+        [Fact]
         public void PedidoMBWayGuardado()
         {
             var pedido = new MBWayPedidosService().SavePedido(new MBWayPedidos("V.FA.7", "MBW123", "FA", "A", 7, 25.3, "2FAAN7", "912345678"), "ana");
