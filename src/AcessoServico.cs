@@ -1,6 +1,7 @@
 using Faturacao.ExternalServices;
 using Faturacao.Helpers;
 using System.Collections.Generic;
+using InovarMais.Core.Extensions.Data;
 
 namespace Faturacao
 {

@@ -1,3 +1,4 @@
+using ServiceStack.DataAnnotations;
 using Faturacao.Helpers;
 
 namespace Faturacao

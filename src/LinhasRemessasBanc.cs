@@ -1,4 +1,5 @@
 using System;
+using ServiceStack.DataAnnotations;
 using ServiceStack.OrmLite;
 
 namespace Faturacao

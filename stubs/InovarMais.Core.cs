@@ -78,11 +78,7 @@ namespace InovarMais.Core
     {
         public class History
         {
-            public string Sistema { get; set; }
             public int Version { get; set; }
-            public string Description { get; set; }
-            public string Author { get; set; }
-            public DateTime Data { get; set; }
         }
 
         private readonly string sistema;
@@ -117,20 +113,13 @@ namespace InovarMais.Core
             using (var cnn = Abre())
             using (var cmd = cnn.CreateCommand())
             {
-                cmd.CommandText = "SELECT Version, Description, Author, Data FROM VersionedHistory WHERE Sistema = @sistema ORDER BY Version DESC LIMIT 1";
+                cmd.CommandText = "SELECT Version FROM VersionedHistory WHERE Sistema = @sistema ORDER BY Version DESC LIMIT 1";
                 Parametro(cmd, "@sistema", sistema);
                 using (var r = cmd.ExecuteReader())
                 {
                     if (!r.Read())
                         return null;
-                    return new History
-                    {
-                        Sistema = sistema,
-                        Version = Convert.ToInt32(r.GetValue(0)),
-                        Description = r.IsDBNull(1) ? null : r.GetString(1),
-                        Author = r.IsDBNull(2) ? null : r.GetString(2),
-                        Data = DateTime.Parse(r.GetString(3), System.Globalization.CultureInfo.InvariantCulture)
-                    };
+                    return new History { Version = Convert.ToInt32(r.GetValue(0)) };
                 }
             }
         }

@@ -75,11 +75,9 @@ namespace ServiceStack.OrmLite
         public OrmLiteConnectionFactory(string connectionString, IOrmLiteDialectProvider dialectProvider)
         {
             ConnectionString = connectionString;
-            DialectProvider = dialectProvider;
         }
 
         public string ConnectionString { get; set; }
-        public IOrmLiteDialectProvider DialectProvider { get; set; }
 
         public IDbConnection OpenDbConnection()
         {

@@ -33,7 +33,7 @@ namespace SisoDb
     public interface ISisoQueryable<T> where T : class
     {
         ISisoQueryable<T> Where(params Expression<Func<T, bool>>[] expression);
-        IList<T> ToList();
+        List<T> ToList();
         T FirstOrDefault();
         int Count();
     }
@@ -150,7 +150,7 @@ namespace SisoDb
 
         private static PropertyInfo PropriedadeId(Type t)
         {
-            var p = t.GetProperty("Id") ?? t.GetProperty(t.Name + "Id");
+            var p = t.GetProperty("Id");
             if (p == null)
                 throw new InvalidOperationException("A estrutura " + t.Name + " não tem Id.");
             return p;
@@ -269,7 +269,7 @@ namespace SisoDb
             return sessao.Todos<T>().Where(x => filtros.All(f => f(x)));
         }
 
-        public IList<T> ToList()
+        public List<T> ToList()
         {
             return Resultado().ToList();
         }

@@ -1,4 +1,5 @@
 using Faturacao.API.V2;
+using InovarMais.Core;
 using System.Linq.Expressions;
 
 namespace Faturacao.API {

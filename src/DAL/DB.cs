@@ -1,5 +1,6 @@
 using Faturacao.DBASE;
 using Faturacao.DBASE.Models;
+using InovarMais.Core;
 using InovarMais.Core.Shared;
 using ServiceStack.OrmLite;
 using SisoDb;

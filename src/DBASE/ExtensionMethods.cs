@@ -1,5 +1,6 @@
 using Faturacao.DBASE.Models;
 using Faturacao.ExternalServices.Domain;
+using ServiceStack.DataAnnotations;
 using ServiceStack.OrmLite;
 
 namespace Faturacao.DBASE

@@ -1,4 +1,6 @@
 using Faturacao.DBASE.Models;
+using InovarMais.Core;
+using InovarMais.Core.Shared;
 using ServiceStack.OrmLite;
 using System;
 using System.Collections.Generic;

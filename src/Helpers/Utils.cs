@@ -57,11 +57,6 @@ namespace Faturacao.Helpers
         /// </summary>
         public static List<List<T>> GetSplittedList<T>(this List<T> lista, int tamanho)
         {
-            if (tamanho <= 0)
-            {
-                throw new ArgumentOutOfRangeException("tamanho", "O tamanho de cada parte tem de ser maior que zero.");
-            }
-
             List<List<T>> partes = new List<List<T>>();
             if (lista == null)
             {
@@ -111,10 +106,6 @@ namespace Faturacao.Helpers
         /// </summary>
         public static double Arredonda(double valor, int casasDecimais)
         {
-            if (double.IsNaN(valor) || double.IsInfinity(valor) || Math.Abs(valor) >= 7.9e27)
-            {
-                return Math.Round(valor, casasDecimais, MidpointRounding.AwayFromZero);
-            }
             return (double)Math.Round((decimal)valor, casasDecimais, MidpointRounding.AwayFromZero);
         }
 
@@ -123,11 +114,6 @@ namespace Faturacao.Helpers
         /// </summary>
         public static string GetEnumDescription(Enum value)
         {
-            if (value == null)
-            {
-                return "";
-            }
-
             string nome = value.ToString();
             FieldInfo campo = value.GetType().GetField(nome);
             if (campo == null)

@@ -1,5 +1,7 @@
 using Faturacao.DBASE;
 using Faturacao.DBASE.Models;
+using InovarMais.Core;
+using InovarMais.Core.Shared;
 using ServiceStack.OrmLite;
 using System;
 using System.Collections.Generic;

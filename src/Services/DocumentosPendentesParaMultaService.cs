@@ -3,6 +3,7 @@ using Faturacao.ExternalServices;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.Helpers;
+using InovarMais.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -28,13 +28,20 @@ namespace Faturacao.Tests
             new API.V2.APIMultas(Cnn);
         }
 
-        /// <summary>Runs a scalar query on the test database.</summary>
-        public object Escalar(string sql)
+        /// <summary>Runs a scalar query on the test database; the values go as @p0, @p1, ...</summary>
+        public object Escalar(string sql, params object[] valores)
         {
             using (var cnn = Stubs.SqlServerNoSqlite.Open(Cnn))
             using (var cmd = cnn.CreateCommand())
             {
                 cmd.CommandText = sql;
+                for (int i = 0; i < valores.Length; i++)
+                {
+                    var p = cmd.CreateParameter();
+                    p.ParameterName = "@p" + i;
+                    p.Value = valores[i];
+                    cmd.Parameters.Add(p);
+                }
                 return cmd.ExecuteScalar();
             }
         }

@@ -91,19 +91,8 @@ namespace Faturacao.Tests
             Assert.Equal("Ines Goncalves", tx.SelectSingleNode("p:Dbtr/p:Nm", ns).InnerText);
 
             Assert.Equal("", Validar(xml));
-        }
 
-        [Fact]
-        public void FicheiroSEPASemMandatoOuComTresDecimaisDaErro()
-        {
-            var xml = new CEPAservice().GeraFicheiroSEPA_XML(Remessa(), "500000011");
-            Assert.Equal("", Validar(xml));
-
-            var doc = new XmlDocument();
-            doc.LoadXml(xml);
-            var ns = new XmlNamespaceManager(doc.NameTable);
-            ns.AddNamespace("p", Pain008);
-            var mndtId = doc.SelectSingleNode("//p:DrctDbtTxInf/p:DrctDbtTx/p:MndtRltdInf/p:MndtId", ns);
+            var mndtId = tx.SelectSingleNode("p:DrctDbtTx/p:MndtRltdInf/p:MndtId", ns);
             mndtId.ParentNode.RemoveChild(mndtId);
             var semMandato = Validar(doc.OuterXml);
             Assert.StartsWith("Erro: ", semMandato);
@@ -143,33 +132,7 @@ namespace Faturacao.Tests
             Transacao("FT 2026/103", "AM04", "RJCT", "12.35", "00000000002", "Ines Goncalves", "PT50001000001234567890133"));
 
         [Fact]
-        public void RetornoDDLidoDoXMLDescreveOsCodigos()
-        {
-            var resultados = new CEPAservice().GetRetornoDDxml(RetornoParcial);
-
-            Assert.Equal(2, resultados.Count);
-            Assert.All(resultados, r => Assert.Equal("Mensagem parcialmente aceite", r.DescricaoCodigoCabecalho));
-            Assert.All(resultados, r => Assert.Equal("Parcialmente aceite", r.DescricaoCodigoLotePagamento));
-            Assert.All(resultados, r => Assert.Equal(new DateTime(2026, 10, 13, 8, 15, 0), r.DataHoraReport));
-
-            var aceite = resultados.Single(r => r.ReferenciaDoc == "FT 2026/102");
-            Assert.Equal("0000", aceite.CodigoMotivoReversao);
-            Assert.Equal("Normal; lançamento executado; relação de dados válida", aceite.MensagemCodigoMotivoReversao);
-            Assert.Equal("30.00", aceite.TotalLotePagto);
-
-            var rejeitada = resultados.Single(r => r.ReferenciaDoc == "FT 2026/103");
-            Assert.Equal("AM04", rejeitada.CodigoMotivoReversao);
-            Assert.Equal("Insuficiência de fundos", rejeitada.MensagemCodigoMotivoReversao);
-            Assert.Equal(CodigosDD.DcCodigosReversao["AM04"], rejeitada.MensagemCodigoMotivoReversao);
-            Assert.Equal("Instruções de Débito Direto", rejeitada.MensagemCodigoMensagemServico);
-            Assert.Equal("12.35", rejeitada.TotalLotePagto);
-            Assert.Equal("00000000002", rejeitada.Mandato);
-            Assert.Equal("PT50001000001234567890133", rejeitada.IBANDev);
-            Assert.Equal("20261005093000-1", rejeitada.GrpMsgId);
-        }
-
-        [Fact]
-        public void RetornoDDLidoDoZipJuntaOsFicheirosPorData()
+        public void RetornoDDLidoDoZipDescreveOsCodigosPorData()
         {
             var pasta = Path.Combine(Path.GetTempPath(), "retornos-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(pasta);
@@ -197,7 +160,22 @@ namespace Faturacao.Tests
                 Assert.Equal("Mensagem totalmente rejeitada", primeiro.DescricaoCodigoCabecalho);
                 Assert.Equal("Todas as transacções de um lote foram rejeitadas", primeiro.DescricaoCodigoLotePagamento);
                 Assert.Equal("Joao Conceicao", primeiro.NomeDevedor);
-                Assert.Equal("AM04", resultados[2].CodigoMotivoReversao);
+
+                Assert.All(resultados.Skip(1), r => Assert.Equal("Mensagem parcialmente aceite", r.DescricaoCodigoCabecalho));
+                Assert.All(resultados.Skip(1), r => Assert.Equal("Parcialmente aceite", r.DescricaoCodigoLotePagamento));
+                Assert.All(resultados.Skip(1), r => Assert.Equal(new DateTime(2026, 10, 13, 8, 15, 0), r.DataHoraReport));
+                var aceite = resultados[1];
+                Assert.Equal("0000", aceite.CodigoMotivoReversao);
+                Assert.Equal("Normal; lançamento executado; relação de dados válida", aceite.MensagemCodigoMotivoReversao);
+                Assert.Equal("30.00", aceite.TotalLotePagto);
+                var rejeitada = resultados[2];
+                Assert.Equal("AM04", rejeitada.CodigoMotivoReversao);
+                Assert.Equal("Insuficiência de fundos", rejeitada.MensagemCodigoMotivoReversao);
+                Assert.Equal("Instruções de Débito Direto", rejeitada.MensagemCodigoMensagemServico);
+                Assert.Equal("12.35", rejeitada.TotalLotePagto);
+                Assert.Equal("00000000002", rejeitada.Mandato);
+                Assert.Equal("PT50001000001234567890133", rejeitada.IBANDev);
+                Assert.Equal("20261005093000-1", rejeitada.GrpMsgId);
             }
             finally
             {

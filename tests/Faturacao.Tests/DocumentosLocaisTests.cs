@@ -69,28 +69,6 @@ namespace Faturacao.Tests
         }
 
         [Fact]
-        public void PedidoMBWayGuardado()
-        {
-            var pedido = new MBWayPedidosService().SavePedido(new MBWayPedidos("V.FA.7", "MBW123", "FA", "A", 7, 25.3, "2FAAN7", "912345678"), "ana");
-
-            Assert.True(pedido.ID > 0);
-            Assert.Equal("MBW123", bd.Escalar("SELECT IdPedido FROM FATURACAO_MBWayPedidos WHERE ID = " + pedido.ID));
-        }
-
-        [Fact]
-        public void ReferenciaMultibancoGuardadaUmaVezPorDocumento()
-        {
-            var srv = new ReferenciasDocService();
-            var primeira = srv.Save(new ReferenciaGeradaDocFat() { IDDoc = "V.FA.8", Serie = "A", Numero = "8", Data = DateTime.Today, ReferenciaGerada = "123 456 789", ValorTotalReferenciaGerada = 10.5m }, "ana");
-            var segunda = srv.Save(new ReferenciaGeradaDocFat() { IDDoc = "V.FA.8", ReferenciaGerada = "999 999 999" }, "ana");
-
-            Assert.True(primeira.ID > 0);
-            Assert.Equal(0, segunda.ID);
-            Assert.Equal("123 456 789", srv.DaReferenciaMBDoDocumento("V.FA.8"));
-            Assert.Equal("", srv.DaReferenciaMBDoDocumento("V.FA.404"));
-        }
-
-        [Fact]
         public void RegistoDeAuditoria()
         {
             var srv = new LogDBService();

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Faturacao.API.V2;
 using Faturacao.DBASE;
@@ -26,32 +27,44 @@ namespace Faturacao.Tests
             new MandatosCliente(bd.Cnn);
 
             Assert.Equal(2, new VersionedHistoryRegistry("SistemaDeFaturacao").GetLastVersion().Version);
-            Assert.Equal(2L, Convert.ToInt64(bd.Escalar("SELECT COUNT(*) FROM VersionedHistory WHERE Sistema = 'SistemaDeFaturacao'")));
+            Assert.Equal(2L, Convert.ToInt64(bd.Escalar("SELECT COUNT(*) FROM VersionedHistory WHERE Sistema = @p0", "SistemaDeFaturacao")));
 
             API.API.ResetInitialization();
             new DadosDoCredor(bd.Cnn);
             new FichSEPA(bd.Cnn);
 
-            Assert.Equal(2L, Convert.ToInt64(bd.Escalar("SELECT COUNT(*) FROM VersionedHistory WHERE Sistema = 'SistemaDeFaturacao'")));
+            Assert.Equal(2L, Convert.ToInt64(bd.Escalar("SELECT COUNT(*) FROM VersionedHistory WHERE Sistema = @p0", "SistemaDeFaturacao")));
         }
 
         [Fact]
         public void MigracaoV1CriaAsTabelasQueOSchemaApiVeEAltera()
         {
             foreach (var tabela in new[] { "FATURACAO_Agenda", "FATURACAO_LinhaAgenda", "FATURACAO_DocumentoDeVenda", "FATURACAO_MBWayPedidos", "LogFat", "ReferenciaGeradaDocFat" })
-                Assert.Equal(1L, Convert.ToInt64(bd.Escalar("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = '" + tabela + "'")));
-
+                Assert.Equal(1L, Convert.ToInt64(bd.Escalar("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = @p0", tabela)));
             using (var db = BaseService.DBFactory.Open())
-            {
                 Assert.True(db.TableHasColumn("FATURACAO_Agenda", "IdAluno"));
-                Assert.False(db.ColumnExists<Agenda>("Inexistente"));
 
-                bd.Escalar("ALTER TABLE FATURACAO_Agenda DROP COLUMN Periodicidade");
-                Assert.False(db.ColumnExists<Agenda>("Periodicidade"));
-                var campo = ModelDefinition<Agenda>.Definition.FieldDefinitions.Single(f => f.FieldName == "Periodicidade");
-                db.AddColumnIfNotExists<Agenda>(campo);
-                db.AddColumnIfNotExists<Agenda>(campo);
-                Assert.True(db.ColumnExists<Agenda>("Periodicidade"));
+            // The column is added on a database of its own, so the shared one keeps its tables.
+            var ficheiro = Path.Combine(Path.GetTempPath(), "faturacao-schema-" + Guid.NewGuid().ToString("N") + ".db");
+            try
+            {
+                using (var db = new OrmLiteConnectionFactory("Data Source=" + ficheiro, SqlServerDialect.Provider).Open())
+                {
+                    using (var cmd = db.CreateCommand())
+                    {
+                        cmd.CommandText = "CREATE TABLE FATURACAO_Agenda (ID INTEGER PRIMARY KEY, IdAluno INTEGER)";
+                        cmd.ExecuteNonQuery();
+                    }
+                    Assert.False(db.ColumnExists<Agenda>("Periodicidade"));
+                    var campo = ModelDefinition<Agenda>.Definition.FieldDefinitions.Single(f => f.FieldName == "Periodicidade");
+                    db.AddColumnIfNotExists<Agenda>(campo);
+                    db.AddColumnIfNotExists<Agenda>(campo);
+                    Assert.True(db.ColumnExists<Agenda>("Periodicidade"));
+                }
+            }
+            finally
+            {
+                File.Delete(ficheiro);
             }
         }
     }

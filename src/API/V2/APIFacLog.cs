@@ -5,6 +5,7 @@ using Faturacao.ExternalServices.Domain;
 using Faturacao.DAL;
 using Faturacao.Helpers;
 using Faturacao.API.V1;
+using SisoDb;
 
 namespace Faturacao.API.V2
 {

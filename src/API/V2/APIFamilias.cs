@@ -20,7 +20,7 @@ namespace Faturacao.API.V2{
 			// lists do not depend on an open session.
 			using (var session = Faturacao.DAL.DB.GetSession())
 			{
-				Familias = session.Query<ExternalServices.Domain.Familias>().ToList().ToList();
+				Familias = session.Query<ExternalServices.Domain.Familias>().ToList();
 			}	
 			return Familias;
 		}
@@ -32,7 +32,7 @@ namespace Faturacao.API.V2{
 			{
 				// This is an exact match on the family code. A family with no subfamilies gives an
 				// empty list.
-				SubFamilias = session.Query<ExternalServices.Domain.SubFamilias>().Where(x => x.Familia == familia).ToList().ToList();
+				SubFamilias = session.Query<ExternalServices.Domain.SubFamilias>().Where(x => x.Familia == familia).ToList();
 			}
 			return SubFamilias;
 		}
@@ -43,7 +43,7 @@ namespace Faturacao.API.V2{
 			
 			using (var session = Faturacao.DAL.DB.GetSession())
 			{
-				SubFamilias = session.Query<ExternalServices.Domain.SubFamilias>().ToList().ToList();
+				SubFamilias = session.Query<ExternalServices.Domain.SubFamilias>().ToList();
 			}
 			
 			return SubFamilias;

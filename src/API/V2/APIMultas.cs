@@ -31,7 +31,7 @@ namespace Faturacao.API.V2
         {
             using (var db = DB.GetSession())
             {
-                return db.Query<Multa>().ToList().ToList();
+                return db.Query<Multa>().ToList();
             }
         }
 

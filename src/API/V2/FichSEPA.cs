@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SisoDb;
 using System.Linq.Expressions;
 using System.Transactions;
 using Faturacao.DAL;
 using System.Web;
 using System.Data.SqlClient;
+using InovarMais.Core;
 
 namespace Faturacao.API.V2 {
     /// <summary>

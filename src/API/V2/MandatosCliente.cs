@@ -5,6 +5,7 @@ using System.Linq.Expressions;
 using System.Data.SqlClient;
 using Faturacao.DAL;
 using Faturacao.API.V2;
+using SisoDb;
 using System.Collections.Generic;
 
 namespace Faturacao.API.V2
@@ -32,7 +33,7 @@ namespace Faturacao.API.V2
         public List<Mandatos> Get()
         {
             using (var dbSession = DB.GetSession())
-                return dbSession.Query<Mandatos>().ToList().ToList();
+                return dbSession.Query<Mandatos>().ToList();
         }
 
         /// <summary>
@@ -107,7 +108,7 @@ namespace Faturacao.API.V2
         public List<Mandatos> GetNIF(String NIF)
         {
             using (var dbSession = DB.GetSession())
-                return dbSession.Query<Mandatos>().Where(x => x.NIF == NIF).ToList().ToList();
+                return dbSession.Query<Mandatos>().Where(x => x.NIF == NIF).ToList();
         }
 
         /// <summary>
@@ -118,7 +119,7 @@ namespace Faturacao.API.V2
         {
             List<Mandatos> listaMandatos;
             using (var dbSession = DB.GetSession())
-                listaMandatos = dbSession.Query<Mandatos>().Where(x => x.AutorizacaoAtiva == true).ToList().ToList();
+                listaMandatos = dbSession.Query<Mandatos>().Where(x => x.AutorizacaoAtiva == true).ToList();
             
             return listaMandatos;
         }
@@ -132,7 +133,7 @@ namespace Faturacao.API.V2
             List<Mandatos> listaMandatos;
             using (var dbSession = DB.GetSession())
                 listaMandatos = dbSession.Query<Mandatos>().Where(x => x.AutorizacaoAtiva == true 
-                                                                     && (x.EstadoEnvio == "" || x.EstadoEnvio == "FRST")).ToList().ToList();
+                                                                     && (x.EstadoEnvio == "" || x.EstadoEnvio == "FRST")).ToList();
 
             return listaMandatos;
         }

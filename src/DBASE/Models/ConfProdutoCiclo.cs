@@ -1,3 +1,5 @@
+using InovarMais.Core;
+using InovarMais.Core.Shared;
 using Newtonsoft.Json;
 using ServiceStack.DataAnnotations;
 using ServiceStack.OrmLite;

@@ -1,6 +1,8 @@
+using InovarMais.Core.Shared;
 using ServiceStack.DataAnnotations;
 using System;
 using ServiceStack.OrmLite;
+using ServiceStack.Text;
 
 namespace Faturacao.DBASE.Models
 {

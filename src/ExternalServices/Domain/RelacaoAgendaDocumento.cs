@@ -1,4 +1,5 @@
 using ServiceStack.OrmLite;
+using ServiceStack.DataAnnotations;
 
 namespace Faturacao.ExternalServices.Domain
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ICSharpCode.SharpZipLib.GZip;
 using Faturacao.ExternalServices.WebServiceFaturacao.SIGE;
 
 namespace Faturacao.ExternalServices.WebServiceFaturacao

@@ -1,5 +1,7 @@
 using System;
 using ServiceStack.OrmLite;
+using ServiceStack.Text;
+using ServiceStack.Common;
 using ServiceStack.DataAnnotations;
 
 namespace Faturacao.DBASE.Models.Documentos

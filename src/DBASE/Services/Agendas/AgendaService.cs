@@ -7,6 +7,7 @@ using Faturacao.ExternalServices.Domain;
 using Faturacao.Helpers;
 using Faturacao.Logs;
 using Faturacao.Services;
+using InovarMais.Core;
 using InovarMais.Core.Extensions.Data;
 using ServiceStack.OrmLite;
 using System;
@@ -524,9 +525,10 @@ namespace Faturacao.DBASE.Services.Agendas
                 // In a new agenda, lines whose validity ended before the start date are dropped.
                 Plano.LinhasPlano.RemoveAll(x => x.AplicavelAte < new DateTime(DataInicial.Year, DataInicial.Month, DataInicial.Day));
                 Lis = CopiaLinhasPlano(Agenda, Plano.LinhasPlano);
-                // The split is done in place on Lis. The first qualifying guardian takes over the
-                // original line, with its value reduced by share when no product is assigned.
-                CriarLinhasResponsaveis(Lis, LstRespAluno);
+                // Each qualifying guardian gets his own line, with his share when no product is
+                // assigned. A student without guardians keeps the plan's lines.
+                if (LstRespAluno != null && LstRespAluno.Count > 0)
+                    Lis = CriarLinhasResponsaveis(Lis, LstRespAluno);
                 // Lines are sorted by plan, product and guardian before saving, so stored lines
                 // keep a stable grouping. The same order is applied before each save below.
                 Lis = Lis.OrderBy(x => x.IdPlano).ThenBy(x => x.IdProduto).ThenBy(x=>x.IdResponsavel).ToList();

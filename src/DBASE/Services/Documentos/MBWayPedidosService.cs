@@ -8,17 +8,17 @@ namespace Faturacao.DBASE.Services.Documentos
         public Models.Documentos.MBWayPedidos SavePedido(Faturacao.DBASE.Models.Documentos.MBWayPedidos p, string utilizador)
 		{		   			
 			return base.Save(p,utilizador);
-		}
+		}				
 
-        /// <summary>
-        /// Request id -> stored request, for the requests of the list.
-        /// </summary>
-        public System.Collections.Generic.Dictionary<string, Models.Documentos.MBWayPedidos> GetPedidos(System.Collections.Generic.List<string> idsPedidos)
-        {
-            var dic = new System.Collections.Generic.Dictionary<string, Models.Documentos.MBWayPedidos>();
-            foreach (var pedido in Get<Models.Documentos.MBWayPedidos>(x => idsPedidos.Contains(x.IdPedido)))
-                dic[pedido.IdPedido] = pedido;
-            return dic;
-        }				
+		/// <summary>
+		/// Request id -> stored request, for the requests of the list.
+		/// </summary>
+		public System.Collections.Generic.Dictionary<string, Models.Documentos.MBWayPedidos> GetPedidos(System.Collections.Generic.List<string> idsPedidos)
+		{
+			var dic = new System.Collections.Generic.Dictionary<string, Models.Documentos.MBWayPedidos>();
+			foreach (var pedido in Get<Models.Documentos.MBWayPedidos>(x => idsPedidos.Contains(x.IdPedido)))
+				dic[pedido.IdPedido] = pedido;
+			return dic;
+		}
 	}
 }

@@ -1,6 +1,7 @@
 using System.ServiceModel;
 using RestSharp;
 using Faturacao.ExternalServices.WebServiceFaturacao;
+using ServiceStack.Text;
 using Faturacao.Helpers;
 using ServiceStack.OrmLite;
 using Faturacao.DAL;

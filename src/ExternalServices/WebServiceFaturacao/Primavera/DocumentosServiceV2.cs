@@ -1,5 +1,6 @@
 using ServiceStack.OrmLite;
 using Faturacao.ExternalServices.Domain;
+using IFTHENPAY;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.Helpers;
 using Newtonsoft.Json;

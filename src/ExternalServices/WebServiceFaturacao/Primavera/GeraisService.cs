@@ -1,7 +1,9 @@
 using Faturacao.ExternalServices.Domain;
 using System.Collections.Generic;
 using RestSharp;
+using Faturacao.ExternalServices.Primavera.Requests;
 using Faturacao.Helpers;
+using Faturacao.ExternalServices.Primavera;
 using Newtonsoft.Json;
 
 namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera

@@ -10,6 +10,7 @@ using System.Net;
 using Newtonsoft.Json;
 using RestSharp.Authenticators;
 using RestSharp;
+using SisoDb;
 using System.Xml.Serialization;
 using Newtonsoft.Json.Linq;
 
