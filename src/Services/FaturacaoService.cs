@@ -336,10 +336,8 @@ namespace Faturacao.Services
             {
                 foreach (var responsavel in responsaveis)
                 {
-                    // This tests the first responsible person, not the current one. If the first
-                    // bills in the student's name, no responsible NIFs are added at all. Otherwise
-                    // all of them are added.
-                    if (!responsaveis.First().FaturarEmNomeAluno)
+                    // A responsible person who bills in the student's name adds no NIF of his own.
+                    if (!responsavel.FaturarEmNomeAluno)
                     {
                         codigosClientes.Add(responsavel.Nif);
                     }
