@@ -20,5 +20,37 @@ namespace Faturacao.Properties {
                 return ((string)(this["IZIPayUrl"]));
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://faturacao.example/portugal")]
+        public string PrimaveraAcessoUrl {
+            get {
+                return ((string)(this["PrimaveraAcessoUrl"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://acesso.example/portugal")]
+        public string SIGEAcessoUrl {
+            get {
+                return ((string)(this["SIGEAcessoUrl"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://mbway.ifthenpay.com/ifthenpaymbw.asmx")]
+        public string MBWayUrl {
+            get {
+                return ((string)(this["MBWayUrl"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://www.ifthensoftware.com/IfmbWS/IfmbWS.asmx/getPaymentsJson")]
+        public string MultibancoPagamentosUrl {
+            get {
+                return ((string)(this["MultibancoPagamentosUrl"]));
+            }
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using Xunit;
 
@@ -14,6 +15,8 @@ namespace Faturacao.Tests
     {
         public string Ficheiro { get; private set; }
         public string Cnn { get; private set; }
+        /// <summary>The stand-ins of the remote services, on a free port of this machine.</summary>
+        public Servers.Servidor Servidor { get; private set; }
 
         public BaseDados()
         {
@@ -25,6 +28,14 @@ namespace Faturacao.Tests
                 if (sql.Trim().Length > 0)
                     Escalar(sql);
             DBASE.BaseService.CheckConnection(Cnn);
+            // The host program's settings point the written-in addresses at the stand-ins.
+            Servidor = Servers.Servidor.Iniciar(Servers.Servidor.PortaLivre());
+            var definicoes = (ApplicationSettingsBase)typeof(API.API).Assembly.GetType("Faturacao.Properties.Settings").GetProperty("Default").GetValue(null);
+            definicoes["PrimaveraAcessoUrl"] = Servidor.Url;
+            definicoes["SIGEAcessoUrl"] = Servidor.Url;
+            definicoes["MBWayUrl"] = Servidor.Url + "ifthenpaymbw.asmx";
+            definicoes["MultibancoPagamentosUrl"] = Servidor.Url + "IfmbWS/IfmbWS.asmx/getPaymentsJson";
+            definicoes["IZIPayUrl"] = Servidor.Url + "izipay/";
             new API.V2.APIMultas(Cnn);
         }
 
@@ -48,6 +59,7 @@ namespace Faturacao.Tests
 
         public void Dispose()
         {
+            Servidor.Dispose();
             if (File.Exists(Ficheiro))
                 File.Delete(Ficheiro);
         }

@@ -70,7 +70,7 @@ namespace Faturacao.ExternalServices.IFTHENPAY
             string DtInicio = de.ToString("dd-MM-yyyy HH:mm:ss");
             string DtFim = ate.ToString("dd-MM-yyyy HH:mm:ss");
             //Making Web Request
-            string url = @"https://www.ifthensoftware.com/IfmbWS/IfmbWS.asmx/getPaymentsJson";
+            string url = Properties.Settings.Default.MultibancoPagamentosUrl;
 
             // Parameters are joined without URL encoding, so the key and the dates go into the
             // query string exactly as given; reference and value are sent empty.

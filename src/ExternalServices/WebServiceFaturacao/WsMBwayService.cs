@@ -8,7 +8,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao
     public class WsMBwayService
     {
         public const string CANAL = "03";
-        public const string MBWAY_BASE_URL = "https://mbway.ifthenpay.com/ifthenpaymbw.asmx";
+        public static string MBWAY_BASE_URL { get { return Properties.Settings.Default.MBWayUrl; } }
         public const string CHAVE_ANTI_PHISHING = "YOUR_ANTI_PHISHING_KEY";
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         /// <summary>
         /// Default service address, used when no access data or URL is configured.
         /// </summary>
-        const string _URL_ACESSO = "https://faturacao.example/portugal";
+        static string _URL_ACESSO { get { return Properties.Settings.Default.PrimaveraAcessoUrl; } }
 
         /// <summary>
         /// Indica se o módulo de faturação está activo

@@ -12,7 +12,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
     /// </summary>
     public class GeraisService : IGerais
     {
-        private const string _URL_ACESSO = "https://acesso.example/portugal";
+        private static string _URL_ACESSO { get { return Properties.Settings.Default.SIGEAcessoUrl; } }
         private AcessoServico _dadosAcesso;
         /// <summary>
         /// This cache is static, so it is shared by all instances and all NIFs. After one
