@@ -31,6 +31,10 @@ namespace Servers
             foreach (var rota in new[] { "FaturaRecibo/{id}", "Pendentes/{id}", "{id}", "ifthenpay/{id}/{entidade}/{referencia}", "Recibos/{id}" })
                 s.Registar("GET", Docs + rota, p => Imprimir(p, p["id"], p.Parametros.ContainsKey("referencia") ? "Referência Multibanco " + p["entidade"] + " " + p["referencia"] : null));
             s.Registar("POST", Docs + "imprimir", p => Imprimir(p, p.Ler<ConfigPrintHelperPedido>().IDDoc, null));
+            foreach (var modulo in new[] { "Vendas", "Recibos", "Pendentes" })
+                s.Registar("POST", Docs + "Series" + modulo + "/gravar", p => GravarSerie(p, modulo));
+            s.Registar("GET", Docs + "Series/Lista", p => Com(p, f => f.Series.Where(x => x.Modulo == "Vendas").ToList()));
+            s.Registar("GET", Docs + "SeriesRecibos/Lista", p => Com(p, f => f.Series.Where(x => x.Modulo == "Recibos").ToList()));
             RegistarConsultas(s);
             RegistarTabelas(s);
         }
@@ -46,6 +50,19 @@ namespace Servers
             var faturador = Faturador.De(p.Utilizador);
             lock (faturador.Bloqueio)
                 return Resposta.Envelope(f(faturador));
+        }
+
+        /// <summary>Creates the series of the module, or changes the one of the same type and code.</summary>
+        private static Resposta GravarSerie(Pedido p, string modulo)
+        {
+            var serie = p.Ler<SeriesDocs>();
+            serie.Modulo = modulo;
+            return Com(p, f =>
+            {
+                f.Series.RemoveAll(x => x.TipoDoc == serie.TipoDoc && x.Serie == serie.Serie);
+                f.Series.Add(serie);
+                return serie;
+            });
         }
 
         private static Resposta Emitir(Pedido p)
@@ -154,7 +171,7 @@ namespace Servers
                 foreach (var l in linhas)
                     texto.Append("(" + l.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)") + ") '\n");
                 texto.Append("ET");
-                pagina.Contents.CreateSingleContent().CreateStream(Encoding.GetEncoding(1252).GetBytes(texto.ToString()));
+                pagina.Contents.AppendContent().CreateStream(Encoding.GetEncoding(1252).GetBytes(texto.ToString()));
                 pdf.Options.CompressContentStreams = false;
                 using (var ms = new MemoryStream())
                 {

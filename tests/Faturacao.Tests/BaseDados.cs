@@ -57,6 +57,16 @@ namespace Faturacao.Tests
             }
         }
 
+        /// <summary>
+        /// The school's settings record (Id 1) pointing at the invoicing stand-in of the company nif, read
+        /// back as the back office does.
+        /// </summary>
+        public AcessoServico Acesso(string nif)
+        {
+            new API.V1.AcessoAoServico(Cnn).Save(new AcessoServico(1, nif, "segredo", Servidor.Url, false, false));
+            return new API.V1.AcessoAoServico(Cnn).Get(1);
+        }
+
         public void Dispose()
         {
             Servidor.Dispose();
