@@ -20,6 +20,7 @@ namespace Servers
         {
             s.Registar("GET", "api/Testes/1", p => Resposta.Envelope("OK", true, "Serviço disponível"));
             s.Registar("POST", Docs + "{tipo}", p => Emitir(p));
+            s.Registar("POST", Docs + "Pendentes", p => Emitir(p));
             s.Registar("POST", Docs + "Recibos", p => Liquidar(p));
             s.Registar("POST", Docs + "Recibos/Anular", p => AnularRecibo(p));
             s.Registar("POST", Docs + "Recibos/estornar", p => EstornarRecibo(p));
@@ -75,7 +76,7 @@ namespace Servers
                 var emitido = faturador.Emitir(doc, out erro);
                 if (emitido == null)
                     return Resposta.Envelope(null, false, erro);
-                if (p["tipo"] == "FR")
+                if (p.Parametros.ContainsKey("tipo") && p["tipo"] == "FR")
                 {
                     // An invoice-receipt is paid when issued: its settlement is the receipt of type tipoaul.
                     emitido.ValorPendente = 0;

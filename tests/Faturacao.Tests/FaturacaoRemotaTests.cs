@@ -23,7 +23,7 @@ namespace Faturacao.Tests
         {
             return new Documento
             {
-                TipoDocumento = tipo, Serie = serie, DataDoc = new DateTime(2026, 10, 1), Cliente = new DadosCliente { Nif = "245879641", Nome = "Ana Silva", CodEntidade = "C001" },
+                TipoDocumento = tipo, Serie = serie, DataDoc = new DateTime(2026, 10, 1), Cliente = new DadosCliente { Nif = "218000011", Nome = "Ana Silva", CodEntidade = "C001" },
                 LinhasDoc = valores.Select((v, i) => new LinhasDocumento("P" + i, "Propina " + i, v, 23, 0, 2, true, v)).ToList()
             };
         }
@@ -35,6 +35,7 @@ namespace Faturacao.Tests
             foreach (var tipo in new[] { "FA", "FR", "NC" })
                 docs.GravaSerieDocumentoVenda(out msg, new SeriesDocs(tipo, tipo, tipo, "2026", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Série 2026", ""));
             docs.GravaSerieDocumentoRecibo(out msg, new SeriesDocs("RE", "RE", "Recibo", "R26", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Recibos 2026", ""));
+            docs.GravaSerieDocumentoPendente(out msg, new SeriesDocs("FAC", "FAC", "Débito", "P26", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Pendentes 2026", ""));
             return docs;
         }
 
@@ -47,18 +48,93 @@ namespace Faturacao.Tests
             Assert.True(fa.Success, fa.Message);
             Assert.Equal(1, fa.Dados.Numero);
             Assert.Equal(241, fa.Dados.TotalDocumento);
-            Assert.Equal(2, docs.CriaDocumento(Fatura("FA", "2026", 10), bd.Cnn, "ana").Dados.Numero);
+            var fa2 = docs.CriaDocumento(Fatura("FA", "2026", 10), bd.Cnn, "ana");
+            Assert.Equal(2, fa2.Dados.Numero);
 
             string msg;
-            var recibo = docs.CriaRecibo(new List<Documento> { fa.Dados }, "NUM", "R26", "RE", out msg, "", new DateTime(2026, 10, 2), "ana", "");
+            var recibo = docs.CriaRecibo(new List<Documento> { fa.Dados, fa2.Dados }, "NUM", "R26", "RE", out msg, "", new DateTime(2026, 10, 2), "ana", "");
             Assert.NotNull(recibo);
-            Assert.Equal(241, recibo.TotalDocumento);
-            Assert.Equal(0, docs.ValorPendente(new List<string> { fa.Dados.IDdoc }, true, out msg).Single().Pendente);
+            Assert.Equal(261, recibo.TotalDocumento);
+            Assert.All(docs.ValorPendente(new List<string> { fa.Dados.IDdoc, fa2.Dados.IDdoc }, true, out msg), x => Assert.Equal(0, x.Pendente));
 
             var pdf = docs.ImprimirDocumentos(fa.Dados.IDdoc, "FA", false, true, "", bd.Cnn, 1, 0, ref msg);
             Assert.True(pdf != null, msg);
             Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf, 0, 4));
             Assert.Contains("(FA 2026/1)", Encoding.ASCII.GetString(pdf));
+            Assert.Contains("(Pendente: 0.00)", Encoding.ASCII.GetString(pdf));
+        }
+
+        [Fact]
+        public void FaturaReciboNotaDeCreditoEReferenciaMultibancoDaFatura()
+        {
+            var ifthenpay = new API.V2.IFTHENPAYConfigAPI(bd.Cnn);
+            var conf = ifthenpay.Get() ?? new IFTHENPAYConfig();
+            conf.Enidade = "11604";
+            conf.Subentidade = "999";
+            conf.Ativo = true;
+            ifthenpay.Save(conf);
+            var docs = ComSeries(bd.Acesso("509000012"));
+
+            var fa = docs.CriaDocumento(Fatura("FA", "2026", 50, 10), bd.Cnn, "ana").Dados;
+            var fr = docs.CriaDocumento(Fatura("FR", "2026", 30), bd.Cnn, "ana").Dados;
+            var nc = docs.CriaDocumento(Fatura("NC", "2026", 5, 2.5), bd.Cnn, "ana").Dados;
+
+            Assert.Equal(new[] { 120.0, 60.0, 15.0 }, new[] { fa.TotalDocumento, fr.TotalDocumento, nc.TotalDocumento });
+            Assert.Equal("FR", fr.TipoDocumento);
+            Assert.Equal("AUL", fr.DocLiquidacao.TipoDocumento);
+            string msg;
+            var pendentes = docs.ValorPendente(new List<string> { fa.IDdoc, fr.IDdoc }, true, out msg);
+            Assert.Equal(120, pendentes.Single(x => x.IdDoc == fa.IDdoc).Pendente);
+            Assert.Equal(0, pendentes.Single(x => x.IdDoc == fr.IDdoc).Pendente);
+
+            var referencia = new DBASE.ReferenciasDocService().DaReferenciaMBDoDocumento(fa.IDdoc);
+            Assert.Matches("^999 \\d{3} \\d{3}$", referencia);
+            Assert.Equal("", new DBASE.ReferenciasDocService().DaReferenciaMBDoDocumento(fr.IDdoc));
+            var pdf = docs.ImprimirDocumentos(fa.IDdoc, "FA", false, true, "", bd.Cnn, 1, 0, ref msg);
+            Assert.Contains("(Referência Multibanco 11604 " + referencia + ")", Encoding.GetEncoding(1252).GetString(pdf));
+        }
+
+        [Fact]
+        public void DocumentosAnuladosERecibosEstornados()
+        {
+            var docs = ComSeries(bd.Acesso("509000013"));
+            var fa1 = docs.CriaDocumento(Fatura("FA", "2026", 40), bd.Cnn, "ana").Dados;
+            var fa2 = docs.CriaDocumento(Fatura("FA", "2026", 70), bd.Cnn, "ana").Dados;
+            var fa3 = docs.CriaDocumento(Fatura("FA", "2026", 90), bd.Cnn, "ana").Dados;
+            string msg;
+            var lancamento = docs.CriaPendente(Fatura("FAC", "P26", 25), out msg);
+            var re1 = docs.CriaRecibo(new List<Documento> { fa1 }, "NUM", "R26", "RE", out msg, "", new DateTime(2026, 10, 2), "ana", "");
+            var re2 = docs.CriaRecibo(new List<Documento> { fa2 }, "NUM", "R26", "RE", out msg, "", new DateTime(2026, 10, 2), "ana", "");
+
+            Assert.False(docs.AnulaDoc(fa1.IDdoc, out msg));
+            Assert.True(docs.AnularRecibo(new DocumentoLiquidacao { IDdoc = re1.IDdoc, TipoDocumento = "RE", Serie = re1.Serie, Numero = re1.Numero }, out msg), msg);
+            Assert.True(docs.AnulaDoc(fa1.IDdoc, out msg), msg);
+            Assert.True(docs.AnulaDoc(fa3.IDdoc, out msg), msg);
+            Assert.False(docs.AnulaDoc(fa3.IDdoc, out msg));
+            var estorno = docs.EstornarRecibo(new DocumentoLiquidacao { IDdoc = re2.IDdoc, TipoDocumento = "RE", Serie = re2.Serie, Numero = re2.Numero });
+            Assert.True(estorno.Success, estorno.Message);
+            Assert.True(docs.AnulaNotaLancamento(lancamento.IDdoc, out msg), msg);
+
+            var pendentes = docs.ValorPendente(new List<string> { fa1.IDdoc, fa2.IDdoc, fa3.IDdoc, lancamento.IDdoc }, true, out msg);
+            Assert.Equal(new[] { 0.0, 140, 0, 0 }, new[] { fa1, fa2, fa3, lancamento }.Select(d => pendentes.Single(x => x.IdDoc == d.IDdoc).Pendente));
+        }
+
+        [Fact]
+        public void ListaDeDocumentosEReciboImpressos()
+        {
+            var docs = ComSeries(bd.Acesso("509000014"));
+            var fa1 = docs.CriaDocumento(Fatura("FA", "2026", 40), bd.Cnn, "ana").Dados;
+            var fa2 = docs.CriaDocumento(Fatura("FA", "2026", 70), bd.Cnn, "ana").Dados;
+            string msg;
+            var re = docs.CriaRecibo(new List<Documento> { fa1 }, "NUM", "R26", "RE", out msg, "", new DateTime(2026, 10, 2), "ana", "");
+
+            var lista = docs.ImprimirListaDocumentosVenda(new List<Documento> { fa1, fa2 }, 1, false, true, "", bd.Cnn, 0);
+            using (var pdf = PdfSharp.Pdf.IO.PdfReader.Open(new System.IO.MemoryStream(lista), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+                Assert.Equal(2, pdf.PageCount);
+            Assert.Contains("(FA 2026/2)", Encoding.ASCII.GetString(lista));
+            Assert.Contains("(RE R26/1)", Encoding.ASCII.GetString(docs.ImprimirRecibo(re.IDdoc, false, true)));
+            Assert.Contains("(FA 2026/1)", Encoding.ASCII.GetString(new Services.FaturacaoService().ImprimirDocumentos(bd.Cnn, fa1.IDdoc, "FA", false, true, "")));
+            Assert.Contains("(RE R26/1)", Encoding.ASCII.GetString(new Services.FaturacaoService().ImprimirDocumentos(bd.Cnn, re.IDdoc, "RE", false, true, "")));
         }
     }
 }
