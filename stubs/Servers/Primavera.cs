@@ -43,7 +43,7 @@ namespace Servers
         static partial void RegistarConsultas(Servidor s);
         static partial void RegistarTabelas(Servidor s);
 
-        private class ConfigPrintHelperPedido { public string IDDoc; }
+        private class ConfigPrintHelperPedido { public string IDDoc { get; set; } }
 
         /// <summary>Answers what f gives from the caller's invoicing system, in the envelope.</summary>
         public static Resposta Com(Pedido p, Func<Faturador, object> f)
