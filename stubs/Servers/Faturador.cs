@@ -20,6 +20,8 @@ namespace Servers
         public Dictionary<string, string> Paises = new Dictionary<string, string>();
         public Dictionary<string, string> MotivosEstorno = new Dictionary<string, string>();
         public List<TipoDocNatureza> TiposDocumentoCC = new List<TipoDocNatureza>();
+        /// <summary>The nature (D debit, C credit) of the sales and receipt types.</summary>
+        public List<TipoDocNatureza> Naturezas = new List<TipoDocNatureza>();
         public int CasasDecimais = 2;
 
         public static string Ficheiro = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tabelas.json");

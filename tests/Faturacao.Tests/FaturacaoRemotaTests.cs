@@ -52,10 +52,12 @@ namespace Faturacao.Tests
             Assert.Equal(2, fa2.Dados.Numero);
 
             string msg;
+            Assert.Equal(3, docs.GetLinhasPendentes("218000011", out msg).Count);
             var recibo = docs.CriaRecibo(new List<Documento> { fa.Dados, fa2.Dados }, "NUM", "R26", "RE", out msg, "", new DateTime(2026, 10, 2), "ana", "");
             Assert.NotNull(recibo);
             Assert.Equal(261, recibo.TotalDocumento);
             Assert.All(docs.ValorPendente(new List<string> { fa.Dados.IDdoc, fa2.Dados.IDdoc }, true, out msg), x => Assert.Equal(0, x.Pendente));
+            Assert.Empty(docs.GetLinhasPendentes("218000011", out msg));
 
             var pdf = docs.ImprimirDocumentos(fa.Dados.IDdoc, "FA", false, true, "", bd.Cnn, 1, 0, ref msg);
             Assert.True(pdf != null, msg);
