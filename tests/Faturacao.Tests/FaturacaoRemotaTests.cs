@@ -78,10 +78,10 @@ namespace Faturacao.Tests
             var docs = ComSeries(bd.Acesso("509000012"));
 
             var fa = docs.CriaDocumento(Fatura("FA", "2026", 50, 10), bd.Cnn, "ana").Dados;
-            var fr = docs.CriaDocumento(Fatura("FR", "2026", 30), bd.Cnn, "ana").Dados;
+            var fr = docs.CriaDocumento(Fatura("FR", "2026", 30, 5), bd.Cnn, "ana").Dados;
             var nc = docs.CriaDocumento(Fatura("NC", "2026", 5, 2.5), bd.Cnn, "ana").Dados;
 
-            Assert.Equal(new[] { 120.0, 60.0, 15.0 }, new[] { fa.TotalDocumento, fr.TotalDocumento, nc.TotalDocumento });
+            Assert.Equal(new[] { 120.0, 70.0, 15.0 }, new[] { fa.TotalDocumento, fr.TotalDocumento, nc.TotalDocumento });
             Assert.Equal("FR", fr.TipoDocumento);
             Assert.Equal("AUL", fr.DocLiquidacao.TipoDocumento);
             string msg;
