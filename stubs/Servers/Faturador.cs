@@ -51,6 +51,8 @@ namespace Servers
         public readonly List<SeriesDocs> Series = new List<SeriesDocs>();
         /// <summary>Request GUID (Documento.DocGuid) → id of the document it produced.</summary>
         public readonly Dictionary<string, string> Pedidos = new Dictionary<string, string>();
+        /// <summary>Ids of the documents already exported in a SAF-T file.</summary>
+        public readonly HashSet<string> ExportadosSAFT = new HashSet<string>();
 
         public Documento Documento(string id)
         {
