@@ -38,6 +38,7 @@ namespace Servers
             s.Registar("GET", Docs + "SeriesRecibos/Lista", p => Com(p, f => f.Series.Where(x => x.Modulo == "Recibos").ToList()));
             RegistarConsultas(s);
             RegistarTabelas(s);
+            RegistarSAFT(s);
         }
 
         static partial void RegistarConsultas(Servidor s);
