@@ -39,6 +39,7 @@ namespace Servers
             RegistarConsultas(s);
             RegistarTabelas(s);
             RegistarSAFT(s);
+            RegistarAgendas(s);
         }
 
         static partial void RegistarConsultas(Servidor s);

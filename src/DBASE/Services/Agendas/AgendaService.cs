@@ -1135,14 +1135,13 @@ namespace Faturacao.DBASE.Services.Agendas
                         continue;
                     }
                     var Obs = "";
+                    string Serie = SerieDoc;
 
                     if (DcPlanos.ContainsKey(Lag.IdPlano))
                     {
                         PlanoPagamento Pl = DcPlanos[Lag.IdPlano];
-                        // A plan may override the series. The result is written back into
-                        // SerieDoc, so it carries over to every later line in this loop, including
-                        // lines from other plans or with no plan.
-                        SerieDoc = Pl.EscolheSeriePlano(TipoDocSaft, SerieDoc);
+                        // A plan may override the series of this line. SerieDoc is the fallback.
+                        Serie = Pl.EscolheSeriePlano(TipoDocSaft, SerieDoc);
                     }
 
                     string Contribuinte = Doc.NIFEntidade;
@@ -1150,7 +1149,7 @@ namespace Faturacao.DBASE.Services.Agendas
                     // One credit note is built per customer NIF, series and original invoice.
                     // Further lines of the same invoice are appended to it rather than opening a
                     // new document.
-                    Documento DocRef = LstDocumentos.Find(x => x.Cliente.Nif == Contribuinte && x.Serie == SerieDoc && x.NumDocOriginal == Lag.IDdoc);
+                    Documento DocRef = LstDocumentos.Find(x => x.Cliente.Nif == Contribuinte && x.Serie == Serie && x.NumDocOriginal == Lag.IDdoc);
                     if (DocRef == null)
                     {
                         DocRef = new Documento();
@@ -1164,7 +1163,7 @@ namespace Faturacao.DBASE.Services.Agendas
                         DocRef.DataVencimento = DataDocumento;
                         DocRef.LinhasDoc = new List<Faturacao.ExternalServices.Domain.LinhasDocumento>();
                         DocRef.TipoDocumento = TipoDocSaft;
-                        DocRef.Serie = SerieDoc;
+                        DocRef.Serie = Serie;
 
                         Faturacao.ExternalServices.Domain.LinhasDocumento LinhaDoc = Lag.ConvertLinhaDocumento(Lag.Referencia);
 
