@@ -1694,14 +1694,13 @@ namespace Faturacao.Services
                 IEnumerable<EmissaoFaturaRecibo> qrResFaturasRecibos = new LogsService().GetEmissaoFaturaRecibo(IdUtilizador);
                 IEnumerable<string> idsDocsUser = qrResFaturasRecibos.Select(x => x.IDDoc);
 
-                dr = dr.Where(x => idsDocsUser.Contains(x.IdDoc)).ToList();
-
                 emissaoFaturasRecibos = qrResFaturasRecibos.ToList();
 
                 if (haAdiantamentosNaLista)
                 {
                     emissaoPendentes = new LogsService().GetEmissaoPendentes(IdUtilizador).ToList();
                 }
+                dr = dr.Where(x => idsDocsUser.Contains(x.IdDoc) || emissaoPendentes.Exists(y => y.IDDoc == x.IdDoc)).ToList();
             }
             else
             {

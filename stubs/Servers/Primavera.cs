@@ -39,7 +39,7 @@ namespace Servers
             RegistarConsultas(s);
             RegistarTabelas(s);
             RegistarSAFT(s);
-            RegistarAgendas(s);
+            RegistarContaCorrente(s);
         }
 
         static partial void RegistarConsultas(Servidor s);

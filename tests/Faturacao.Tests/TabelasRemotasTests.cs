@@ -111,7 +111,7 @@ namespace Faturacao.Tests
             Assert.Equal("D", v3.GetTipoDocContaCorrente("NDC").Dados.Natureza);
             var naturezas = new WsFaturacaoDocumentosV2(acesso).GetNaturezaDocs(out msg);
             Assert.Equal(new[] { "FA", "FR", "ND", "FAC", "NDC" }, naturezas.Where(n => n.Natureza == "D").Select(n => n.Documento));
-            Assert.Equal(new[] { "NC", "RE", "RGC" }, naturezas.Where(n => n.Natureza == "C").Select(n => n.Documento));
+            Assert.Equal(new[] { "NC", "RE", "AUL", "RAD", "RGC" }, naturezas.Where(n => n.Natureza == "C").Select(n => n.Documento));
 
             // Another company's invoicing system keeps its own tables.
             Assert.Equal(2, new WsFaturacaoDocumentosV3(bd.Acesso("509000034")).GetTiposParaDocumentosContaCorrente().Dados.Count);
