@@ -23,6 +23,8 @@ namespace Servers
         /// <summary>The nature (D debit, C credit) of the sales and receipt types.</summary>
         public List<TipoDocNatureza> Naturezas = new List<TipoDocNatureza>();
         public int CasasDecimais = 2;
+        /// <summary>The company that issues the documents; its NIF is the system's.</summary>
+        public DadosEmpresa Empresa = new DadosEmpresa();
 
         public static string Ficheiro = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tabelas.json");
 
@@ -39,7 +41,7 @@ namespace Servers
         /// <summary>The invoicing system of the company with this NIF, made empty on first use.</summary>
         public static Faturador De(string nif)
         {
-            return sistemas.GetOrAdd(nif ?? "", _ => new Faturador());
+            return sistemas.GetOrAdd(nif ?? "", _ => { var f = new Faturador(); f.Tabelas.Empresa.Contribuinte = nif; return f; });
         }
 
         public readonly object Bloqueio = new object();
@@ -53,6 +55,11 @@ namespace Servers
         public readonly Dictionary<string, string> Pedidos = new Dictionary<string, string>();
         /// <summary>Ids of the documents already exported in a SAF-T file.</summary>
         public readonly HashSet<string> ExportadosSAFT = new HashSet<string>();
+        public readonly List<Faturacao.Artigos> Produtos = new List<Faturacao.Artigos>();
+        public readonly List<Familias> Familias = new List<Familias>();
+        public readonly List<SubFamilias> SubFamilias = new List<SubFamilias>();
+        public readonly List<DadosCliente> Clientes = new List<DadosCliente>();
+        public readonly List<CamposUtilizador> CamposUtilizador = new List<CamposUtilizador>();
 
         public Documento Documento(string id)
         {
