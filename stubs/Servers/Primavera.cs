@@ -40,6 +40,9 @@ namespace Servers
             RegistarTabelas(s);
             RegistarSAFT(s);
             RegistarContaCorrente(s);
+            RegistarCatalogo(s);
+            RegistarClientes(s);
+            RegistarMapas(s);
         }
 
         static partial void RegistarConsultas(Servidor s);
