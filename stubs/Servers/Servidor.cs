@@ -81,6 +81,7 @@ namespace Servers
             var servidor = new Servidor();
             Acesso.Registar(servidor);
             Primavera.Registar(servidor);
+            Sige.Registar(servidor);
             servidor.Url = "http://127.0.0.1:" + porta + "/";
             servidor.ouvinte.Prefixes.Add(servidor.Url);
             servidor.ouvinte.Start();
