@@ -369,6 +369,7 @@ namespace Faturacao.API.V2
                                     // DataDocumento is read with .Value, so a document with no
                                     // date throws here.
                                     ext_doc.DataDoc = doc.DataDocumento.Value;
+                                    ext_doc.DataVencimento = doc.DataVencimento.GetValueOrDefault();
                                     ext_doc.TotalDocumento = doc.ValorTotal;
                                     ext_doc.DescricaoDoc = linha.DescricaoDocumento;
                                     ext_doc.ModoPag = "DD";
