@@ -25,6 +25,9 @@ namespace Servers
         public int CasasDecimais = 2;
         /// <summary>The company that issues the documents; its NIF is the system's.</summary>
         public DadosEmpresa Empresa = new DadosEmpresa();
+        /// <summary>SIGE's financial profiles of products, and its id of the IRS sector "others".</summary>
+        public List<NamedItem> PerfisFinanceiros = new List<NamedItem>();
+        public int? SectorIRSOutros;
 
         public static string Ficheiro = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tabelas.json");
 
