@@ -91,9 +91,11 @@ namespace Faturacao.Tests
         }
 
         [Fact]
-        public void AcessoAoSigeRecusado()
+        public void LigacaoAoSigeEAcessoRecusado()
         {
             var gerais = new WsGerais(bd.Acesso(Nif));
+            string msg;
+            Assert.True(gerais.TesteLigacao(out msg), msg);
             Assert.False(gerais.TemAcesso(Nif));
             Assert.False(gerais.NifTemAcessoMenuFaturacao(Nif));
         }
