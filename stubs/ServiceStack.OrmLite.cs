@@ -3,7 +3,7 @@
 // POCO <-> table mapping by reflection, run on SQLite through Stubs.SqlServerNoSqlite.
 // Table = class [Alias] (else class name), column = property [Alias] (else property name); [PrimaryKey] (else Id/ID),
 // [AutoIncrement], [Ignore] and [Default] are honoured, [Schema] is ignored. DateTime is kept as ISO text
-// "yyyy-MM-dd HH:mm:ss.fff", bool and enums as INTEGER, decimal as REAL. Every value goes as a parameter.
+// "yyyy-MM-dd HH:mm:ss.fff", bool and enums as INTEGER, decimal as FLOAT (Mono reads REAL as single precision). Every value goes as a parameter.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -266,7 +266,7 @@ namespace ServiceStack.OrmLite
                 || u == typeof(sbyte) || u == typeof(uint) || u == typeof(ushort) || u == typeof(ulong))
                 return "INTEGER";
             if (u == typeof(double) || u == typeof(float) || u == typeof(decimal))
-                return "REAL";
+                return "FLOAT";
             if (u == typeof(byte[]))
                 return "BLOB";
             return "TEXT";

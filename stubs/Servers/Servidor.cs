@@ -82,6 +82,7 @@ namespace Servers
             Acesso.Registar(servidor);
             Primavera.Registar(servidor);
             Sige.Registar(servidor);
+            MBWay.Registar(servidor);
             servidor.Url = "http://127.0.0.1:" + porta + "/";
             servidor.ouvinte.Prefixes.Add(servidor.Url);
             servidor.ouvinte.Start();
