@@ -83,6 +83,8 @@ namespace Servers
             Primavera.Registar(servidor);
             Sige.Registar(servidor);
             MBWay.Registar(servidor);
+            Multibanco.Registar(servidor);
+            IZIPay.Registar(servidor);
             servidor.Url = "http://127.0.0.1:" + porta + "/";
             servidor.ouvinte.Prefixes.Add(servidor.Url);
             servidor.ouvinte.Start();
