@@ -85,6 +85,7 @@ namespace Servers
             MBWay.Registar(servidor);
             Multibanco.Registar(servidor);
             IZIPay.Registar(servidor);
+            Refeitorio.Registar(servidor);
             servidor.Url = "http://127.0.0.1:" + porta + "/";
             servidor.ouvinte.Prefixes.Add(servidor.Url);
             servidor.ouvinte.Start();
