@@ -235,8 +235,6 @@ namespace Faturacao.Services
 
         private Tuple<int, decimal> GetPercentagemMulta(DateTime dataDoc, List<Multa> confMultas)
         {
-            // Unlike GetMulta, this counts from today's date, so the same due date gives one day
-            // fewer here once the clock is past midnight.
             int dias = (int)Math.Ceiling((DateTime.Now.Date - dataDoc).TotalDays);
 
             //atenção que em teoria deveria de ser solo.
@@ -259,10 +257,8 @@ namespace Faturacao.Services
 
         private Tuple<int, MultaCobrar> GetMulta(DateTime dataDoc, List<Multa> confMultas)
         {
-            // Days late are counted from the current moment, not today's date, so any time past
-            // midnight rounds up by one: a document due yesterday at 00:00 counted at 10:00 today
-            // gives ceiling(1.42) = 2 days.
-            int dias = (int)Math.Ceiling((DateTime.Now - dataDoc).TotalDays);
+            // Days late are counted from today's date: a document due yesterday is 1 day late.
+            int dias = (int)Math.Ceiling((DateTime.Now.Date - dataDoc).TotalDays);
 
             //atenção que em teoria deveria de ser solo.
             //se na configuração das multas foram indicado o numero de days sobrepostos então o critério do ultrapassar foi fixado

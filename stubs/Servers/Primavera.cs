@@ -43,6 +43,7 @@ namespace Servers
             RegistarCatalogo(s);
             RegistarClientes(s);
             RegistarMapas(s);
+            RegistarMultas(s);
         }
 
         static partial void RegistarConsultas(Servidor s);
