@@ -26,8 +26,8 @@ namespace Servers
             s.Registar("POST", Docs + "Recibos/estornar", p => EstornarRecibo(p));
             s.Registar("POST", Docs + "Documentos/Anula", p => Anular(p));
             s.Registar("POST", Docs + "Documentos/AnulaNotaLancamento", p => Anular(p));
-            s.Registar("POST", Docs + "GetValorPendente", p => Com(p, f => f.Documentos.Where(d => p.Ler<List<string>>().Contains(d.IDdoc))
-                .Select(d => new ValorPendente { IdDoc = d.IDdoc, Pendente = d.ValorPendente, TotalDocumento = d.TotalDocumento }).ToList()));
+            s.Registar("POST", Docs + "GetValorPendente", p => { var ids = p.Ler<List<string>>(); return Com(p, f => f.Documentos.Where(d => ids.Contains(d.IDdoc))
+                .Select(d => new ValorPendente { IdDoc = d.IDdoc, Pendente = d.ValorPendente, TotalDocumento = d.TotalDocumento }).ToList()); });
             s.Registar("GET", Docs + "Dados/{tipo}/{serie}/{numero}", p => Com(p, f => f.Documentos.FirstOrDefault(d => d.TipoDocumento == p["tipo"] && d.Serie == p["serie"] && d.Numero.ToString() == p["numero"])));
             foreach (var rota in new[] { "FaturaRecibo/{id}", "Pendentes/{id}", "{id}", "ifthenpay/{id}/{entidade}/{referencia}", "Recibos/{id}" })
                 s.Registar("GET", Docs + rota, p => Imprimir(p, p["id"], p.Parametros.ContainsKey("referencia") ? "Referência Multibanco " + p["entidade"] + " " + p["referencia"] : null));

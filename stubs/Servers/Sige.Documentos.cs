@@ -62,11 +62,6 @@ namespace Servers
                 return f(faturador);
         }
 
-        private static Resposta SigeOk(object valor, string mensagem)
-        {
-            return Resposta.Json(new { Ok = true, Message = mensagem, Value = valor });
-        }
-
         private static DadosCliente.SIGE SigeCliente(Faturador f, DadosCliente c)
         {
             return new DadosCliente.SIGE(f.Clientes.IndexOf(c) + 1, c.CodEntidade, c.Nome, c.Morada, c.NIFFaturacao, c.Telefone, c.Email, c.CodPostal, c.Localidade, c.Country, "", null);
@@ -190,7 +185,7 @@ namespace Servers
                 if (emitido == null)
                     return Erro(erro);
                 emitido.ValorPendente = Math.Round(emitido.TotalDocumento - tesouraria.Sum(t => (double)t.Valor), 2, MidpointRounding.AwayFromZero);
-                return SigeOk(SigeEmitido(f, sige, emitido), "Documento " + emitido.DescricaoDoc + " criado");
+                return Ok(SigeEmitido(f, sige, emitido), "Documento " + emitido.DescricaoDoc + " criado");
             });
         }
 
@@ -223,7 +218,7 @@ namespace Servers
                 if (recibo == null)
                     return Erro(erro);
                 recibo.Obs = sige.Obs;
-                return SigeOk(SigeEmitido(f, sige, recibo), "Recibo " + recibo.DescricaoDoc + " criado");
+                return Ok(SigeEmitido(f, sige, recibo), "Recibo " + recibo.DescricaoDoc + " criado");
             });
         }
 
@@ -236,7 +231,7 @@ namespace Servers
                 var doc = SigeItem(f.Documentos, id);
                 if (doc == null || f.Liquidacoes.Any(l => l.IdDoc == doc.IDdoc) || !f.Anular(doc.IDdoc))
                     return Erro("Documento inexistente, já anulado ou com recibos");
-                return SigeOk(new Documento.SIGE { DocumentoID = id, Numero = doc.Numero, DataDoc = doc.DataDoc, DataCriacao = doc.DataGravacao, Total = doc.TotalDocumento },
+                return Ok(new Documento.SIGE { DocumentoID = id, Numero = doc.Numero, DataDoc = doc.DataDoc, DataCriacao = doc.DataGravacao, Total = doc.TotalDocumento },
                     "Documento " + doc.DescricaoDoc + " anulado");
             });
         }
@@ -273,7 +268,7 @@ namespace Servers
             DateTime inicio = (DateTime)pedido["DataIni"], fim = (DateTime)pedido["DataFim"];
             return SigeNoFaturador(p, f => SigeVendas(f, inicio, fim).Count == 0
                 ? Erro("Não existem documentos entre " + inicio.ToString("dd-MM-yyyy") + " e " + fim.ToString("dd-MM-yyyy"))
-                : SigeOk("http://" + p.Cabecalhos["Host"] + "/" + Api + "Documentos/SAFT/" + inicio.ToString("yyyyMMdd") + "/" + fim.ToString("yyyyMMdd"), "SAF-T gerado"));
+                : Ok("http://" + p.Cabecalhos["Host"] + "/" + Api + "Documentos/SAFT/" + inicio.ToString("yyyyMMdd") + "/" + fim.ToString("yyyyMMdd"), "SAF-T gerado"));
         }
 
         /// <summary>A plain SAF-T-like XML (not the official schema) of the sales documents of the period; they are marked exported.</summary>

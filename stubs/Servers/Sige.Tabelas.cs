@@ -108,7 +108,7 @@ namespace Servers
                 if (faturador.Documentos.Any(d => (d.LinhasDoc ?? new List<LinhasDocumento>()).Any(l => l.Referencia == artigo.Referencia)))
                     return Erro("O produto " + artigo.Referencia + " tem documentos emitidos e não pode ser removido");
                 faturador.Produtos.Remove(artigo);
-                return Resposta.Json(new { Ok = true, Message = "Produto " + artigo.Referencia + " removido", Value = id });
+                return Ok(id, "Produto " + artigo.Referencia + " removido");
             }
         }
 
@@ -131,7 +131,7 @@ namespace Servers
                     faturador.Familias.Add(familia);
                 }
                 familia.Descricao = sige.Nome;
-                return Resposta.Json(new { Ok = true, Message = "", Value = (long?)familia.Id });
+                return Ok((long?)familia.Id);
             }
         }
 
@@ -154,7 +154,7 @@ namespace Servers
                     lista[i] = modo;
                 else
                     lista.Add(modo);
-                return Resposta.Json(new { Ok = true, Message = "", Value = id });
+                return Ok(id);
             }
         }
     }

@@ -22,7 +22,12 @@ namespace Servers
         {
             var faturador = Faturador.De(p.Utilizador);
             lock (faturador.Bloqueio)
-                return Resposta.Json(new { Ok = true, Message = "", Value = f(faturador) });
+                return Ok(f(faturador));
+        }
+
+        public static Resposta Ok(object valor, string mensagem = "")
+        {
+            return Resposta.Json(new { Ok = true, Message = mensagem, Value = valor });
         }
 
         /// <summary>A refusal, as SIGEResponse.</summary>

@@ -67,6 +67,24 @@ namespace Faturacao.Tests
             return new API.V1.AcessoAoServico(Cnn).Get(1);
         }
 
+        /// <summary>
+        /// The documents facade on the invoicing stand-in of the access data, with the 2026 series: sales (FA, FR,
+        /// NC) "2026", postings (FAC, RGC, DI, DIC) "C26" and receipts (RE, RAD) "R26".
+        /// </summary>
+        public static ExternalServices.WebServiceFaturacao.Documentos.WsFaturacaoDocumentosV2 ComSeries(AcessoServico acesso)
+        {
+            var docs = new ExternalServices.WebServiceFaturacao.Documentos.WsFaturacaoDocumentosV2(acesso);
+            string msg;
+            DateTime inicio = new DateTime(2026, 1, 1), fim = new DateTime(2026, 12, 31);
+            foreach (var tipo in new[] { "FA", "FR", "NC" })
+                docs.GravaSerieDocumentoVenda(out msg, new ExternalServices.Domain.SeriesDocs(tipo, tipo, tipo, "2026", inicio, fim, "Série 2026", ""));
+            foreach (var tipo in new[] { "FAC", "RGC", "DI", "DIC" })
+                docs.GravaSerieDocumentoPendente(out msg, new ExternalServices.Domain.SeriesDocs(tipo, tipo, tipo, "C26", inicio, fim, "Pendentes 2026", ""));
+            foreach (var tipo in new[] { "RE", "RAD" })
+                docs.GravaSerieDocumentoRecibo(out msg, new ExternalServices.Domain.SeriesDocs(tipo, tipo, tipo, "R26", inicio, fim, "Recibos 2026", ""));
+            return docs;
+        }
+
         public void Dispose()
         {
             Servidor.Dispose();

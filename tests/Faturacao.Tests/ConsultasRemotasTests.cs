@@ -30,19 +30,6 @@ namespace Faturacao.Tests
             };
         }
 
-        private static WsFaturacaoDocumentosV2 ComSeries(AcessoServico acesso)
-        {
-            var docs = new WsFaturacaoDocumentosV2(acesso);
-            string msg;
-            DateTime inicio = new DateTime(2026, 1, 1), fim = new DateTime(2026, 12, 31);
-            foreach (var tipo in new[] { "FA", "FR" })
-                docs.GravaSerieDocumentoVenda(out msg, new SeriesDocs(tipo, tipo, tipo, "2026", inicio, fim, "Série 2026", ""));
-            foreach (var tipo in new[] { "FAC", "RGC" })
-                docs.GravaSerieDocumentoPendente(out msg, new SeriesDocs(tipo, tipo, tipo, "C26", inicio, fim, "Pendentes 2026", ""));
-            docs.GravaSerieDocumentoRecibo(out msg, new SeriesDocs("RE", "RE", "Recibo", "R26", inicio, fim, "Recibos 2026", ""));
-            return docs;
-        }
-
         /// <summary>Issues the document as sent for the request guid, from the agenda of that school year.</summary>
         private Documento Emitir(WsFaturacaoDocumentosV2 docs, Documento doc, string guid, int agenda, string ano)
         {
@@ -58,7 +45,7 @@ namespace Faturacao.Tests
         public void DocumentosProcuradosERecuperados()
         {
             var acesso = bd.Acesso("509000021");
-            var docs = ComSeries(acesso);
+            var docs = BaseDados.ComSeries(acesso);
             string msg;
             var fa1 = Emitir(docs, Doc("FA", "2026", Ana, new DateTime(2026, 10, 1), 100, 20.5), "guid-1", 5, "2026");
             var fa2 = Emitir(docs, Doc("FA", "2026", Rui, new DateTime(2026, 11, 3), 50), "guid-2", 5, "2026");
@@ -100,7 +87,7 @@ namespace Faturacao.Tests
         [Fact]
         public void LinhasPendentesDeDocumentosERecibos()
         {
-            var docs = ComSeries(bd.Acesso("509000022"));
+            var docs = BaseDados.ComSeries(bd.Acesso("509000022"));
             string msg;
             var fa1 = docs.CriaDocumento(Doc("FA", "2026", Ana, new DateTime(2026, 10, 1), 100, 20.5), bd.Cnn, "ana").Dados;
             var fac = docs.CriaPendente(Doc("FAC", "C26", Rui, new DateTime(2026, 10, 5), 50), out msg);

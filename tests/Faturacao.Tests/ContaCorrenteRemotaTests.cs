@@ -38,20 +38,6 @@ namespace Faturacao.Tests
             };
         }
 
-        private static WsFaturacaoDocumentosV2 ComSeries(AcessoServico acesso)
-        {
-            var docs = new WsFaturacaoDocumentosV2(acesso);
-            string msg;
-            DateTime inicio = new DateTime(2026, 1, 1), fim = new DateTime(2026, 12, 31);
-            foreach (var tipo in new[] { "FA", "FR", "NC" })
-                docs.GravaSerieDocumentoVenda(out msg, new SeriesDocs(tipo, tipo, tipo, "2026", inicio, fim, "Série 2026", ""));
-            foreach (var tipo in new[] { "FAC", "RGC", "DI", "DIC" })
-                docs.GravaSerieDocumentoPendente(out msg, new SeriesDocs(tipo, tipo, tipo, "C26", inicio, fim, "Pendentes 2026", ""));
-            foreach (var tipo in new[] { "RE", "RAD" })
-                docs.GravaSerieDocumentoRecibo(out msg, new SeriesDocs(tipo, tipo, tipo, "R26", inicio, fim, "Recibos 2026", ""));
-            return docs;
-        }
-
         /// <summary>
         /// Ana's account in October: FA 241 (41 of it paid by RE on the 20th), FR 60 settled when issued, FAC 50
         /// and NC 10; and an FA of Rui.
@@ -81,7 +67,7 @@ namespace Faturacao.Tests
                 Assert.True(new WsFaturacaoDocumentosV3(acesso).GravaTipoDocContaCorrente(tipo).Success);
             }
             new API.V1.AcessoAoServico(bd.Cnn).Save(acesso);
-            var docs = ComSeries(new API.V1.AcessoAoServico(bd.Cnn).Get(1));
+            var docs = BaseDados.ComSeries(new API.V1.AcessoAoServico(bd.Cnn).Get(1));
             string msg;
 
             var lancamentos = new[] { Doc("FAC", "C26", Ana, 5, 50), Doc("RGC", "C26", Ana, 6, 20), Doc("DI", "C26", Ana, 7, 30, 5), Doc("DIC", "C26", Ana, 8, 10), Doc("FAC", "C26", Rui, 9, 15) }
@@ -102,7 +88,7 @@ namespace Faturacao.Tests
         [Fact]
         public void ExtratoDaContaCorrenteDoCliente()
         {
-            var docs = ComSeries(bd.Acesso("509000042"));
+            var docs = BaseDados.ComSeries(bd.Acesso("509000042"));
             ContaDaAna(docs, bd.Cnn);
             string msg;
 
@@ -125,7 +111,7 @@ namespace Faturacao.Tests
         [Fact]
         public void ContaCorrenteGeralSemIncobraveisEComSaldoAcumulado()
         {
-            var docs = ComSeries(bd.Acesso("509000043"));
+            var docs = BaseDados.ComSeries(bd.Acesso("509000043"));
             var emitidos = ContaDaAna(docs, bd.Cnn);
             new DocumentosGeralService().SaveDocumentoIncobravel(new DocumentoIncobravel(emitidos["FAC"].IDdoc), "ana");
             var servico = new Services.FaturacaoService();
@@ -148,7 +134,7 @@ namespace Faturacao.Tests
         public void LiquidacoesDosRecibosEAutoLiquidacaoDaFaturaRecibo()
         {
             var acesso = bd.Acesso("509000044");
-            var docs = ComSeries(acesso);
+            var docs = BaseDados.ComSeries(acesso);
             string msg = "";
             var fa1 = docs.CriaDocumento(Doc("FA", "2026", Ana, 1, 50), bd.Cnn, "ana").Dados;
             var fa2 = docs.CriaDocumento(Doc("FA", "2026", Ana, 2, 20), bd.Cnn, "ana").Dados;
@@ -183,7 +169,7 @@ namespace Faturacao.Tests
         [Fact]
         public void MapaDeRecebimentosPorModoDePagamentoEUtilizador()
         {
-            var docs = ComSeries(bd.Acesso("509000045"));
+            var docs = BaseDados.ComSeries(bd.Acesso("509000045"));
             string msg;
             var fa = docs.CriaDocumento(Doc("FA", "2026", Ana, 1, 50), bd.Cnn, "ana").Dados;
             var fr2 = Doc("FR", "2026", Rui, 2, 10);
@@ -210,7 +196,7 @@ namespace Faturacao.Tests
         [Fact]
         public void LancamentoDeTipoNaoConfiguradoEExtratoSemDocumentos()
         {
-            var docs = ComSeries(bd.Acesso("509000046"));
+            var docs = BaseDados.ComSeries(bd.Acesso("509000046"));
             string msg;
             Assert.Null(docs.CriaPendente(Doc("DX", "C26", Ana, 5, 50), out msg));
             Assert.Equal("Erro ao Processar Pedido. Tipo de documento inválido", msg);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Xunit;
 
 namespace Faturacao.Tests
@@ -28,21 +27,10 @@ namespace Faturacao.Tests
             };
         }
 
-        private static WsFaturacaoDocumentosV2 ComSeries(AcessoServico acesso)
-        {
-            var docs = new WsFaturacaoDocumentosV2(acesso);
-            string msg;
-            foreach (var tipo in new[] { "FA", "FR", "NC" })
-                docs.GravaSerieDocumentoVenda(out msg, new SeriesDocs(tipo, tipo, tipo, "2026", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Série 2026", ""));
-            docs.GravaSerieDocumentoRecibo(out msg, new SeriesDocs("RE", "RE", "Recibo", "R26", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Recibos 2026", ""));
-            docs.GravaSerieDocumentoPendente(out msg, new SeriesDocs("FAC", "FAC", "Débito", "P26", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Pendentes 2026", ""));
-            return docs;
-        }
-
         [Fact]
         public void FaturaEmitidaPagaEImpressa()
         {
-            var docs = ComSeries(bd.Acesso("509000011"));
+            var docs = BaseDados.ComSeries(bd.Acesso("509000011"));
 
             var fa = docs.CriaDocumento(Fatura("FA", "2026", 100, 20.5), bd.Cnn, "ana");
             Assert.True(fa.Success, fa.Message);
@@ -75,7 +63,7 @@ namespace Faturacao.Tests
             conf.Subentidade = "999";
             conf.Ativo = true;
             ifthenpay.Save(conf);
-            var docs = ComSeries(bd.Acesso("509000012"));
+            var docs = BaseDados.ComSeries(bd.Acesso("509000012"));
 
             var fa = docs.CriaDocumento(Fatura("FA", "2026", 50, 10), bd.Cnn, "ana").Dados;
             var fr = docs.CriaDocumento(Fatura("FR", "2026", 30, 5), bd.Cnn, "ana").Dados;
@@ -99,12 +87,12 @@ namespace Faturacao.Tests
         [Fact]
         public void DocumentosAnuladosERecibosEstornados()
         {
-            var docs = ComSeries(bd.Acesso("509000013"));
+            var docs = BaseDados.ComSeries(bd.Acesso("509000013"));
             var fa1 = docs.CriaDocumento(Fatura("FA", "2026", 40), bd.Cnn, "ana").Dados;
             var fa2 = docs.CriaDocumento(Fatura("FA", "2026", 70), bd.Cnn, "ana").Dados;
             var fa3 = docs.CriaDocumento(Fatura("FA", "2026", 90), bd.Cnn, "ana").Dados;
             string msg;
-            var lancamento = docs.CriaPendente(Fatura("FAC", "P26", 25), out msg);
+            var lancamento = docs.CriaPendente(Fatura("FAC", "C26", 25), out msg);
             var re1 = docs.CriaRecibo(new List<Documento> { fa1 }, "NUM", "R26", "RE", out msg, "", new DateTime(2026, 10, 2), "ana", "");
             var re2 = docs.CriaRecibo(new List<Documento> { fa2 }, "NUM", "R26", "RE", out msg, "", new DateTime(2026, 10, 2), "ana", "");
 
@@ -124,7 +112,7 @@ namespace Faturacao.Tests
         [Fact]
         public void ListaDeDocumentosEReciboImpressos()
         {
-            var docs = ComSeries(bd.Acesso("509000014"));
+            var docs = BaseDados.ComSeries(bd.Acesso("509000014"));
             var fa1 = docs.CriaDocumento(Fatura("FA", "2026", 40), bd.Cnn, "ana").Dados;
             var fa2 = docs.CriaDocumento(Fatura("FA", "2026", 70), bd.Cnn, "ana").Dados;
             string msg;

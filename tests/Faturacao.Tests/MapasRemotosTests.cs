@@ -5,7 +5,6 @@ using System.Net;
 using System.Text;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao;
-using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.ExternalServices.WebServiceFaturacao.Mapas;
 using Xunit;
 
@@ -35,16 +34,6 @@ namespace Faturacao.Tests
             return new Documento { TipoDocumento = tipo, Serie = "2026", DataDoc = data, Cliente = cliente, ModoPag = "NUM", LinhasDoc = linhas.ToList() };
         }
 
-        private static WsFaturacaoDocumentosV2 ComSeries(AcessoServico acesso)
-        {
-            var docs = new WsFaturacaoDocumentosV2(acesso);
-            string msg;
-            foreach (var tipo in new[] { "FA", "FR", "NC" })
-                docs.GravaSerieDocumentoVenda(out msg, new SeriesDocs(tipo, tipo, tipo, "2026", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Série 2026", ""));
-            docs.GravaSerieDocumentoRecibo(out msg, new SeriesDocs("RE", "RE", "Recibo", "R26", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Recibos 2026", ""));
-            return docs;
-        }
-
         private static string Texto(byte[] pdf)
         {
             Assert.NotNull(pdf);
@@ -56,7 +45,7 @@ namespace Faturacao.Tests
         public void MapasEmPdfDosDocumentosEmitidos()
         {
             var acesso = bd.Acesso("509000091");
-            var docs = ComSeries(acesso);
+            var docs = BaseDados.ComSeries(acesso);
             string msg;
             var fa = docs.CriaDocumento(Doc("FA", Ana, new DateTime(2026, 10, 1), Linha("P1", 100, 23), Linha("P2", 50, 6)), bd.Cnn, "ana").Dados;
             docs.CriaDocumento(Doc("FR", Ana, new DateTime(2026, 10, 5), Linha("P1", 60, 23)), bd.Cnn, "ana");
@@ -92,7 +81,7 @@ namespace Faturacao.Tests
         public void ReceitasPorArtigoEMapaDeIva()
         {
             var acesso = bd.Acesso("509000092");
-            var docs = ComSeries(acesso);
+            var docs = BaseDados.ComSeries(acesso);
             string msg = "";
             var fa = docs.CriaDocumento(Doc("FA", Ana, new DateTime(2026, 10, 1), Linha("P1", 100, 23), Linha("P2", 50, 6)), bd.Cnn, "ana").Dados;
             var faRui = docs.CriaDocumento(Doc("FA", Rui, new DateTime(2026, 10, 2), Linha("P1", 100, 23)), bd.Cnn, "ana").Dados;

@@ -4,7 +4,6 @@ using System.Linq;
 using Faturacao.DBASE;
 using Faturacao.DBASE.Models;
 using Faturacao.ExternalServices.Domain;
-using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
 using Faturacao.Services;
 using Xunit;
 
@@ -30,15 +29,6 @@ namespace Faturacao.Tests
             };
         }
 
-        private static WsFaturacaoDocumentosV2 ComSeries(AcessoServico acesso)
-        {
-            var docs = new WsFaturacaoDocumentosV2(acesso);
-            string msg;
-            docs.GravaSerieDocumentoVenda(out msg, new SeriesDocs("FA", "FA", "FA", "2026", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Série 2026", ""));
-            docs.GravaSerieDocumentoRecibo(out msg, new SeriesDocs("RE", "RE", "Recibo", "R26", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Recibos 2026", ""));
-            return docs;
-        }
-
         private void ConfiguraIFTHENPAY(bool ativo)
         {
             var api = new API.V2.IFTHENPAYConfigAPI(bd.Cnn);
@@ -57,7 +47,7 @@ namespace Faturacao.Tests
             var multa = multas.GetAll().FirstOrDefault(x => x.DiaDe == 11) ?? new Multa { DiaDe = 11, DiaAte = 31 };
             multa.Taxa = 10;
             multas.Save(multa);
-            var docs = ComSeries(bd.Acesso("600063500"));
+            var docs = BaseDados.ComSeries(bd.Acesso("600063500"));
 
             var fa = docs.CriaDocumento(Fatura("42", 120), bd.Cnn, "ana").Dados;
             var parcial = Fatura("1207", 80);
@@ -77,7 +67,7 @@ namespace Faturacao.Tests
         {
             ConfiguraIFTHENPAY(true);
             var acesso = bd.Acesso("509000111");
-            var docs = ComSeries(acesso);
+            var docs = BaseDados.ComSeries(acesso);
             var fa1 = docs.CriaDocumento(Fatura("C111", 45.5), bd.Cnn, "ana").Dados;
             var fa2 = docs.CriaDocumento(Fatura("C111", 60), bd.Cnn, "ana").Dados;
             var paga = docs.CriaDocumento(Fatura("C111", 70), bd.Cnn, "ana").Dados;
@@ -108,7 +98,7 @@ namespace Faturacao.Tests
             acesso.IZIativo = true;
             acesso.IZIappId = "app-509000112";
             acesso.IZIappSecret = "segredo-izi";
-            var docs = ComSeries(acesso);
+            var docs = BaseDados.ComSeries(acesso);
             var fa1 = docs.CriaDocumento(Fatura("C112", 30), bd.Cnn, "ana").Dados;
             var fa2 = docs.CriaDocumento(Fatura("C112", 25.25), bd.Cnn, "ana").Dados;
             var paga = docs.CriaDocumento(Fatura("C112", 40), bd.Cnn, "ana").Dados;
