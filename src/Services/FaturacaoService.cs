@@ -805,6 +805,8 @@ namespace Faturacao.Services
                         if (Nots.Count > 0)
                         {
                             decimal VlNC = Nots.Sum(x => (decimal)x.RefLinhaAgenda.ValorNC);
+                            if (Doc.TipoDocumento == TipoFatura)
+                                Doc.NotaPagamento = true;
                             Doc.ValorPagar = Math.Round((decimal)Doc.TotalDocumento - VlNC, 2, MidpointRounding.AwayFromZero);
                         }
                     }
@@ -2075,7 +2077,7 @@ namespace Faturacao.Services
             Dictionary<string, int> DcIdDocIdAgendaNessaAg = new Dictionary<string, int>();
 
             List<string> TpDocAg = new List<string>() { "FA", "FR" };
-            // Agenda documents are matched by FA and FR, or by FAC and FAR for this school.
+            // Agenda documents are matched by their external code: FA and FR, or FAC and FAR for this school.
             if (NIFEscola == FaturacaoService.NIFMocambique)
             {
                 TpDocAg = new List<string>() { "FAC", "FAR" };
@@ -2085,7 +2087,7 @@ namespace Faturacao.Services
             List<DocumentoDeVenda> Documentos = DocService.GetDocumentosAgenda();
             foreach (DocumentoDeVenda DocVenda in Documentos)
             {
-                if (TpDocAg.Contains(DocVenda.TipoDoc))
+                if (TpDocAg.Contains(DocVenda.TipoDocExternal))
                 {
                     if (!DcIdDocIdAgendaNessaAg.ContainsKey(DocVenda.ExternalIDdoc))
                     {
@@ -2252,7 +2254,7 @@ namespace Faturacao.Services
                 {
                     Liquidacao Liq = Recibo.Recibo;
                     List<LinhasLiquidacao> LstLinhas = Recibo.LinhaRecibo;
-                    DocumentoDeLiquidacao CriarDocLiq = new DocumentoDeLiquidacao(0, Liq.IdRecibo, Liq.NomeCli, Liq.Entidade, Liq.NIF, Liq.DataDoc, Liq.TipoDoc, Liq.TipoDoc, Liq.Serie, Liq.NumDoc, Liq.Valor, Liq.ModoPag, Liq.Obs, Liq.DataIntro, Liq.DataAtualizacao, IdAgenda);
+                    DocumentoDeLiquidacao CriarDocLiq = new DocumentoDeLiquidacao(0, Liq.IdRecibo, Liq.NomeCli, Liq.Entidade, Liq.NIF, Liq.DataDoc, TipoDocumentosHelper.GetNossoTipoDoc(Liq.TipoDoc, CnnIdent), Liq.TipoDoc, Liq.Serie, Liq.NumDoc, Liq.Valor, Liq.ModoPag, Liq.Obs, Liq.DataIntro, Liq.DataAtualizacao, IdAgenda);
                     CriarDocLiq = SrvDocLiq.SaveDocumento(CriarDocLiq, Utilizador);
                     foreach (LinhasLiquidacao Linha in LstLinhas)
                     {

@@ -211,5 +211,58 @@ namespace Faturacao.Tests
             var repetida = Assert.Throws<Exception>(() => srv.CriaLinhasDocumento(fora[0], bd.Cnn, dcLinhas, agenda));
             Assert.Equal("Este documento FA 2063/1 já existe em agendas", repetida.Message);
         }
+
+        [Fact]
+        public void FaturasDeMocambiqueLevadasParaAAgenda()
+        {
+            // The school's invoicing system names invoices FAC, invoice-receipts FAR and receipts REC.
+            var acesso = bd.Acesso("600063500");
+            acesso.TipoDocs.Find(x => x.CodTipoDoc == "FA").Tipo = "FAC";
+            acesso.TipoDocs.Find(x => x.CodTipoDoc == "FR").Tipo = "FAR";
+            new AcessoAoServico(bd.Cnn).Save(acesso);
+            acesso = new AcessoAoServico(bd.Cnn).Get(1);
+            var docs = new WsFaturacaoDocumentosV2(acesso);
+            string msg;
+            DateTime inicio = new DateTime(2064, 1, 1), fim = new DateTime(2064, 12, 31), set = new DateTime(2064, 9, 1);
+            foreach (var tipo in new[] { "FAC", "FAR" })
+                docs.GravaSerieDocumentoVenda(out msg, new SeriesDocs(tipo, tipo, tipo, "M64", inicio, fim, "Série M64", ""));
+            docs.GravaSerieDocumentoRecibo(out msg, new SeriesDocs("REC", "REC", "Recibo", "RM64", inicio, fim, "Recibos M64", ""));
+            var cliente = new DadosCliente { Nif = "263000651", Nome = "Zito Langa", CodEntidade = "C10065" };
+            var srv = new AgendaService();
+            var agenda = srv.GetAgenda(srv.SaveAgenda(new Agenda(0, 2064, 10065, cliente.Nif), new List<LinhaAgenda>(), "ana"));
+            var outra = srv.GetAgenda(srv.SaveAgenda(new Agenda(0, 2064, 10066, cliente.Nif), new List<LinhaAgenda>(), "ana"));
+            var fac = Emitir(docs, Doc("FA", "M64", cliente, agenda, Linha("Propina", "PRP10065", set, 100), Linha("Cantina", "CNT10065", set, 25)));
+            var far = Emitir(docs, Doc("FR", "M64", cliente, agenda, Linha("Seguro", "SEG10065", set, 42)));
+            var jaNaOutra = Emitir(docs, Doc("FA", "M64", cliente, outra, Linha("Material", "MAT10065", set, 60)));
+            Assert.NotNull(docs.CriaRecibo(new List<Documento> { fac }, "NUM", "RM64", "REC", out msg, "", new DateTime(2064, 9, 10), "ana", ""));
+            var fat = new FaturacaoService();
+            var nifEscola = typeof(Helpers.TipoDocumentosHelper).GetField("NIFEscola", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            // The school's NIF is read once per process: this test stands for a process of this school.
+            nifEscola.SetValue(null, null);
+            try
+            {
+                fat.GravaDocumentoVendaNaAgenda(docs.GetDocumentosHistorico(ref msg, new DadosFiltro(new List<string> { jaNaOutra.IDdoc })).Single(), outra.ID, acesso, bd.Cnn, "ana", 10066, "", "", false);
+
+                var fora = fat.GetDocsPrimaveraNaoPresentesAgenda(bd.Cnn, 2064, acesso.Nif);
+
+                Assert.Equal(new[] { "FAC " + fac.IDdoc, "FAR " + far.IDdoc }, fora.Select(x => x.TipoDoc + " " + x.Iddoc).ToArray());
+                var dcLinhas = fat.GetDcIdDocLinhasDocumento(acesso, fora.Select(x => x.Iddoc).ToList());
+                foreach (var doc in fora)
+                {
+                    foreach (var l in srv.CriaLinhasDocumento(doc, bd.Cnn, dcLinhas, agenda))
+                        srv.SaveLinhaAgenda(l, "ana");
+                    fat.GravaDocumentoVendaNaAgenda(doc, agenda.ID, acesso, bd.Cnn, "ana", agenda.IdAluno, "5", "A", false);
+                }
+
+                Assert.Equal(new[] { 100.0, 25, 42 }, srv.GetLinhasAgendas(agenda.ID).OrderBy(x => x.ID).Select(x => x.Valor).ToArray());
+                Assert.Empty(fat.GetDocsPrimaveraNaoPresentesAgenda(bd.Cnn, 2064, acesso.Nif));
+                var recibo = Assert.Single(new DocumentosLiquidacaoService().GetDocumentosAgenda(agenda.ID));
+                Assert.Equal("RE REC", recibo.TipoDoc + " " + recibo.TipoDocExternal);
+            }
+            finally
+            {
+                nifEscola.SetValue(null, null);
+            }
+        }
     }
 }

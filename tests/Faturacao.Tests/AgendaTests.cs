@@ -162,6 +162,11 @@ namespace Faturacao.Tests
             Assert.Equal(new[] { 20.0, 100 }, linhas.Where(x => x.IdResponsavel == pai).Select(x => x.Valor).OrderBy(x => x));
             Assert.Equal(new[] { 20.0, 100 }, linhas.Where(x => x.IdResponsavel == mae).Select(x => x.Valor).OrderBy(x => x));
             Assert.All(linhas, x => Assert.Equal(plano.Id, x.IdPlano));
+            // A student whose only guardian takes no share keeps the plan's lines, at guardian 0.
+            GravaResponsavel(7309, "Rita Matos", "273090011", 0);
+            var semQuota = srv.GetLinhasAgendas(srv.AplicarPlano(plano.Id, 7309, 2031, new DateTime(2031, 9, 1), "273099999", false, false, bd.Cnn, "ana").ID);
+            Assert.Equal(new[] { 0, 0 }, semQuota.Select(x => x.IdResponsavel));
+            Assert.Equal(240.00, Math.Round(semQuota.Sum(x => x.Valor), 2));
 
             srv.RegenerarAgendasComPlano(plano.Id, new DateTime(2031, 11, 15), "9073", "Agendas", "rui", bd.Cnn);
 
@@ -253,6 +258,31 @@ namespace Faturacao.Tests
             Assert.Equal(new[] { 30.0, 30, 100 }, individuais.Select(x => x.TotalDocumento).OrderBy(x => x));
             Assert.All(individuais, x => Assert.Single(x.LinhasDoc));
             Assert.Equal(2, individuais.Count(x => x.NifResponsavel == "273030011"));
+        }
+
+        [Fact]
+        public void NotaDePagamentoQualquerQueSejaAOrdemDasLinhas()
+        {
+            var pai = new ResponsaveisFinanceiros(bd.Cnn).Get(GravaResponsavel(7306, "Rui Lobo", "273060011", 100));
+            var set = new DateTime(2031, 9, 1);
+            var produtos = new Dictionary<int, Artigos>
+            {
+                { 77, new Artigos(77, "Propina", "REF77", 100, 0, "M07", "UN", true, "", "", false, "ISE", 0) },
+                { 78, new Artigos(78, "Seguro", "REF78", 40, 0, "M07", "UN", true, "", "", false, "ISE", 0) }
+            };
+            var propina = Linha("Propina", 77, set, 100, pai.Id);
+            var seguro = Linha("Seguro", 78, set, 40, pai.Id);
+            seguro.NC = true;
+            seguro.ValorNC = 10;
+            propina.LinhaGuid = seguro.LinhaGuid = "";
+
+            foreach (var linhas in new[] { new List<LinhaAgenda> { seguro, propina }, new List<LinhaAgenda> { propina, seguro } })
+            {
+                var doc = new FaturacaoService().GeraListaDocumentosAgendaAgrupado(0, 2031, new DadosCliente() { Nome = "Ivo Lobo", Nif = "273069999" }, "FA", set, set.AddDays(10),
+                    produtos, new Dictionary<int, Responsavel> { { pai.Id, pai } }, linhas, false, bd.Cnn, false).Single();
+                Assert.True(doc.NotaPagamento);
+                Assert.Equal(130.00m, doc.ValorPagar);
+            }
         }
 
         [Fact]

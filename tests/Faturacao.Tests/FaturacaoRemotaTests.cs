@@ -103,9 +103,11 @@ namespace Faturacao.Tests
             Assert.False(docs.AnulaDoc(fa3.IDdoc, out msg));
             var estorno = docs.EstornarRecibo(new DocumentoLiquidacao { IDdoc = re2.IDdoc, TipoDocumento = "RE", Serie = re2.Serie, Numero = re2.Numero });
             Assert.True(estorno.Success, estorno.Message);
+            Assert.Equal(50, docs.ValorPendente(new List<string> { lancamento.IDdoc }, false, out msg).Single().Pendente);
             Assert.True(docs.AnulaNotaLancamento(lancamento.IDdoc, out msg), msg);
 
-            var pendentes = docs.ValorPendente(new List<string> { fa1.IDdoc, fa2.IDdoc, fa3.IDdoc, lancamento.IDdoc }, true, out msg);
+            // Every cancellation clears the pending amounts already read.
+            var pendentes = docs.ValorPendente(new List<string> { fa1.IDdoc, fa2.IDdoc, fa3.IDdoc, lancamento.IDdoc }, false, out msg);
             Assert.Equal(new[] { 0.0, 140, 0, 0 }, new[] { fa1, fa2, fa3, lancamento }.Select(d => pendentes.Single(x => x.IdDoc == d.IDdoc).Pendente));
         }
 

@@ -83,6 +83,9 @@ namespace Faturacao.Tests
             Assert.Equal(fa1.Numero + 1, fa2.Numero);
             Assert.Equal(new[] { 120.5, 30 }, new[] { fa1.TotalDocumento, fa2.TotalDocumento });
             var nc = Doc("NC", "SD25", ana, new DateTime(2025, 10, 3), 20.5);
+            var semFatura = docs.CriaDocumento(nc, bd.Cnn, "ana");
+            Assert.False(semFatura.Success);
+            Assert.Equal("A nota de crédito precisa de ter referência a uma fatura", semFatura.Message);
             nc.LinhasDoc[0].IDDoc = fa1.IDdoc;
             Assert.Equal(20.5, Fatura(docs, nc).TotalDocumento);
 
@@ -150,6 +153,9 @@ namespace Faturacao.Tests
             var historico = docs.GetDocumentosHistorico(ref msg, new DadosFiltro(new List<string> { "218200003" }, false, new List<string> { "FA" }, null));
             Assert.Equal(new[] { fa1.IDdoc, fa2.IDdoc }, historico.Select(x => x.Iddoc));
             Assert.Equal(170.5, historico.Sum(x => x.ValorTotal));
+            Assert.Equal(new[] { 0.0, 50 }, historico.Select(x => x.ValorPendente));
+            Assert.Equal(new[] { 0.0, 50 }, docs.GetExtratoDocumentosContaCorrente("218200003", new DateTime(2025, 1, 1), new DateTime(2025, 12, 31), out msg)
+                .Where(x => x.TipoDoc == "FA").OrderBy(x => x.Numero).Select(x => x.Pendente));
             var pedidos = docs.VerificarPedidos(new List<GuidPedidos> { new GuidPedidos("2025", "sd-guid-1"), new GuidPedidos("2025", "sd-guid-2"), new GuidPedidos("2025", "sd-perdido") }, false);
             Assert.Equal(new[] { "sd-guid-1 " + fa1.IDdoc + " 120.5", "sd-guid-2 " + fa2.IDdoc + " 50" },
                 pedidos.Select(x => x.LinhaAgGuid + " " + x.IDdoc + " " + x.Valor.ToString(System.Globalization.CultureInfo.InvariantCulture)));

@@ -129,9 +129,9 @@ namespace Faturacao.ExternalServices.Domain
                     modPagamento = "";
 
                 // Num, Data, Total, DataCriacao and Anulado must have values; if any is null,
-                // .Value throws. The settlement date is always MinValue, and discount, VAT and
-                // pending amount are always 0.
-                return new DocumentosHistorico("", DocumentoID.ToString(), CodigoTerceiro, CodigoTipoDocumento, Num.Value, Data.Value, DataVencimentoTemp, DateTime.MinValue, Total.Value, 0, modPagamento, "", SiglaSerie, 0, DataMovTesM, DataCriacao.Value, "", Anulado.Value, NomeTerceiro, 0, NIF, "", CAE);
+                // .Value throws. The settlement date is always MinValue, discount and VAT are
+                // always 0, and the pending amount is ValorPorPagar.
+                return new DocumentosHistorico("", DocumentoID.ToString(), CodigoTerceiro, CodigoTipoDocumento, Num.Value, Data.Value, DataVencimentoTemp, DateTime.MinValue, Total.Value, 0, modPagamento, "", SiglaSerie, 0, DataMovTesM, DataCriacao.Value, "", Anulado.Value, NomeTerceiro, ValorPorPagar, NIF, "", CAE);
             }
 
             public DocumentosPendentes ToDocumentoPendente()

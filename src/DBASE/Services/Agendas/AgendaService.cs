@@ -526,9 +526,8 @@ namespace Faturacao.DBASE.Services.Agendas
                 Plano.LinhasPlano.RemoveAll(x => x.AplicavelAte < new DateTime(DataInicial.Year, DataInicial.Month, DataInicial.Day));
                 Lis = CopiaLinhasPlano(Agenda, Plano.LinhasPlano);
                 // Each qualifying guardian gets his own line, with his share when no product is
-                // assigned. A student without guardians keeps the plan's lines.
-                if (LstRespAluno != null && LstRespAluno.Count > 0)
-                    Lis = CriarLinhasResponsaveis(Lis, LstRespAluno);
+                // assigned. Lines no guardian takes stay at guardian 0.
+                Lis = CriarLinhasResponsaveis(Lis, LstRespAluno);
                 // Lines are sorted by plan, product and guardian before saving, so stored lines
                 // keep a stable grouping. The same order is applied before each save below.
                 Lis = Lis.OrderBy(x => x.IdPlano).ThenBy(x => x.IdProduto).ThenBy(x=>x.IdResponsavel).ToList();
@@ -767,6 +766,10 @@ namespace Faturacao.DBASE.Services.Agendas
                                 LsAg.Add(LinhaRC);
                             }
                         }
+                    }
+                    if (!haLinhaNova)
+                    {
+                        LsAg.Add(Li);
                     }
                 }
             }
@@ -1215,11 +1218,11 @@ namespace Faturacao.DBASE.Services.Agendas
 
         public List<LinhaAgenda> CriaLinhasDocumento(Faturacao.ExternalServices.Domain.DocumentosHistorico Doc, string CnnIdent, Dictionary<string, List<LinhaPendentes>> DcIdDocLinhasDoc, Agenda Agenda)
         {
-            // Only invoice ("FA") and invoice-receipt ("FR") codes are accepted. Anything else
-            // throws before any lookup is made.
+            // Only invoices ("FA") and invoice-receipts ("FR"), in our codes, are accepted. Anything
+            // else throws before any lookup is made.
             var Lst = new List<string> { "FA", "FR" };
 
-            bool Comparar = Lst.Contains(Doc.TipoDoc);
+            bool Comparar = Lst.Contains(TipoDocumentosHelper.GetNossoTipoDoc(Doc.TipoDoc, CnnIdent));
             if (!Comparar)
             {
                 throw new Exception("Doc. " + Doc.GetNomeDoc() + ". Só é possivel inserir registos do Tipo Fatura e Fatura recibo");

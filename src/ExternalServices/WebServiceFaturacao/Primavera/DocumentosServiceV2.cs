@@ -1196,6 +1196,11 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 Msg = "Sem dados de acesso";
                 return false;
             }
+            if (DicIdDocValorPendente != null)
+            {
+                DicIdDocValorPendente.Clear();
+                DicIdDocValorPendente = null;
+            }
 
 
             RestClient client = new RestClient(DadosAcesso.WsUrl);

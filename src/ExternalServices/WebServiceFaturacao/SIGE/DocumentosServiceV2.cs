@@ -160,10 +160,11 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
                 return apiResponse;
             }
             // A credit note must reference exactly one source document. All its lines must carry
-            // the same IDDoc, which becomes RefDocOrig. Zero or several distinct ids are rejected.
+            // the same IDDoc, which becomes RefDocOrig. Zero or several distinct ids are rejected,
+            // and an empty id counts as none.
             if (Doc.TipoDocumento == TipoDocumento.NotaDeCredito.GetEnumDescription())
             {
-                List<string> temp = Doc.LinhasDoc.Select(x => x.IDDoc).Distinct().ToList();
+                List<string> temp = Doc.LinhasDoc.Select(x => x.IDDoc).Where(x => !string.IsNullOrEmpty(x)).Distinct().ToList();
 
                 if (temp.Count == 0 || temp.Count > 1)
                 {
