@@ -2529,6 +2529,7 @@ namespace Faturacao.Services
                 resposta.Success = true;
             }
             resposta.Dados = Recibo;
+            resposta.Message = MsgErro;
 
             return resposta;
         }

@@ -77,14 +77,20 @@ namespace Servers
         /// <summary>
         /// Issues the document in its series: the next number of that type and series, the totals from its
         /// lines (quantity × price, less the discount %, plus VAT unless the price includes it), and all of it
-        /// pending. Gives the error instead when the series does not exist.
+        /// pending. Gives the error instead when the series does not exist, or when a document other than a
+        /// receipt has only comment lines.
         /// </summary>
-        public Documento Emitir(Documento doc, out string erro)
+        public Documento Emitir(Documento doc, out string erro, bool recibo = false)
         {
             erro = null;
             if (!ExisteSerie(doc.TipoDocumento, doc.Serie))
             {
                 erro = "A série " + doc.Serie + " não existe para o tipo de documento " + doc.TipoDocumento;
+                return null;
+            }
+            if (!recibo && (doc.LinhasDoc ?? new List<LinhasDocumento>()).All(l => l.LinhaComentario))
+            {
+                erro = "O documento não tem linhas";
                 return null;
             }
             double total = 0, iva = 0;
@@ -116,7 +122,8 @@ namespace Servers
 
         /// <summary>
         /// Issues a receipt of type tipo in the series that settles each document by its ValorPagar, or by all
-        /// that is pending on it. Gives the error instead when the series or a document does not exist.
+        /// that is pending on it. Gives the error instead when the series or a document does not exist, or a
+        /// document has nothing pending.
         /// </summary>
         public Documento Liquidar(List<Documento> docs, string tipo, string serie, string modoPag, DateTime data, out string erro)
         {
@@ -127,7 +134,12 @@ namespace Servers
                 erro = "Documento a liquidar inexistente ou anulado";
                 return null;
             }
-            var recibo = Emitir(new Documento { TipoDocumento = tipo, Serie = serie, DataDoc = data, ModoPag = modoPag, Cliente = originais[0].Cliente }, out erro);
+            if (originais.Any(o => o.ValorPendente <= 0))
+            {
+                erro = "Documento a liquidar sem valor pendente";
+                return null;
+            }
+            var recibo = Emitir(new Documento { TipoDocumento = tipo, Serie = serie, DataDoc = data, ModoPag = modoPag, Cliente = originais[0].Cliente }, out erro, true);
             if (recibo == null)
                 return null;
             for (int i = 0; i < docs.Count; i++)

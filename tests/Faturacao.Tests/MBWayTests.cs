@@ -30,7 +30,7 @@ namespace Faturacao.Tests
             acesso.TipoDocs.Find(x => x.CodTipoDoc == "RE").SeriePorDefeito = "R26";
             new AcessoAoServico(bd.Cnn).Save(acesso);
             var docs = new WsFaturacaoDocumentosV2(acesso);
-            string msg;
+            string msg = "";
             docs.GravaSerieDocumentoVenda(out msg, new SeriesDocs("FA", "FA", "Fatura", "2026", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Série 2026", ""));
             docs.GravaSerieDocumentoRecibo(out msg, new SeriesDocs("RE", "RE", "Recibo", "R26", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Recibos 2026", ""));
             return docs;
@@ -82,7 +82,12 @@ namespace Faturacao.Tests
             Assert.Equal("RE R26/1", recibo.DescricaoDoc);
             Assert.Equal(92.5, recibo.TotalDocumento);
             Assert.Null(recibos.Single(r => r.DadosPedido.IdPedido == p2.Dados.IdPedido).Doc);
-            string msg;
+            // Asked again, the paid invoice has nothing left to settle: the invoicing system keeps its one receipt.
+            var outraVez = servico.CriaRecibosPedidoMBway(bd.Cnn, ids, "ana").Dados.Single(r => r.DadosPedido.IdPedido == p1.Dados.IdPedido);
+            Assert.Null(outraVez.Doc);
+            Assert.Equal("Documento a liquidar sem valor pendente", outraVez.MsgDoc);
+            string msg = "";
+            Assert.Single(docs.GetLiquidacoes(ref msg));
             var pendentes = docs.ValorPendente(new List<string> { fa1.IDdoc, fa2.IDdoc }, true, out msg);
             Assert.Equal(new[] { 0, 45.3 }, new[] { fa1, fa2 }.Select(d => pendentes.Single(x => x.IdDoc == d.IDdoc).Pendente));
         }
