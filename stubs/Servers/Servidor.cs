@@ -17,7 +17,6 @@ namespace Servers
     /// <summary>A request as the routes see it: path parameters, query, headers, body and the Basic user.</summary>
     public class Pedido
     {
-        public string Metodo;
         public Dictionary<string, string> Parametros = new Dictionary<string, string>();
         public NameValueCollection Query;
         public NameValueCollection Cabecalhos;
@@ -153,7 +152,7 @@ namespace Servers
                 var parametros = Corresponde(rota.Segmentos, caminho);
                 if (parametros == null)
                     continue;
-                var pedido = new Pedido { Metodo = pedidoHttp.HttpMethod, Parametros = parametros, Query = pedidoHttp.QueryString, Cabecalhos = pedidoHttp.Headers };
+                var pedido = new Pedido { Parametros = parametros, Query = pedidoHttp.QueryString, Cabecalhos = pedidoHttp.Headers };
                 using (var leitor = new StreamReader(pedidoHttp.InputStream, Encoding.UTF8))
                     pedido.Corpo = leitor.ReadToEnd();
                 var autorizacao = pedidoHttp.Headers["Authorization"];

@@ -13,7 +13,7 @@ namespace Servers
 {
     public static partial class Sige
     {
-        /// <summary>The SIGE-only entries of tabelas.json: its financial profiles and the id of the IRS sector "Outros".</summary>
+        /// <summary>The SIGE routes of families, products, their financial profiles and IRS sector, VAT codes, payment modes, current-account types and the company's header.</summary>
         static partial void RegistarTabelas(Servidor s)
         {
             const string Produtos = Api + "Produtos/", Docs = Api + "Documentos/";

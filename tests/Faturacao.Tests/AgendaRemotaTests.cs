@@ -24,15 +24,15 @@ namespace Faturacao.Tests
             this.bd = bd;
         }
 
-        /// <summary>The sales series FA, FR and NC of the year, and the receipts series R of the year.</summary>
-        private static WsFaturacaoDocumentosV2 ComSeries(AcessoServico acesso, int ano)
+        /// <summary>The sales series of the year (by default FA, FR and NC), and the receipts series R of the year.</summary>
+        private static WsFaturacaoDocumentosV2 ComSeries(AcessoServico acesso, int ano, string fa = "FA", string fr = "FR", string re = "RE")
         {
             var docs = new WsFaturacaoDocumentosV2(acesso);
             string msg;
             DateTime inicio = new DateTime(ano, 1, 1), fim = new DateTime(ano, 12, 31);
-            foreach (var tipo in new[] { "FA", "FR", "NC" })
+            foreach (var tipo in new[] { fa, fr, "NC" })
                 docs.GravaSerieDocumentoVenda(out msg, new SeriesDocs(tipo, tipo, tipo, ano.ToString(), inicio, fim, "Série " + ano, ""));
-            docs.GravaSerieDocumentoRecibo(out msg, new SeriesDocs("RE", "RE", "Recibo", "R" + ano, inicio, fim, "Recibos " + ano, ""));
+            docs.GravaSerieDocumentoRecibo(out msg, new SeriesDocs(re, re, "Recibo", "R" + ano, inicio, fim, "Recibos " + ano, ""));
             return docs;
         }
 
@@ -52,12 +52,6 @@ namespace Faturacao.Tests
             };
         }
 
-        private Documento Emitir(WsFaturacaoDocumentosV2 docs, Documento doc)
-        {
-            var r = docs.CriaDocumento(doc, bd.Cnn, "ana");
-            Assert.True(r.Success, r.Message);
-            return r.Dados;
-        }
 
         private static void GravaNoEspelho(Documento doc, Agenda agenda)
         {
@@ -84,9 +78,9 @@ namespace Faturacao.Tests
             LinhaAgenda propina = Linha("Propina", "PRP10061", set, 100), cantina = Linha("Cantina", "CNT10061", set, 40), transporte = Linha("Transporte", "TRA10061", set, 20);
             LinhaAgenda seguro = Linha("Seguro", "SEG10061", set, 25), material = Linha("Material", "MAT10061", set, 60);
             propina.IdPlano = plano.Id;
-            var porPagar = Emitir(docs, Doc("FA", "2061", cliente, agenda, propina, cantina, transporte));
-            var paga = Emitir(docs, Doc("FA", "2061", cliente, agenda, seguro));
-            var anulada = Emitir(docs, Doc("FA", "2061", cliente, agenda, material));
+            var porPagar = bd.Emitir(docs, Doc("FA", "2061", cliente, agenda, propina, cantina, transporte));
+            var paga = bd.Emitir(docs, Doc("FA", "2061", cliente, agenda, seguro));
+            var anulada = bd.Emitir(docs, Doc("FA", "2061", cliente, agenda, material));
             foreach (var d in new[] { porPagar, paga, anulada })
                 GravaNoEspelho(d, agenda);
             Assert.NotNull(docs.CriaRecibo(new List<Documento> { paga }, "NUM", "R2061", "RE", out msg, "", set, "ana", ""));
@@ -114,7 +108,7 @@ namespace Faturacao.Tests
                 notas.Select(n => n.Serie + ": " + string.Join(", ", n.LinhasDoc.Select(x => x.Descricao + " " + x.Valor))).ToArray());
             Assert.All(notas, n => Assert.Equal("NC C10061 " + porPagar.IDdoc + " " + data, n.TipoDocumento + " " + n.Cliente.Nif + " " + n.NumDocOriginal + " " + n.DataDoc));
             notas.ForEach(n => n.Cliente = cliente);
-            Assert.Equal(new[] { 30.0, 12 }, notas.Select(n => Emitir(docs, n).TotalDocumento).ToArray());
+            Assert.Equal(new[] { 30.0, 12 }, notas.Select(n => bd.Emitir(docs, n).TotalDocumento).ToArray());
         }
 
         [Fact]
@@ -138,8 +132,8 @@ namespace Faturacao.Tests
                 l.AgendaID = agenda.ID;
                 srv.SaveLinhaAgenda(l, "ana");
             }
-            var faEmitida = Emitir(docs, fa);
-            var frEmitida = Emitir(docs, fr);
+            var faEmitida = bd.Emitir(docs, fa);
+            var frEmitida = bd.Emitir(docs, fr);
             string msg;
             faEmitida.ValorPagar = 90;
             var recibo = docs.CriaRecibo(new List<Documento> { faEmitida }, "NUM", "R2062", "RE", out msg, "", new DateTime(2062, 9, 10), "ana", "");
@@ -166,31 +160,27 @@ namespace Faturacao.Tests
             Assert.Equal(reciboLocal.ID, liquidou.DocumentoDeLiquidacaoID);
         }
 
-        [Fact]
-        public void FaturasDoFaturadorLevadasParaAAgenda()
+        /// <summary>
+        /// Invoices of the year issued from the agenda elsewhere in the series (FA of 100 + 40, FR of 25, with a receipt of 70 of the FA),
+        /// and one FA of 60 already brought into another agenda here; then what the back office does: it lists those not in an agenda
+        /// and brings each one into the agenda, with its lines and receipts. Answers the documents listed.
+        /// </summary>
+        private List<DocumentosHistorico> LevaParaAAgenda(AcessoServico acesso, WsFaturacaoDocumentosV2 docs, string serie, string tipoRecibo, string serieRecibo, Agenda agenda)
         {
-            var acesso = bd.Acesso("509000063");
-            var docs = ComSeries(acesso, 2063);
-            var cliente = new DadosCliente { Nif = "263000631", Nome = "Rita Moura", CodEntidade = "C10063" };
-            var set = new DateTime(2063, 9, 1);
+            var cliente = new DadosCliente { Nif = "26" + agenda.IdAluno, Nome = "Rita Moura", CodEntidade = "C" + agenda.IdAluno };
+            var set = new DateTime(agenda.AnoLetivo, 9, 1);
             var srv = new AgendaService();
-            var agenda = srv.GetAgenda(srv.SaveAgenda(new Agenda(0, 2063, 10063, cliente.Nif), new List<LinhaAgenda>(), "ana"));
-            var outra = srv.GetAgenda(srv.SaveAgenda(new Agenda(0, 2063, 10064, cliente.Nif), new List<LinhaAgenda>(), "ana"));
-            int idPropina = new ArtigosServicos(bd.Cnn).Save(new Artigos(0, "Propina", "PRP10063", 100, 0, "M07", "UN", true, "", "", false, "ISE", 0));
-            // Invoices of the year issued from the agenda elsewhere, and one already in another agenda here.
-            var fa = Emitir(docs, Doc("FA", "2063", cliente, agenda, Linha("Propina", "PRP10063", set, 100), Linha("Cantina", "CNT10063", set, 40)));
-            var fr = Emitir(docs, Doc("FR", "2063", cliente, agenda, Linha("Seguro", "SEG10063", set, 25)));
-            var jaNaOutra = Emitir(docs, Doc("FA", "2063", cliente, outra, Linha("Material", "MAT10063", set, 60)));
+            var outra = srv.GetAgenda(srv.SaveAgenda(new Agenda(0, agenda.AnoLetivo, agenda.IdAluno + 1, cliente.Nif), new List<LinhaAgenda>(), "ana"));
+            var fa = bd.Emitir(docs, Doc("FA", serie, cliente, agenda, Linha("Propina", "PRP" + agenda.IdAluno, set, 100), Linha("Cantina", "CNT" + agenda.IdAluno, set, 40)));
+            bd.Emitir(docs, Doc("FR", serie, cliente, agenda, Linha("Seguro", "SEG" + agenda.IdAluno, set, 25)));
+            var jaNaOutra = bd.Emitir(docs, Doc("FA", serie, cliente, outra, Linha("Material", "MAT" + agenda.IdAluno, set, 60)));
             string msg;
             fa.ValorPagar = 70;
-            var recibo = docs.CriaRecibo(new List<Documento> { fa }, "NUM", "R2063", "RE", out msg, "", new DateTime(2063, 9, 10), "ana", "");
-            Assert.True(recibo != null, msg);
+            Assert.NotNull(docs.CriaRecibo(new List<Documento> { fa }, "NUM", serieRecibo, tipoRecibo, out msg, "", set.AddDays(9), "ana", ""));
             var fat = new FaturacaoService();
-            fat.GravaDocumentoVendaNaAgenda(docs.GetDocumentosHistorico(ref msg, new DadosFiltro(new List<string> { jaNaOutra.IDdoc })).Single(), outra.ID, acesso, bd.Cnn, "ana", 10064, "", "", false);
+            fat.GravaDocumentoVendaNaAgenda(docs.GetDocumentosHistorico(ref msg, new DadosFiltro(new List<string> { jaNaOutra.IDdoc })).Single(), outra.ID, acesso, bd.Cnn, "ana", outra.IdAluno, "", "", false);
 
-            var fora = fat.GetDocsPrimaveraNaoPresentesAgenda(bd.Cnn, 2063, acesso.Nif);
-
-            Assert.Equal(new[] { fa.IDdoc, fr.IDdoc }, fora.Select(x => x.Iddoc).ToArray());
+            var fora = fat.GetDocsPrimaveraNaoPresentesAgenda(bd.Cnn, agenda.AnoLetivo, acesso.Nif);
             var dcLinhas = fat.GetDcIdDocLinhasDocumento(acesso, fora.Select(x => x.Iddoc).ToList());
             foreach (var doc in fora)
             {
@@ -198,17 +188,30 @@ namespace Faturacao.Tests
                     srv.SaveLinhaAgenda(l, "ana");
                 fat.GravaDocumentoVendaNaAgenda(doc, agenda.ID, acesso, bd.Cnn, "ana", agenda.IdAluno, "5", "A", false);
             }
+            return fora;
+        }
 
+        [Fact]
+        public void FaturasDoFaturadorLevadasParaAAgenda()
+        {
+            var acesso = bd.Acesso("509000063");
+            var srv = new AgendaService();
+            var agenda = srv.GetAgenda(srv.SaveAgenda(new Agenda(0, 2063, 10063, "26310063"), new List<LinhaAgenda>(), "ana"));
+            int idPropina = new ArtigosServicos(bd.Cnn).Save(new Artigos(0, "Propina", "PRP10063", 100, 0, "M07", "UN", true, "", "", false, "ISE", 0));
+
+            var fora = LevaParaAAgenda(acesso, ComSeries(acesso, 2063), "2063", "RE", "R2063", agenda);
+
+            Assert.Equal(new[] { "FA 2063/1", "FR 2063/1" }, fora.Select(x => x.GetNomeDoc()).ToArray());
             var linhas = srv.GetLinhasAgendas(agenda.ID).OrderBy(x => x.ID).ToList();
             Assert.Equal(new[] { "Propina 100 FA 2063/1", "Cantina 40 FA 2063/1", "Seguro 25 FR 2063/1" }, linhas.Select(x => x.Descricao + " " + x.Valor + " " + x.DescricaoDocumento).ToArray());
             Assert.Equal(new[] { idPropina, 0, 0 }, linhas.Select(x => x.IdProduto).ToArray());
-            Assert.Equal(new[] { fa.IDdoc, fa.IDdoc, fr.IDdoc }, linhas.Select(x => x.IDdoc).ToArray());
+            Assert.Equal(new[] { fora[0].Iddoc, fora[0].Iddoc, fora[1].Iddoc }, linhas.Select(x => x.IDdoc).ToArray());
             Assert.Equal(new[] { "FA 140 5 A", "FR 25 5 A" }, new DocumentosVendaService().GetDocumentosAgenda(agenda.ID).Select(x => x.TipoDoc + " " + x.ValorTotal + " " + x.AnoEscolar + " " + x.Turma).OrderBy(x => x).ToArray());
             var reciboLocal = Assert.Single(new DocumentosLiquidacaoService().GetDocumentosAgenda(agenda.ID));
-            Assert.Equal(recibo.IDdoc + " 70", reciboLocal.ExternalIDRecibo + " " + reciboLocal.Valor);
+            Assert.Equal("RE R2063 70", reciboLocal.TipoDoc + " " + reciboLocal.Serie + " " + reciboLocal.Valor);
             // Now in the agenda: none left outside, and the same invoice cannot go in twice.
-            Assert.Empty(fat.GetDocsPrimaveraNaoPresentesAgenda(bd.Cnn, 2063, acesso.Nif));
-            var repetida = Assert.Throws<Exception>(() => srv.CriaLinhasDocumento(fora[0], bd.Cnn, dcLinhas, agenda));
+            Assert.Empty(new FaturacaoService().GetDocsPrimaveraNaoPresentesAgenda(bd.Cnn, 2063, acesso.Nif));
+            var repetida = Assert.Throws<Exception>(() => srv.CriaLinhasDocumento(fora[0], bd.Cnn, null, agenda));
             Assert.Equal("Este documento FA 2063/1 já existe em agendas", repetida.Message);
         }
 
@@ -221,41 +224,19 @@ namespace Faturacao.Tests
             acesso.TipoDocs.Find(x => x.CodTipoDoc == "FR").Tipo = "FAR";
             new AcessoAoServico(bd.Cnn).Save(acesso);
             acesso = new AcessoAoServico(bd.Cnn).Get(1);
-            var docs = new WsFaturacaoDocumentosV2(acesso);
-            string msg;
-            DateTime inicio = new DateTime(2064, 1, 1), fim = new DateTime(2064, 12, 31), set = new DateTime(2064, 9, 1);
-            foreach (var tipo in new[] { "FAC", "FAR" })
-                docs.GravaSerieDocumentoVenda(out msg, new SeriesDocs(tipo, tipo, tipo, "M64", inicio, fim, "Série M64", ""));
-            docs.GravaSerieDocumentoRecibo(out msg, new SeriesDocs("REC", "REC", "Recibo", "RM64", inicio, fim, "Recibos M64", ""));
-            var cliente = new DadosCliente { Nif = "263000651", Nome = "Zito Langa", CodEntidade = "C10065" };
+            var docs = ComSeries(acesso, 2064, "FAC", "FAR", "REC");
             var srv = new AgendaService();
-            var agenda = srv.GetAgenda(srv.SaveAgenda(new Agenda(0, 2064, 10065, cliente.Nif), new List<LinhaAgenda>(), "ana"));
-            var outra = srv.GetAgenda(srv.SaveAgenda(new Agenda(0, 2064, 10066, cliente.Nif), new List<LinhaAgenda>(), "ana"));
-            var fac = Emitir(docs, Doc("FA", "M64", cliente, agenda, Linha("Propina", "PRP10065", set, 100), Linha("Cantina", "CNT10065", set, 25)));
-            var far = Emitir(docs, Doc("FR", "M64", cliente, agenda, Linha("Seguro", "SEG10065", set, 42)));
-            var jaNaOutra = Emitir(docs, Doc("FA", "M64", cliente, outra, Linha("Material", "MAT10065", set, 60)));
-            Assert.NotNull(docs.CriaRecibo(new List<Documento> { fac }, "NUM", "RM64", "REC", out msg, "", new DateTime(2064, 9, 10), "ana", ""));
-            var fat = new FaturacaoService();
+            var agenda = srv.GetAgenda(srv.SaveAgenda(new Agenda(0, 2064, 10065, "26410065"), new List<LinhaAgenda>(), "ana"));
             var nifEscola = typeof(Helpers.TipoDocumentosHelper).GetField("NIFEscola", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             // The school's NIF is read once per process: this test stands for a process of this school.
             nifEscola.SetValue(null, null);
             try
             {
-                fat.GravaDocumentoVendaNaAgenda(docs.GetDocumentosHistorico(ref msg, new DadosFiltro(new List<string> { jaNaOutra.IDdoc })).Single(), outra.ID, acesso, bd.Cnn, "ana", 10066, "", "", false);
+                var fora = LevaParaAAgenda(acesso, docs, "2064", "REC", "R2064", agenda);
 
-                var fora = fat.GetDocsPrimaveraNaoPresentesAgenda(bd.Cnn, 2064, acesso.Nif);
-
-                Assert.Equal(new[] { "FAC " + fac.IDdoc, "FAR " + far.IDdoc }, fora.Select(x => x.TipoDoc + " " + x.Iddoc).ToArray());
-                var dcLinhas = fat.GetDcIdDocLinhasDocumento(acesso, fora.Select(x => x.Iddoc).ToList());
-                foreach (var doc in fora)
-                {
-                    foreach (var l in srv.CriaLinhasDocumento(doc, bd.Cnn, dcLinhas, agenda))
-                        srv.SaveLinhaAgenda(l, "ana");
-                    fat.GravaDocumentoVendaNaAgenda(doc, agenda.ID, acesso, bd.Cnn, "ana", agenda.IdAluno, "5", "A", false);
-                }
-
-                Assert.Equal(new[] { 100.0, 25, 42 }, srv.GetLinhasAgendas(agenda.ID).OrderBy(x => x.ID).Select(x => x.Valor).ToArray());
-                Assert.Empty(fat.GetDocsPrimaveraNaoPresentesAgenda(bd.Cnn, 2064, acesso.Nif));
+                Assert.Equal(new[] { "FAC 2064/1", "FAR 2064/1" }, fora.Select(x => x.GetNomeDoc()).ToArray());
+                Assert.Equal(new[] { 100.0, 40, 25 }, srv.GetLinhasAgendas(agenda.ID).OrderBy(x => x.ID).Select(x => x.Valor).ToArray());
+                Assert.Empty(new FaturacaoService().GetDocsPrimaveraNaoPresentesAgenda(bd.Cnn, 2064, acesso.Nif));
                 var recibo = Assert.Single(new DocumentosLiquidacaoService().GetDocumentosAgenda(agenda.ID));
                 Assert.Equal("RE REC", recibo.TipoDoc + " " + recibo.TipoDocExternal);
             }

@@ -263,25 +263,20 @@ namespace Faturacao.Tests
         [Fact]
         public void NotaDePagamentoQualquerQueSejaAOrdemDasLinhas()
         {
+            bd.Acesso("509000076");
             var pai = new ResponsaveisFinanceiros(bd.Cnn).Get(GravaResponsavel(7306, "Rui Lobo", "273060011", 100));
             var set = new DateTime(2031, 9, 1);
-            var produtos = new Dictionary<int, Artigos>
-            {
-                { 77, new Artigos(77, "Propina", "REF77", 100, 0, "M07", "UN", true, "", "", false, "ISE", 0) },
-                { 78, new Artigos(78, "Seguro", "REF78", 40, 0, "M07", "UN", true, "", "", false, "ISE", 0) }
-            };
-            var propina = Linha("Propina", 77, set, 100, pai.Id);
-            var seguro = Linha("Seguro", 78, set, 40, pai.Id);
+            LinhaAgenda propina = Linha("Propina", 77, set, 100, pai.Id), seguro = Linha("Seguro", 78, set, 40, pai.Id);
             seguro.NC = true;
             seguro.ValorNC = 10;
             propina.LinhaGuid = seguro.LinhaGuid = "";
+            var produtos = new[] { 77, 78 }.ToDictionary(id => id, id => new Artigos(id, "Artigo", "REF" + id, 0, 0, "M07", "UN", true, "", "", false, "ISE", 0));
 
             foreach (var linhas in new[] { new List<LinhaAgenda> { seguro, propina }, new List<LinhaAgenda> { propina, seguro } })
             {
-                var doc = new FaturacaoService().GeraListaDocumentosAgendaAgrupado(0, 2031, new DadosCliente() { Nome = "Ivo Lobo", Nif = "273069999" }, "FA", set, set.AddDays(10),
-                    produtos, new Dictionary<int, Responsavel> { { pai.Id, pai } }, linhas, false, bd.Cnn, false).Single();
-                Assert.True(doc.NotaPagamento);
-                Assert.Equal(130.00m, doc.ValorPagar);
+                var doc = new FaturacaoService().GeraListaDocumentosAgendaAgrupado(0, 2031, new DadosCliente(), "FA", set, set, produtos,
+                    new Dictionary<int, Responsavel> { { pai.Id, pai } }, linhas, false, bd.Cnn, false).Single();
+                Assert.Equal("True 130", doc.NotaPagamento + " " + doc.ValorPagar);
             }
         }
 

@@ -85,6 +85,14 @@ namespace Faturacao.Tests
             return docs;
         }
 
+        /// <summary>The document issued through the library, which must succeed.</summary>
+        public ExternalServices.Domain.Documento Emitir(ExternalServices.WebServiceFaturacao.Documentos.WsFaturacaoDocumentosV2 docs, ExternalServices.Domain.Documento doc)
+        {
+            var r = docs.CriaDocumento(doc, Cnn, "ana");
+            Assert.True(r.Success, r.Message);
+            return r.Dados;
+        }
+
         public void Dispose()
         {
             Servidor.Dispose();

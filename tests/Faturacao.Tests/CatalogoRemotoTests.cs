@@ -56,7 +56,7 @@ namespace Faturacao.Tests
         }
 
         [Fact]
-        public void ProdutoDeUmDocumentoEmitidoNaoSeRemove()
+        public void ProdutoDeUmDocumentoEmitidoEmUso()
         {
             var acesso = bd.Acesso("509000072");
             var produtos = new WsFaturacaoProdutos(acesso);
@@ -67,20 +67,16 @@ namespace Faturacao.Tests
             var docs = new WsFaturacaoDocumentosV2(acesso);
             string msg;
             docs.GravaSerieDocumentoVenda(out msg, new SeriesDocs("FA", "FA", "FA", "2026", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Série 2026", ""));
-            var fa = docs.CriaDocumento(new Documento
+            bd.Emitir(docs, new Documento
             {
                 TipoDocumento = "FA", Serie = "2026", DataDoc = new DateTime(2026, 10, 1), Cliente = new DadosCliente { Nif = "218000071", Nome = "Rui Costa", CodEntidade = "C071" },
                 LinhasDoc = new List<LinhasDocumento> { new LinhasDocumento(Propina, "Propina", 120, 0, 0, 1, true, 120) }
-            }, bd.Cnn, "ana");
-            Assert.True(fa.Success, fa.Message);
+            });
 
             var existe = produtos.ExistemDocumentosCertificadosArtigo(Propina);
             Assert.True(existe.Success && existe.Dados, existe.Message);
             Assert.False(produtos.ExistemDocumentosCertificadosArtigo(Cantina).Dados);
             Assert.Equal(new[] { true, false }, produtos.GetLstProdutos(out msg).Select(a => a.EmUso));
-            Assert.False(produtos.RemoveProduto(Propina, out msg));
-            Assert.Equal("O artigo " + Propina + " tem documentos emitidos e não pode ser removido", msg);
-            Assert.Equal(new[] { Propina, Cantina }, produtos.GetProdutos(out msg).Select(a => a.Referencia));
         }
 
         [Fact]

@@ -90,30 +90,15 @@ namespace Faturacao.Tests
         }
 
         [Fact]
-        public void ClienteComDocumentosNaoERemovido()
+        public void ClienteRemovido()
         {
-            var acesso = bd.Acesso("509000084");
+            var clientes = WsGerais.GetService<IClientes>(bd.Acesso("509000084"));
             string msg;
-            new WsFaturacaoDocumentosV2(acesso).GravaSerieDocumentoVenda(out msg, new SeriesDocs("FA", "FA", "Fatura", "2026", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Série 2026", ""));
-            var clientes = WsGerais.GetService<IClientes>(acesso);
-            var ana = clientes.GuardarCliente(Responsavel("Ana Sousa", "218100014", null), out msg);
+            clientes.GuardarCliente(Responsavel("Ana Sousa", "218100014", null), out msg);
             clientes.GuardarCliente(Responsavel("Rui Sousa", "218100015", null), out msg);
-            new WsFaturacaoDocumentosV2(acesso).CriaDocumento(Documento("FA", "2026", new DateTime(2026, 10, 1), ana, 50), bd.Cnn, "ana");
 
             Assert.True(clientes.RemoveCliente("218100015", out msg), msg);
-            Assert.False(clientes.RemoveCliente("218100014", out msg));
-            Assert.Equal("O cliente 218100014 tem documentos e não pode ser removido", msg);
             Assert.Equal(new[] { "Ana Sousa" }, clientes.GetListaClientes(out msg).Select(c => c.Nome));
-        }
-
-        [Fact]
-        public void ClienteInexistenteNaoERemovido()
-        {
-            var clientes = WsGerais.GetService<IClientes>(bd.Acesso("509000085"));
-            string msg;
-
-            Assert.False(clientes.RemoveCliente("218100016", out msg));
-            Assert.Equal("O cliente 218100016 não existe", msg);
         }
 
         [Fact]

@@ -36,9 +36,7 @@ namespace Faturacao.Tests
             doc.DocGuid = guid;
             doc.RefIdAgenda = agenda;
             doc.AnoEconomico = ano;
-            var r = docs.CriaDocumento(doc, bd.Cnn, "ana");
-            Assert.True(r.Success, r.Message);
-            return r.Dados;
+            return bd.Emitir(docs, doc);
         }
 
         [Fact]

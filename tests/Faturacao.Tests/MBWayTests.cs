@@ -38,13 +38,11 @@ namespace Faturacao.Tests
 
         private Documento Fatura(WsFaturacaoDocumentosV2 docs, params double[] valores)
         {
-            var fa = docs.CriaDocumento(new Documento
+            return bd.Emitir(docs, new Documento
             {
                 TipoDocumento = "FA", Serie = "2026", DataDoc = new DateTime(2026, 10, 1), Cliente = new DadosCliente { Nif = "218000101", Nome = "Rui Costa", CodEntidade = "C101" },
                 LinhasDoc = valores.Select((v, i) => new LinhasDocumento("P" + i, "Propina " + i, v, 23, 0, 1, true, v)).ToList()
-            }, bd.Cnn, "ana");
-            Assert.True(fa.Success, fa.Message);
-            return fa.Dados;
+            });
         }
 
         private long PedidosGuardados()

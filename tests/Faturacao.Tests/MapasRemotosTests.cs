@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Text;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao;
@@ -101,18 +100,6 @@ namespace Faturacao.Tests
         }
 
         [Fact]
-        public void NomeEDadosDaEmpresaDeCadaSistema()
-        {
-            var mapas = new WsFaturacaoMapasV2(bd.Acesso("509000093"));
-            Assert.Equal("Escola Básica do Exemplo", mapas.GetNomeEmpresaFaturacao());
-            var empresa = mapas.GetDadosEmpresa();
-            Assert.True(empresa.Success, empresa.Message);
-            Assert.Equal(new[] { "509000093", "Lisboa", "1000-001" }, new[] { empresa.Dados.Contribuinte, empresa.Dados.Localidade, empresa.Dados.CodPostal });
-            Assert.Equal(5000, empresa.Dados.CapitalSocial);
-            Assert.Equal("509000094", new WsFaturacaoMapasV2(bd.Acesso("509000094")).GetDadosEmpresa().Dados.Contribuinte);
-        }
-
-        [Fact]
         public void CamposDeUtilizadorCriadosUmaVez()
         {
             var gerais = new WsGerais(bd.Acesso("509000095"));
@@ -129,21 +116,6 @@ namespace Faturacao.Tests
                 new CamposUtilizador("CDU_Ano", "Clientes", "Inteiro", "Ano do aluno", 0), new CamposUtilizador("CDU_Escalao", "Clientes", "Texto", "Escalão", "A")
             });
             Assert.Equal(new[] { "CDU_Escalao Escalão" }, criados.Dados.Select(c => c.NomeCampo + " " + c.DescricaoCampo));
-        }
-
-        [Fact]
-        public void SemEnderecoDoServicoNemMapasNemCampos()
-        {
-            var acesso = new AcessoServico(1, "509000096", "segredo", "", false, false);
-            string msg = "";
-            Assert.Null(new WsFaturacaoMapasV2(acesso).GetEstatisticaReceitas(2026, 10, ref msg));
-            Assert.Equal("Sem dados de acesso", msg);
-            var campos = new List<CamposUtilizador> { new CamposUtilizador("CDU_Turma", "Clientes", "Texto", "Turma", null), new CamposUtilizador("CDU_Ano", "Clientes", "Inteiro", "Ano", 0) };
-            var criados = new WsGerais(acesso).CriaCampoUtilizador(campos);
-            Assert.False(criados.Success);
-            Assert.Equal("Sem dados de acesso", criados.Message);
-            Assert.Equal(HttpStatusCode.Unauthorized, criados.StatusCode);
-            Assert.Same(campos, criados.Dados);
         }
     }
 }

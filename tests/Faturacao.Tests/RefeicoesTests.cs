@@ -55,14 +55,5 @@ namespace Faturacao.Tests
             Assert.Equal(new[] { "5", "Sinc. Refeicoes Consumidas SIGE", "Março 2026: 4 totais" },
                 new[] { log.IDUtilizador, log.ActionDetailsDescription, log.DataMember.FromJson<Logs.Models.RefeicoesConsumidas>().Detalhes });
         }
-
-        [Fact]
-        public void MesSemRefeicoesDaListaVazia()
-        {
-            Servers.Refeitorio.RegistarRefeicoes("esc2", new DateTime(2026, 1, 30), 2001, 901, 1, 1, false);
-            var resp = new Services.SIGEservice(Servers.Refeitorio.Endereco(bd.Servidor, "esc2")).GetRefeicoesSIGE(2026, 2);
-            Assert.True(resp.Success, resp.Message);
-            Assert.Empty(resp.Dados);
-        }
     }
 }

@@ -40,22 +40,6 @@ namespace Faturacao.Tests
             return new SeriesDocs(tipo, tipo, tipo, serie, new DateTime(ano, 1, 1), new DateTime(ano, 12, 31), "Série " + serie, "");
         }
 
-        private static WsFaturacaoDocumentosV2 ComSeries(AcessoServico acesso)
-        {
-            var docs = new WsFaturacaoDocumentosV2(acesso);
-            string msg;
-            foreach (var tipo in new[] { "FA", "FR", "NC" })
-                docs.GravaSerieDocumentoVenda(out msg, Serie(tipo, "2026", 2026));
-            docs.GravaSerieDocumentoRecibo(out msg, Serie("RE", "R26", 2026));
-            return docs;
-        }
-
-        private Documento Emitir(WsFaturacaoDocumentosV2 docs, Documento doc)
-        {
-            var r = docs.CriaDocumento(doc, bd.Cnn, "ana");
-            Assert.True(r.Success, r.Message);
-            return r.Dados;
-        }
 
         private static Documento Receber(WsFaturacaoDocumentosV2 docs, Documento doc, DateTime data)
         {
@@ -68,10 +52,10 @@ namespace Faturacao.Tests
         [Fact]
         public void SAFTDosDocumentosERecibosDoPeriodoMarcadosExportados()
         {
-            var docs = ComSeries(bd.Acesso("509000051"));
-            var fa = Emitir(docs, Doc("FA", Ana, new DateTime(2026, 10, 1), 100, 20.5));
-            var fr = Emitir(docs, Doc("FR", Rui, new DateTime(2026, 10, 15), 30));
-            var novembro = Emitir(docs, Doc("FA", Rui, new DateTime(2026, 11, 3), 50));
+            var docs = BaseDados.ComSeries(bd.Acesso("509000051"));
+            var fa = bd.Emitir(docs, Doc("FA", Ana, new DateTime(2026, 10, 1), 100, 20.5));
+            var fr = bd.Emitir(docs, Doc("FR", Rui, new DateTime(2026, 10, 15), 30));
+            var novembro = bd.Emitir(docs, Doc("FA", Rui, new DateTime(2026, 11, 3), 50));
             var re = Receber(docs, fa, new DateTime(2026, 10, 20));
             DateTime inicio = new DateTime(2026, 10, 1), fim = new DateTime(2026, 10, 31);
             string msg, nome;
@@ -94,8 +78,8 @@ namespace Faturacao.Tests
         [Fact]
         public void SAFTDeUmPeriodoSemDocumentosNaoDaFicheiro()
         {
-            var docs = ComSeries(bd.Acesso("509000052"));
-            Emitir(docs, Doc("FA", Ana, new DateTime(2026, 10, 1), 100));
+            var docs = BaseDados.ComSeries(bd.Acesso("509000052"));
+            bd.Emitir(docs, Doc("FA", Ana, new DateTime(2026, 10, 1), 100));
             string msg, nome;
 
             Assert.Null(docs.CriarSAFT(new DateTime(2026, 9, 1), new DateTime(2026, 9, 30), 0, out msg, out nome, false));
@@ -106,10 +90,9 @@ namespace Faturacao.Tests
         public void SeriesComunicadasAATETesouraria()
         {
             var acesso = bd.Acesso("509000053");
-            var docs = ComSeries(acesso);
+            var docs = BaseDados.ComSeries(acesso);
             string msg;
             docs.GravaSerieDocumentoRecibo(out msg, Serie("RE", "R27", 2027));
-            docs.GravaSerieDocumentoPendente(out msg, Serie("FAC", "C26", 2026));
             var v3 = new WsFaturacaoDocumentosV3(acesso);
             var aComunicar = new List<DocSerie> { new DocSerie { TipoDoc = "FA", Serie = "2026" }, new DocSerie { TipoDoc = "RE", Serie = "R26" } };
 
@@ -123,8 +106,8 @@ namespace Faturacao.Tests
 
             // The series valid in 2026 with their state; the codes given by the AT stay with them.
             var de2026 = v3.GetComunicacaoSeries(new DateTime(2026, 1, 1), new DateTime(2026, 12, 31)).Dados;
-            Assert.Equal(new[] { "FA 2026 Ativa", "FR 2026 Não comunicada", "NC 2026 Não comunicada", "RE R26 Ativa", "FAC C26 Não comunicada" },
-                de2026.Select(s => s.TipoDoc + " " + s.Serie + " " + s.GetDescricaoEstadoComunicacao()));
+            Assert.Equal(new[] { "FA 2026 Ativa", "FR 2026 Não comunicada", "NC 2026 Não comunicada", "FAC C26 Não comunicada", "RGC C26 Não comunicada",
+                "DI C26 Não comunicada", "DIC C26 Não comunicada", "RE R26 Ativa", "RAD R26 Não comunicada" }, de2026.Select(s => s.TipoDoc + " " + s.Serie + " " + s.GetDescricaoEstadoComunicacao()));
             Assert.Equal(comunicadas.Dados.Select(s => s.CodigoAT), de2026.Where(s => s.CodigoAT != null).Select(s => s.CodigoAT));
 
             Assert.Equal(new[] { "R26", "R27" }, v3.GetSeriesTesouraria("RE").Dados.Select(s => s.Serie));
@@ -135,10 +118,10 @@ namespace Faturacao.Tests
         public void DeclaracaoAnualDoRecebidoPorPagador()
         {
             var acesso = bd.Acesso("509000054");
-            var docs = ComSeries(acesso);
-            var fa1 = Emitir(docs, Doc("FA", Ana, new DateTime(2026, 2, 1), 100));
-            var fa2 = Emitir(docs, Doc("FA", Rui, new DateTime(2026, 3, 1), 30));
-            var fa3 = Emitir(docs, Doc("FA", Rui, new DateTime(2026, 12, 1), 50));
+            var docs = BaseDados.ComSeries(acesso);
+            var fa1 = bd.Emitir(docs, Doc("FA", Ana, new DateTime(2026, 2, 1), 100));
+            var fa2 = bd.Emitir(docs, Doc("FA", Rui, new DateTime(2026, 3, 1), 30));
+            var fa3 = bd.Emitir(docs, Doc("FA", Rui, new DateTime(2026, 12, 1), 50));
             fa1.ValorPagar = 80;
             Receber(docs, fa1, new DateTime(2026, 3, 10));
             fa1.ValorPagar = null;
@@ -161,11 +144,11 @@ namespace Faturacao.Tests
         public void RequisicoesSaoAsLinhasDosDocumentosDoFiltro()
         {
             var acesso = bd.Acesso("509000055");
-            var docs = ComSeries(acesso);
-            var fa = Emitir(docs, Doc("FA", Ana, new DateTime(2026, 10, 1), 100, 20.5));
-            Emitir(docs, Doc("FA", Rui, new DateTime(2026, 10, 2), 30));
-            Emitir(docs, Doc("FR", Ana, new DateTime(2026, 10, 3), 10));
-            Emitir(docs, Doc("FA", Ana, new DateTime(2026, 12, 1), 40));
+            var docs = BaseDados.ComSeries(acesso);
+            var fa = bd.Emitir(docs, Doc("FA", Ana, new DateTime(2026, 10, 1), 100, 20.5));
+            bd.Emitir(docs, Doc("FA", Rui, new DateTime(2026, 10, 2), 30));
+            bd.Emitir(docs, Doc("FR", Ana, new DateTime(2026, 10, 3), 10));
+            bd.Emitir(docs, Doc("FA", Ana, new DateTime(2026, 12, 1), 40));
 
             var requisicoes = new WsFaturacaoDocumentosV3(acesso).GetRequisicoes(new DadosFiltro(new List<string> { "C001" }, new DateTime(2026, 10, 1), new DateTime(2026, 10, 31), false,
                 new List<string> { "FA" }, null, DadosFiltro.DataPesquisa.DataDoc));
@@ -180,13 +163,13 @@ namespace Faturacao.Tests
         public void LinhasTransformadasEmNotaDeCredito()
         {
             var acesso = bd.Acesso("509000056");
-            var docs = ComSeries(acesso);
-            var fa = Emitir(docs, Doc("FA", Ana, new DateTime(2026, 10, 1), 100, 20, 15));
-            var fa2 = Emitir(docs, Doc("FA", Ana, new DateTime(2026, 10, 1), 60));
+            var docs = BaseDados.ComSeries(acesso);
+            var fa = bd.Emitir(docs, Doc("FA", Ana, new DateTime(2026, 10, 1), 100, 20, 15));
+            var fa2 = bd.Emitir(docs, Doc("FA", Ana, new DateTime(2026, 10, 1), 60));
             var nc = Doc("NC", Ana, new DateTime(2026, 10, 10), 10, 0, 5);
             nc.LinhasDoc.RemoveAt(1);
             nc.LinhasDoc.ForEach(l => l.IDDoc = fa.IDdoc);
-            nc = Emitir(docs, nc);
+            nc = bd.Emitir(docs, nc);
             var v3 = new WsFaturacaoDocumentosV3(acesso);
 
             var linhas = v3.GetLinhasForamTranformadas(new List<string> { fa.IDdoc, fa2.IDdoc });
@@ -202,8 +185,8 @@ namespace Faturacao.Tests
         public void VendasEmProcessamentoEnquantoOFaturadorEmite()
         {
             var acesso = bd.Acesso("509000057");
-            var docs = ComSeries(acesso);
-            Emitir(docs, Doc("FA", Ana, new DateTime(2026, 10, 1), 100));
+            var docs = BaseDados.ComSeries(acesso);
+            bd.Emitir(docs, Doc("FA", Ana, new DateTime(2026, 10, 1), 100));
             var v3 = new WsFaturacaoDocumentosV3(acesso);
             string msg = null;
 

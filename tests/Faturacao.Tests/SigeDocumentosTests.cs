@@ -62,13 +62,6 @@ namespace Faturacao.Tests
             return docs;
         }
 
-        private Documento Fatura(WsFaturacaoDocumentosV2 docs, Documento doc)
-        {
-            var r = docs.CriaDocumento(doc, bd.Cnn, "ana");
-            Assert.True(r.Success, r.Message);
-            return r.Dados;
-        }
-
         [Fact]
         public void DocumentosRecibosEAnulacoes()
         {
@@ -78,8 +71,8 @@ namespace Faturacao.Tests
             Assert.Null(WsGerais.GetService<IClientes>(acesso).GetCliente("218200001", out msg));
             var ana = Cliente(acesso, "218200001", "Ana Sousa");
 
-            var fa1 = Fatura(docs, Doc("FA", "SD25", ana, new DateTime(2025, 10, 1), 100, 20.5));
-            var fa2 = Fatura(docs, Doc("FA", "SD25", ana, new DateTime(2025, 10, 2), 30));
+            var fa1 = bd.Emitir(docs, Doc("FA", "SD25", ana, new DateTime(2025, 10, 1), 100, 20.5));
+            var fa2 = bd.Emitir(docs, Doc("FA", "SD25", ana, new DateTime(2025, 10, 2), 30));
             Assert.Equal(fa1.Numero + 1, fa2.Numero);
             Assert.Equal(new[] { 120.5, 30 }, new[] { fa1.TotalDocumento, fa2.TotalDocumento });
             var nc = Doc("NC", "SD25", ana, new DateTime(2025, 10, 3), 20.5);
@@ -87,7 +80,7 @@ namespace Faturacao.Tests
             Assert.False(semFatura.Success);
             Assert.Equal("A nota de crédito precisa de ter referência a uma fatura", semFatura.Message);
             nc.LinhasDoc[0].IDDoc = fa1.IDdoc;
-            Assert.Equal(20.5, Fatura(docs, nc).TotalDocumento);
+            Assert.Equal(20.5, bd.Emitir(docs, nc).TotalDocumento);
 
             // A posting in a series not there yet creates it; a treasury document is paid by its own treasury line.
             var di = docs.CriaPendente(Doc("DI", "SDI25", ana, new DateTime(2025, 10, 4), 45), out msg);
@@ -115,8 +108,8 @@ namespace Faturacao.Tests
             AcessoServico acesso;
             var docs = ComSeries(out acesso);
             var rui = Cliente(acesso, "218200002", "Rui Sousa");
-            var fa1 = Fatura(docs, Doc("FA", "SD25", rui, new DateTime(2025, 9, 1), 40));
-            var fa2 = Fatura(docs, Doc("FA", "SD25", rui, new DateTime(2025, 9, 2), 70, 5));
+            var fa1 = bd.Emitir(docs, Doc("FA", "SD25", rui, new DateTime(2025, 9, 1), 40));
+            var fa2 = bd.Emitir(docs, Doc("FA", "SD25", rui, new DateTime(2025, 9, 2), 70, 5));
             string msg = "";
             var re = docs.CriaRecibo(new List<Documento> { fa1 }, "NUM", "SDR25", "RE", out msg, "", new DateTime(2025, 9, 3), "ana", "");
 
@@ -142,10 +135,10 @@ namespace Faturacao.Tests
             var eva = Cliente(acesso, "218200003", "Eva Sousa");
             var fa1 = Doc("FA", "SD25", eva, new DateTime(2025, 10, 1), 100, 20.5);
             fa1.DocGuid = "sd-guid-1";
-            fa1 = Fatura(docs, fa1);
+            fa1 = bd.Emitir(docs, fa1);
             var fa2 = Doc("FA", "SD25", eva, new DateTime(2025, 11, 3), 50);
             fa2.DocGuid = "sd-guid-2";
-            fa2 = Fatura(docs, fa2);
+            fa2 = bd.Emitir(docs, fa2);
             string msg = "";
             var re = docs.CriaRecibo(new List<Documento> { fa1 }, "NUM", "SDR25", "RE", out msg, "", new DateTime(2025, 11, 5), "ana", "");
 
@@ -193,8 +186,8 @@ namespace Faturacao.Tests
             AcessoServico acesso;
             var docs = ComSeries(out acesso);
             var ivo = Cliente(acesso, "218200004", "Ivo Sousa");
-            var fa = Fatura(docs, Doc("FA", "SD25", ivo, new DateTime(2025, 3, 10), 80, 15));
-            Fatura(docs, Doc("FA", "SD25", ivo, new DateTime(2025, 4, 1), 9));
+            var fa = bd.Emitir(docs, Doc("FA", "SD25", ivo, new DateTime(2025, 3, 10), 80, 15));
+            bd.Emitir(docs, Doc("FA", "SD25", ivo, new DateTime(2025, 4, 1), 9));
             string msg, nome;
 
             var saft = XDocument.Load(new MemoryStream(docs.CriarSAFT(new DateTime(2025, 3, 1), new DateTime(2025, 3, 31), 0, out msg, out nome, false)));

@@ -89,15 +89,5 @@ namespace Faturacao.Tests
         {
             return new Artigos(0, descricao, referencia, preco, 0, "", "UN", true, familia, "", false, codIva, 0);
         }
-
-        [Fact]
-        public void LigacaoAoSigeEAcessoRecusado()
-        {
-            var gerais = new WsGerais(bd.Acesso(Nif));
-            string msg;
-            Assert.True(gerais.TesteLigacao(out msg), msg);
-            Assert.False(gerais.TemAcesso(Nif));
-            Assert.False(gerais.NifTemAcessoMenuFaturacao(Nif));
-        }
     }
 }

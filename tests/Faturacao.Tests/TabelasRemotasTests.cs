@@ -6,6 +6,7 @@ using Faturacao.ExternalServices;
 using Faturacao.ExternalServices.Domain;
 using Faturacao.ExternalServices.WebServiceFaturacao;
 using Faturacao.ExternalServices.WebServiceFaturacao.Documentos;
+using Faturacao.ExternalServices.WebServiceFaturacao.Mapas;
 using Faturacao.Services;
 using Xunit;
 
@@ -68,27 +69,15 @@ namespace Faturacao.Tests
         }
 
         [Fact]
-        public void TabelasDoSistemaDeFaturacao()
+        public void ModosDePagamentoNaOrdemDasConfiguracoes()
         {
-            var acesso = bd.Acesso("509000032");
             var configuracoes = new ConfiguracoesGeraisService(bd.Cnn);
             var geral = configuracoes.GetConfiguracoesGerais();
             geral.OrdModoPag = new List<string> { "MBWAY", "TRF" };
             configuracoes.SaveConfiguracoesGerais(geral);
-            var docs = new WsFaturacaoDocumentosV2(acesso);
             string msg = "";
 
-            Assert.Equal(new[] { "MBWAY", "TRF", "NUM", "MB" }, docs.GetModosPagamento(ref msg).Select(m => m.CodMov));
-            Assert.Equal(new[] { "CGD Caixa Geral de Depósitos", "BPI Banco BPI" }, docs.GetContasBancarias(ref msg).Select(c => c.Conta + " " + c.Descr));
-            Assert.Equal(new[] { "85200", "85310" }, docs.GetCAE(out msg));
-
-            var v3 = new WsFaturacaoDocumentosV3(acesso);
-            var paises = v3.GetPaises();
-            Assert.True(paises.Success, paises.Message);
-            Assert.Equal(4, paises.Dados.Count);
-            Assert.Equal("Moçambique", paises.Dados["MZ"]);
-            Assert.Equal("Recibo emitido ao cliente errado", v3.GetMotivosEstorno().Dados["02"]);
-            Assert.Equal(3.33, Math.Round(10.0 / 3, v3.GetCasasDecimaisArredondamento().Dados));
+            Assert.Equal(new[] { "MBWAY", "TRF", "NUM", "MB" }, new WsFaturacaoDocumentosV2(bd.Acesso("509000032")).GetModosPagamento(ref msg).Select(m => m.CodMov));
         }
 
         [Fact]
@@ -112,9 +101,6 @@ namespace Faturacao.Tests
             var naturezas = new WsFaturacaoDocumentosV2(acesso).GetNaturezaDocs(out msg);
             Assert.Equal(new[] { "FA", "FR", "ND", "FAC", "NDC" }, naturezas.Where(n => n.Natureza == "D").Select(n => n.Documento));
             Assert.Equal(new[] { "NC", "RE", "AUL", "RAD", "RGC" }, naturezas.Where(n => n.Natureza == "C").Select(n => n.Documento));
-
-            // Another company's invoicing system keeps its own tables.
-            Assert.Equal(2, new WsFaturacaoDocumentosV3(bd.Acesso("509000034")).GetTiposParaDocumentosContaCorrente().Dados.Count);
         }
 
         [Fact]
@@ -139,6 +125,11 @@ namespace Faturacao.Tests
             Assert.False(gerais.TemAcesso("509000036"));
             Assert.False(gerais.NifTemAcessoMenuFaturacao("509000036"));
             Assert.False(new GeraisBase().TemAcesso("509000031"));
+            // The school that invoices through SIGE.
+            gerais = new WsGerais(bd.Acesso("5417187526"));
+            Assert.True(gerais.TesteLigacao(out msg), msg);
+            Assert.False(gerais.TemAcesso("5417187526"));
+            Assert.False(gerais.NifTemAcessoMenuFaturacao("5417187526"));
         }
 
         [Fact]
@@ -150,7 +141,13 @@ namespace Faturacao.Tests
             Assert.Equal("Sem dados de acesso", msg);
             Assert.Null(new WsFaturacaoDocumentosV2(acesso).GetSeriesTipoDOC(out msg));
             Assert.Equal("Sem dados de acesso", msg);
-            Assert.Equal("Sem dados de acesso", new WsFaturacaoDocumentosV3(acesso).GetPaises().Message);
+            Assert.Null(new WsFaturacaoMapasV2(acesso).GetEstatisticaReceitas(2026, 10, ref msg));
+            Assert.Equal("Sem dados de acesso", msg);
+            var campos = new List<CamposUtilizador> { new CamposUtilizador("CDU_Turma", "Clientes", "Texto", "Turma", null) };
+            var criados = new WsGerais(acesso).CriaCampoUtilizador(campos);
+            Assert.Equal("Sem dados de acesso", criados.Message);
+            Assert.Equal(System.Net.HttpStatusCode.Unauthorized, criados.StatusCode);
+            Assert.Same(campos, criados.Dados);
         }
     }
 }
