@@ -88,13 +88,14 @@ namespace Servers
                 erro = "A série " + doc.Serie + " não existe para o tipo de documento " + doc.TipoDocumento;
                 return null;
             }
-            if (!recibo && (doc.LinhasDoc ?? new List<LinhasDocumento>()).All(l => l.LinhaComentario))
+            var linhas = doc.LinhasDoc ?? new List<LinhasDocumento>();
+            if (!recibo && linhas.All(l => l.LinhaComentario))
             {
                 erro = "O documento não tem linhas";
                 return null;
             }
             double total = 0, iva = 0;
-            foreach (var l in doc.LinhasDoc ?? new List<LinhasDocumento>())
+            foreach (var l in linhas)
             {
                 if (l.LinhaComentario)
                     continue;
