@@ -227,9 +227,43 @@ namespace Faturacao.Tests
         {
             AcessoServico acesso;
             var docs = ComSeries(out acesso);
-            var r = docs.CriaDocumento(Doc("FA", "SDXX", Cliente(acesso, "218200005", "Luis Sousa"), new DateTime(2025, 10, 1), 10), bd.Cnn, "ana");
+            var luis = Cliente(acesso, "218200005", "Luis Sousa");
+            var r = docs.CriaDocumento(Doc("FA", "SDXX", luis, new DateTime(2025, 10, 1), 10), bd.Cnn, "ana");
             Assert.False(r.Success);
             Assert.Equal("Série inválida", r.Message);
+
+            // A client that carries its id, with the invoicing service out of reach: the series is not found either.
+            luis.IDclienteExterno = "1";
+            var foraDoAr = new AcessoServico(1, "5417187526", "segredo", "http://127.0.0.1:" + Servers.Servidor.PortaLivre() + "/", false, false);
+            r = new WsFaturacaoDocumentosV2(foraDoAr).CriaDocumento(Doc("FA", "SD25", luis, new DateTime(2025, 10, 1), 10), bd.Cnn, "ana");
+            Assert.Equal("False Série inválida", r.Success + " " + r.Message);
+        }
+
+        [Fact]
+        public void ReciboComUmDocumentoSemCodigoDeCliente()
+        {
+            AcessoServico acesso;
+            var docs = ComSeries(out acesso);
+            var rita = Cliente(acesso, "218200006", "Rita Sousa");
+            var fa1 = bd.Emitir(docs, Doc("FA", "SD25", rita, new DateTime(2025, 10, 1), 10));
+            var fa2 = bd.Emitir(docs, Doc("FA", "SD25", rita, new DateTime(2025, 10, 2), 20));
+            // The first document comes without its client's code; the receipt is the client's of the other one.
+            fa1.Cliente = new DadosCliente();
+            string msg;
+            var re = docs.CriaRecibo(new List<Documento> { fa1, fa2 }, "NUM", "SDR25", "RE", out msg, "", new DateTime(2025, 10, 3), "ana", "");
+            Assert.True(re != null, msg);
+            Assert.Equal("218200006 30", re.Cliente.CodEntidade + " " + re.TotalDocumento);
+        }
+
+        [Fact]
+        public void ListaDeClientesComUmPacoteRecusado()
+        {
+            var clientes = WsGerais.GetService<IClientes>(bd.Acesso("5417187526"));
+            // 101 clients go in two packets; the first packet holds a client without a code, which SIGE refuses.
+            var lista = Enumerable.Range(0, 101).Select(i => new DadosCliente { CodEntidade = i == 0 ? "" : (218210000 + i).ToString(), Nome = "Cliente " + i }).ToList();
+            string msg;
+            clientes.GuardarListaClientes(lista, out msg);
+            Assert.Equal("O cliente Cliente 0 não tem código", msg);
         }
     }
 }

@@ -61,6 +61,10 @@ namespace Faturacao.Tests
             familias.SaveFamilias(new Familias { Familia = cantina.Familia, Descricao = "TB Refeitório" }, out msg);
             var lidas = familias.GetFamilias(out msg).ToDictionary(f => f.Familia, f => f.Descricao);
             Assert.Equal(new[] { "TB Propinas", "TB Refeitório" }, new[] { lidas[propinas.Familia], lidas[cantina.Familia] });
+            // A family SIGE does not have is refused: the reason is given and its code kept.
+            var perdida = new Familias { Familia = "999999", Descricao = "TB Perdida" };
+            familias.SaveFamilias(perdida, out msg);
+            Assert.Equal("A família 999999 não existe 999999", msg + " " + perdida.Familia);
 
             var produtos = new WsFaturacaoProdutos(acesso);
             string normal = new WsFaturacaoDocumentosV2(acesso).GetCodigosIVA(ref msg).First(c => c.Taxa == 23).CodIva;

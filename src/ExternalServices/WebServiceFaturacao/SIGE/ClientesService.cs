@@ -55,7 +55,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
         /// </summary>
         public ExternalServices.Domain.DadosCliente GetCliente(string Cod, out string Msg)
         {
-            WsService ws = new WsService(_dadosAcesso, "FaturacaoAPI/Clientes/GetClientes?value=" + Cod);
+            WsService ws = new WsService(_dadosAcesso, "FaturacaoAPI/Clientes/GetClientes?value=" + Uri.EscapeDataString(Cod ?? ""));
             var res = ws.GET_GeralV2<SIGEResponse<List<DadosCliente.SIGE>>>();
             Msg = res.Message;
             if (res.Dados == null || res.Dados.Value == null || res.Dados.Value.Count == 0)
@@ -305,13 +305,15 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
                 {
                     List.Add(LstNovos);
                 }
+                string MsgErros = "";
                 foreach (var aux in List)
                 {
-                    // The result of each packet is not checked, and Msg ends up holding only the
-                    // last packet's message. The returned list holds every client that was sent,
-                    // whether or not its save worked.
-                    GuardarCliente(aux, out Msg);
+                    // Each refused packet adds its message to Msg, one per line. The returned list
+                    // holds every client that was sent, whether or not its save worked.
+                    if (!GuardarCliente(aux, out Msg))
+                        MsgErros += Msg + Environment.NewLine;
                 }
+                Msg = MsgErros.TrimEnd();
             }
             return LstNovos;
         }

@@ -108,9 +108,15 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
                 // Basic authentication with the Nif as user and the Secret as password, as in the
                 // other calls of this class.
                 restClient.Authenticator = new HttpBasicAuthenticator(this._dadosAcesso.Nif, this._dadosAcesso.Secret);
-                // The raw response bytes are returned as they are, with no check on the HTTP
-                // status.
-                return restClient.DownloadData(request);
+                // The raw response bytes are returned only with an OK status; otherwise null, with
+                // Msg set.
+                IRestResponse response = restClient.Execute(request);
+                if (response.StatusCode != HttpStatusCode.OK)
+                {
+                    Msg = response.StatusDescription;
+                    return null;
+                }
+                return response.RawBytes;
             }
         }
         /// <summary>
@@ -484,9 +490,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
                 return null;
             }
 
-            // The client is taken from the first document in the list. That document may be one
-            // with an empty code that the check above ignored.
-            DadosCliente clienteNovo = LstDoc.First().Cliente;
+            // The client is taken from the first document in the list with a client code.
+            DadosCliente clienteNovo = LstDoc.First(x => !string.IsNullOrEmpty(x.Cliente.CodEntidade)).Cliente;
             ClientesService clientesService = new ClientesService(this._dadosAcesso);
             Msg = "";
             // The client is always fetched from the service here, even when IDclienteExterno is
@@ -950,11 +955,11 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
         private long? GetIdSerie(string tipoDoc, string serie, Domain.SeriesDocs.SIGE.TiposDoc tipo)
         {
             // Looks up a series by acronym, document code and numeric type. The service's value is
-            // returned as it is, so null means not found.
+            // returned as it is, so null means not found or a failed lookup.
             string dados = string.Format("FaturacaoAPI/Documentos/GetIDSerieBySiglaCodigoTipo?sigla={0}&codigoDocumento={1}&tipoDocumento={2}", serie, tipoDoc, (int)tipo);
             WsService ws = new WsService(this._dadosAcesso, dados);
             APIResponse<SIGEResponse<long?>> res = ws.GET_GeralV2<SIGEResponse<long?>>();
-            return res.Dados.Value;
+            return res.Dados != null ? res.Dados.Value : null;
         }
         /// <summary>
         /// Função que devolve as séries do tipo FA, NC e ND
@@ -1267,6 +1272,11 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 
             List<string> lstDocsIds = lstFaturas.Select(x => x.IdDoc).Distinct().ToList();
             APIResponse<List<LinhaPendentes>> lstLinhaPendentes = GetLinhasDocumentos(lstDocsIds);
+            // Without the lines of every invoice the fines cannot be computed, so nothing is returned.
+            if (!lstLinhaPendentes.Success)
+            {
+                return new List<DocumentosPendentes>();
+            }
 
             Dictionary<string, List<LinhaPendentes>> dicLinhasDocs = new Dictionary<string, List<LinhaPendentes>>();
             foreach (var item in lstLinhaPendentes.Dados)

@@ -56,10 +56,11 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
         {
             Msg = "";
             // Each family needs the IRS sector id for "Outros". If that id cannot be fetched,
-            // nothing is saved, Msg stays empty and familia is left untouched.
+            // nothing is saved, Msg says so and familia is left untouched.
             var idSectorIRS = GetIDSectorIRSOutros();
             if (!idSectorIRS.HasValue)
             {               
+                Msg = "Não foi possivel gravar a familia. Sector de IRS não foi encontrado";
                 return;
             }
 
@@ -68,9 +69,12 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             var data = familia.ToSIGE();
             data.refSectorIRS = idSectorIRS;
             var resp = wsService.POST_DadosV2<SIGEResponse<long?>>(data);            
-            // The id returned by the server is written back into familia.Familia. An empty string
-            // means no id came back.
-            familia.Familia = resp.Dados != null && resp.Dados.Value != null ? resp.Dados.Value.Value.ToString() : "";
+            // The id returned by the server is written back into familia.Familia. When no id comes
+            // back, Msg carries the server message and familia.Familia is left as it was.
+            Msg = resp.Dados != null ? resp.Dados.Message : resp.Message;
+            if (resp.Dados == null || resp.Dados.Value == null)
+                return;
+            familia.Familia = resp.Dados.Value.Value.ToString();
 
         }
 
@@ -123,7 +127,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             WsService wsService = new WsService(_dadosAcesso, $"FaturacaoAPI/Produtos/GetIDSectorIRSOutros");            
             var resp = wsService.GET_GeralV2<SIGEResponse<int?>>();            
             
-            // A null Dados gives null, which makes SaveFamilias skip the save.
+            // A null Dados gives null, which makes SaveFamilias skip the save and say so in Msg.
             if (resp.Dados == null)
                 return null;
             

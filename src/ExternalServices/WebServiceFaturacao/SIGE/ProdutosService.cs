@@ -83,9 +83,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
         /// <returns></returns>
         public Artigos GetProduto(string Cod, out string Msg)
         {
-            // Cod is appended to the URL without encoding, so characters such as & or # in it
-            // change the query sent.
-            WsService Service = new WsService(_dadosAcesso, "FaturacaoAPI/Produtos/GetProdutos?codigo=" + Cod);
+            // Cod is encoded, so characters such as & or # in it stay part of the code sent.
+            WsService Service = new WsService(_dadosAcesso, "FaturacaoAPI/Produtos/GetProdutos?codigo=" + Uri.EscapeDataString(Cod ?? ""));
             APIResponse<SIGEResponse<List<Artigos.SIGE>>> R = Service.GET_GeralV2<SIGEResponse<List<Artigos.SIGE>>>();
             Msg = R.Message;
             if (R.Dados != null && R.Dados.Value != null && R.Dados.Value.Count > 0)
@@ -118,12 +117,17 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             Artigo.RefProdutoPlanoProfile = LstIdPlano.First().ID;
             WsService Service = new WsService(_dadosAcesso, "FaturacaoAPI/Produtos/SaveProduto");
             APIResponse<SIGEResponse<List<string>>> Rt = Service.POST_DadosV2<SIGEResponse<List<string>>>(new List<Artigos.SIGE>() { Artigo });
-            // Rt.Dados is read without a null check, so a response with no body throws here.
+            // A response with no body is a failure with the transport message.
+            if (Rt.Dados == null)
+            {
+                R.SetValores(null, false, Rt.Message, "", Rt.StatusCode);
+                return R;
+            }
             if (Rt.Dados.Ok == false)//Se correu mal
             {
                 // The service's per-item messages are joined one per line; when there are none its
                 // general message is used.
-                string MsgErro = string.Join(Environment.NewLine, Rt.Dados.Value);
+                string MsgErro = string.Join(Environment.NewLine, Rt.Dados.Value ?? new List<string>());
                 if (MsgErro == "")
                     MsgErro = Rt.Dados.Message;
                 R.SetValores(null, false, MsgErro, "", HttpStatusCode.BadRequest);
