@@ -14,7 +14,9 @@ namespace Servers
         {
             const string DocsV4 = "api/Primavera/Documentosv4/";
             s.Registar("POST", DocsV4 + "DocumentosTesouraria", p => Emitir(p));
-            s.Registar("GET", Docs + "ExtratoCC", p => Com(p, f => MovimentosCC(f).Where(m => (string.IsNullOrEmpty(p.Query["NIF"]) || m.Nif == p.Query["NIF"]) && NoPeriodo(p, m.DataDoc)).ToList()));
+            // Refused when the period ends before it starts (the dates are yyyyMMdd).
+            s.Registar("GET", Docs + "ExtratoCC", p => string.CompareOrdinal(p.Cabecalhos["datainicio"], p.Cabecalhos["datafim"]) > 0 ? Resposta.Envelope(null, false, "A data final é anterior à data inicial")
+                : Com(p, f => MovimentosCC(f).Where(m => (string.IsNullOrEmpty(p.Query["NIF"]) || m.Nif == p.Query["NIF"]) && NoPeriodo(p, m.DataDoc)).ToList()));
             s.Registar("GET", Docs + "ExtratoCCGeral/{nif}", p => Com(p, f => ContasCorrentes(MovimentosCC(f).Where(m => m.Nif == p["nif"]))));
             s.Registar("POST", Docs + "ExtratoCCGeral/v2", p =>
             {

@@ -24,6 +24,7 @@ namespace Servers
             s.Registar("GET", Docs + "exp/saft", p => FicheiroSAFT(p, false));
             s.Registar("GET", Docs + "exp/saft/v2", p => FicheiroSAFT(p, false));
             s.Registar("GET", Docs + "exp/saftrecibos", p => FicheiroSAFT(p, true));
+            s.Registar("GET", Docs + "exp/saftrecibos/v2", p => FicheiroSAFT(p, true));
             s.Registar("GET", Docs + "SAFT/DocumentoExportado/{IdDoc}", p => Com(p, f => f.ExportadosSAFT.Contains(p["IdDoc"])));
             // Treasury series: those of the type outside the sales module (receipts and current-account postings).
             s.Registar("GET", DocsV4 + "SeriesTesouraria/Lista/{tipoDoc}", p => Com(p, f => f.Series.Where(x => x.TipoDoc == p["tipoDoc"] && x.Modulo != "Vendas").ToList()));
@@ -32,7 +33,17 @@ namespace Servers
             s.Registar("POST", DocsV4 + "comunicaoserie/lista", p => SeriesComunicacaoAT(p));
             s.Registar("POST", DocsV4 + "DeclaracaoRendimentosAnual", p => { var filtro = p.Ler<DadosFiltro>(); return Com(p, f => Rendimentos(f, p.Utilizador, filtro)); });
             s.Registar("POST", DocsV4 + "requisicoes/lista", p => { var filtro = p.Ler<DadosFiltro>(); return Com(p, f => Requisicoes(f, filtro)); });
-            s.Registar("POST", DocsV4 + "linhas/transformadas", p => { var ids = p.Ler<List<string>>(); return Com(p, f => LinhasTransformadas(f, ids)); });
+            s.Registar("POST", DocsV4 + "linhas/transformadas", p =>
+            {
+                var ids = p.Ler<List<string>>();
+                var faturador = Faturador.De(p.Utilizador);
+                lock (faturador.Bloqueio)
+                {
+                    // Refused when one of the documents does not exist.
+                    var desconhecido = ids.FirstOrDefault(id => faturador.Documento(id) == null);
+                    return desconhecido != null ? Resposta.Envelope(null, false, "O documento " + desconhecido + " não existe") : Resposta.Envelope(LinhasTransformadas(faturador, ids));
+                }
+            });
             // Sales are being processed while the invoicing system is busy issuing (its lock is taken): a bare bool.
             s.Registar("GET", DocsV4 + "Verificar/Vendas/emprocesso", p =>
             {

@@ -201,8 +201,10 @@ namespace Faturacao.Tests
             Assert.Null(docs.CriaPendente(Doc("DX", "C26", Ana, 5, 50), out msg));
             Assert.Equal("Erro ao Processar Pedido. Tipo de documento inválido", msg);
 
-            // Nothing was posted: the client's statement is empty, not missing.
+            // Nothing was posted: the client's statement is empty, not missing; also when the period is refused.
             Assert.Empty(docs.GetExtratoDocumentosContaCorrente(Ana.Nif, Dia(1), Dia(31), out msg));
+            Assert.Empty(docs.GetExtratoDocumentosContaCorrente(Ana.Nif, Dia(31), Dia(1), out msg));
+            Assert.Equal("A data final é anterior à data inicial", msg);
             var porNif = new Services.FaturacaoService().GetContaCorrenteGeralByNIF(bd.Cnn, Ana.Nif);
             Assert.True(porNif.Success);
             Assert.Empty(porNif.Dados);

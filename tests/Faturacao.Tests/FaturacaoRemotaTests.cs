@@ -55,6 +55,22 @@ namespace Faturacao.Tests
         }
 
         [Fact]
+        public void FaturaRecusadaEEmitidaDeNovo()
+        {
+            // The school's invoicing system names invoices FT; its series FT 2026 is made after a first refusal.
+            var acesso = bd.Acesso("509000015");
+            acesso.TipoDocs.Find(x => x.CodTipoDoc == "FA").Tipo = "FT";
+            var docs = new ExternalServices.WebServiceFaturacao.Documentos.WsFaturacaoDocumentosV2(acesso);
+            var fa = Fatura("FA", "2026", 40);
+            Assert.Equal("A série 2026 não existe para o tipo de documento FT", docs.CriaDocumento(fa, bd.Cnn, "ana").Message);
+            string msg;
+            docs.GravaSerieDocumentoVenda(out msg, new SeriesDocs("FT", "FT", "FT", "2026", new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), "Série 2026", ""));
+            var emitida = docs.CriaDocumento(fa, bd.Cnn, "ana");
+            Assert.True(emitida.Success, emitida.Message);
+            Assert.Equal("FA FT 2026/1", emitida.Dados.TipoDocumento + " " + emitida.Dados.DescricaoDoc);
+        }
+
+        [Fact]
         public void FaturaReciboNotaDeCreditoEReferenciaMultibancoDaFatura()
         {
             var ifthenpay = new API.V2.IFTHENPAYConfigAPI(bd.Cnn);

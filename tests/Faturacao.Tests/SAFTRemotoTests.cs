@@ -176,6 +176,9 @@ namespace Faturacao.Tests
             Assert.True(linhas.Success, linhas.Message);
             Assert.Equal(new[] { "P0 200 creditada 20", "P2 30 creditada 10" }, linhas.Dados.Select(l => l.Referencia + " " + l.TotalLinha + " creditada " + l.TotalLinhaNotaDeCredito));
             Assert.All(linhas.Dados, l => Assert.True(l.TemNotaDeCreditoAssociada && l.CabecalhoNotaDeCreditoAtiva && l.IdDocCabecalhoNC == nc.IDdoc && l.IdDoc == fa.IDdoc));
+            // Over 1000 ids go in parts of 1000: an unknown document in the first part fails the whole list.
+            var recusadas = v3.GetLinhasForamTranformadas(Enumerable.Repeat(fa2.IDdoc, 999).Concat(new[] { "FA-0", fa.IDdoc }).ToList());
+            Assert.Equal("False O documento FA-0 não existe", recusadas.Success + " " + recusadas.Message);
             string msg;
             Assert.True(docs.AnulaDoc(nc.IDdoc, out msg), msg);
             Assert.All(v3.GetLinhasForamTranformadas(new List<string> { fa.IDdoc }).Dados, l => Assert.False(l.CabecalhoNotaDeCreditoAtiva));

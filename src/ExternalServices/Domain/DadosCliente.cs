@@ -111,10 +111,10 @@ namespace Faturacao.ExternalServices.Domain
         public bool DadosDiferentes(Faturacao.ExternalServices.Domain.DadosCliente cli)
         {
             if (CodEntidade != cli.CodEntidade) return true;
-            if (Nome != cli.Nome || Nome != cli.Nome || Morada != cli.Morada || Country != cli.Country) return true;
+            if (Nome != cli.Nome || Email != cli.Email || Morada != cli.Morada || Country != cli.Country) return true;
             if (CodPostal != cli.CodPostal || Localidade != cli.Localidade || Telefone != cli.Telefone) return true;
-            // A billing NIF counts as different only when this object has one and cli has none.
-            if (string.IsNullOrEmpty(cli.NIFFaturacao) && !string.IsNullOrEmpty(NIFFaturacao)) return true;
+            // A billing NIF counts as different only when this object has one and cli has none or another.
+            if (cli.NIFFaturacao != NIFFaturacao && !string.IsNullOrEmpty(NIFFaturacao)) return true;
 
             return false;
         }

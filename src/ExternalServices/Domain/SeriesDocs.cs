@@ -11,9 +11,10 @@ namespace Faturacao.ExternalServices.Domain
 
         #region Variáveis
         /// <summary>
-        /// Filled once on first use and then shared by every caller.
+        /// Filled once on first use, under _tipoDocGalmelio_SIGELock, and then shared by every caller.
         /// </summary>
         private static Dictionary<string, Faturacao.ExternalServices.Domain.SeriesDocs.SIGE.TiposDoc> _tipoDocGalmelio_SIGE;
+        private static readonly object _tipoDocGalmelio_SIGELock = new object();
 
         #endregion
 
@@ -75,6 +76,8 @@ namespace Faturacao.ExternalServices.Domain
         /// <returns></returns>
         public static Dictionary<string, Faturacao.ExternalServices.Domain.SeriesDocs.SIGE.TiposDoc> GetTipoDocGalmelio_SIGE()
         {
+            lock (_tipoDocGalmelio_SIGELock)
+            {
             if (_tipoDocGalmelio_SIGE != null)
             {
                 return _tipoDocGalmelio_SIGE;
@@ -92,6 +95,7 @@ namespace Faturacao.ExternalServices.Domain
             _tipoDocGalmelio_SIGE["RGA"] =  Faturacao.ExternalServices.Domain.SeriesDocs.SIGE.TiposDoc.Recibo;
 
             return _tipoDocGalmelio_SIGE;
+            }
 
         }
         #endregion

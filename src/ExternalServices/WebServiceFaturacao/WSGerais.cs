@@ -13,9 +13,10 @@ public class WsGerais : GeraisBase
     private AcessoServico DadosAcesso;
     /// <summary>
     /// Static and shared by all callers: every lookup rebuilds all entries for the latest access
-    /// data, so concurrent calls for different clients can overwrite each other's services.
+    /// data, under _servicesLock, so concurrent calls for different clients wait for each other.
     /// </summary>
     private static Dictionary<object, object> _services;
+    private static readonly object _servicesLock = new object();
 
     public WsGerais()
     {
@@ -62,6 +63,7 @@ public class WsGerais : GeraisBase
 
     public static T GetService<T>(AcessoServico acesso)
     {
+        lock (_servicesLock)
         try
         {
             var tiposServicos = GetTiposServicos(acesso);

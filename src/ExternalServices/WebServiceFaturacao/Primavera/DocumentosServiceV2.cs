@@ -32,11 +32,12 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         private AcessoServico DadosAcesso;
         /// <summary>
         /// Static cache of pending amounts keyed by document id, case-insensitive. It is shared by
-        /// every instance of this class and has no locking. Any operation that changes balances
-        /// (receipts, cancellations, reversals) sets it to null so the next ValorPendente call
-        /// reloads from the server.
+        /// every instance of this class and used under LockValorPendente. Any operation that changes
+        /// balances (receipts, cancellations, reversals) sets it to null so the next ValorPendente
+        /// call reloads from the server.
         /// </summary>
         private static Dictionary<string, ValorPendente> DicIdDocValorPendente;
+        private static readonly object LockValorPendente = new object();
 
 
         /// <summary>
@@ -382,7 +383,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
         /// <summary>
         /// Creates a sales document. Doc.TipoDocumento is temporarily replaced by the service code
-        /// and restored only on success; on the early error returns, Doc keeps the service code.
+        /// for the send and restored once the reply is in, whatever it is.
         /// After success, a payment reference is generated for FAC, FAP and invoice types.
         /// </summary>
         public APIResponse<Documento> CriaDocumento(Documento Doc, string conIdent, string utilizador)
@@ -409,7 +410,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 return objRes;
             }
             // The configured code is what is sent to the server. The caller's type is written back
-            // onto both the result and Doc after a successful reply.
+            // onto Doc once the reply is in, and onto the result after a successful reply.
             Doc.TipoDocumento = tipocodigo;
             var configTP = DadosAcesso.TipoDocs.Find(x => x.CodTipoDoc == Doc.TipoDocumento);
             var tipoFatura2 = tipoDocReal;
@@ -441,6 +442,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             client.Timeout = (int)TimeSpan.FromMinutes(5).TotalMilliseconds;
             
             var response = client.Execute<ServerRequest<Documento>>(request);
+            Doc.TipoDocumento = tipoDocReal;
             objRes.StatusCode = response.StatusCode;
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
             {
@@ -668,6 +670,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             if (ModoPag == null)
                 ModoPag = "";
 
+            lock (LockValorPendente)
             if (DicIdDocValorPendente != null)
             {
                 DicIdDocValorPendente.Clear();
@@ -723,7 +726,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         /// <summary>
         /// Exports the SAF-T file. The file name comes from the NIF and the period, for example
         /// "SAFT123_20240101-20240131.xml". Status 524 means generation is still running on the
-        /// server, so the code polls a v2 endpoint.
+        /// server, so the code polls the v2 endpoint of the same route.
         /// </summary>
         public byte[] CriarSAFT(DateTime DataInicial, DateTime DataFinal, int Tipo, out string Msg, out string NomeFicheiro, bool saftRecibos)
         {
@@ -758,20 +761,19 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             request.Timeout = (int)TimeSpan.FromMinutes(5).TotalMilliseconds;
             var response = client.Execute<ServerRequest<List<byte>>>(request);
             // Polls at most 20 times, 6 seconds apart, which is about 2 minutes on top of the
-            // initial 5-minute timeout. It stops early on a FileNotFoundException detail, a 404,
-            // or when data arrives.
+            // initial 5-minute timeout. It keeps waiting while the detail is FileNotFoundException
+            // (the file is still being made) and stops on any other reply, a 404, or when data arrives.
             if (response.StatusCode == (HttpStatusCode)524)
             {
                 // segunda tentativa com espera
-                request.Resource = "api/Primavera/Documentosv2/exp/saft/v2";
-                // The v2 resource is always the saft one, even when receipts were requested.
+                request.Resource = uri + "/v2";
                 string IOErroString = typeof(FileNotFoundException).ToString();//O saft esta a ser criado ainda, continuar a repetir
                 for (int i = 0; i < 20; i++)
                 {
                     //espera 6 segundos de cada vez
                     System.Threading.Thread.Sleep(TimeSpan.FromSeconds(6));
                     response = client.Execute<ServerRequest<List<byte>>>(request);
-                    if ((response.Data != null && response.Data.Details == IOErroString) || response.StatusCode == HttpStatusCode.NotFound || (response.Data != null && response.Data.Dados != null))
+                    if ((response.Data != null && response.Data.Details != IOErroString) || response.StatusCode == HttpStatusCode.NotFound || (response.Data != null && response.Data.Dados != null))
                         break;
                 }
             }
@@ -982,7 +984,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
         /// <summary>
         /// Returns the statement with each document's MB reference (empty if none) and its
-        /// uncollectable flag filled in. This assumes Dados is non-null when Data is present.
+        /// uncollectable flag filled in. A reply without Dados gives an empty statement.
         /// </summary>
         public List<ExtratoDocumentosContaCorrente> GetExtratoDocumentosContaCorrente(string NIF, DateTime DataInicio, DateTime DataFim, out string Msg)
         {
@@ -1020,6 +1022,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             }
 
             Msg = response.Data.Message;
+            if (response.Data.Dados == null)
+                return new List<ExtratoDocumentosContaCorrente>();
 
             var dicrefDoc = new Dictionary<string, string>();
 
@@ -1083,6 +1087,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 return false;
             }
 
+            lock (LockValorPendente)
             if (DicIdDocValorPendente != null)
             {
                 DicIdDocValorPendente.Clear();
@@ -1127,6 +1132,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         /// </summary>
         public APIResponse<Documento> EstornarRecibo(DocumentoLiquidacao Doc)
         {
+            lock (LockValorPendente)
             if (DicIdDocValorPendente != null)
             {
                 DicIdDocValorPendente.Clear();
@@ -1150,6 +1156,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 Msg = "Sem dados de acesso";
                 return false;
             }
+            lock (LockValorPendente)
             if (DicIdDocValorPendente != null)
             {
                 DicIdDocValorPendente.Clear();
@@ -1196,6 +1203,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 Msg = "Sem dados de acesso";
                 return false;
             }
+            lock (LockValorPendente)
             if (DicIdDocValorPendente != null)
             {
                 DicIdDocValorPendente.Clear();
@@ -1637,6 +1645,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             //secção onde vai buscar somente os ids que não foram carregados
             var lisIdRefresh = Ids;
+            lock (LockValorPendente)
             if (ForceReload == false)
             {
                 HashSet<string> hIds = new HashSet<string>(Ids, StringComparer.OrdinalIgnoreCase);
@@ -1697,6 +1706,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             // When the cache is null, which happens after a forced reload before any normal call,
             // results are not stored.
+            lock (LockValorPendente)
             if (DicIdDocValorPendente != null)
             {
                 foreach (var item in lstIddocValorPendete)

@@ -232,10 +232,14 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                     Success = false;
                     break;
                 }
-                // StatusCode and Success reflect only the last chunk, so an earlier failed chunk
-                // can be hidden by a later success.
+                // A failed chunk stops the loop too, keeping its status and the server's message.
                 StatusCode = retorno.StatusCode;
                 Success = retorno.Success;
+                if (!Success)
+                {
+                    Msg = retorno.Message;
+                    break;
+                }
                 if (retorno.Dados != null)
                 {
                     retorno.Dados.ForEach(x => LstResult.Add(x));

@@ -62,8 +62,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         }
 
         /// <summary>
-        /// On a non-OK status Msg is set but execution continues, so a deserialized body can
-        /// overwrite it with the server message, or the null-body check can replace it.
+        /// On a non-OK status Msg holds the status description; otherwise the server message, or
+        /// the generic processing error when the body cannot be read.
         /// </summary>
         public void SaveFamilias(Domain.Familias familia,out string Msg)
         {
@@ -86,6 +86,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
             {
                 Msg = response.StatusDescription;
+                return;
             }
 
             if (response.Data == null)
@@ -136,8 +137,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         }
 
         /// <summary>
-        /// Like SaveFamilias, a non-OK status does not return early, so Msg may end up holding the
-        /// body message or the generic processing error.
+        /// Same failure contract as SaveFamilias: a non-OK status returns with its description in Msg.
         /// </summary>
         public void SaveSubFamilias(SubFamilias subfamilia, out string Msg)
         {
@@ -159,6 +159,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
             {
                 Msg = response.StatusDescription;
+                return;
             }
 
             if (response.Data == null)
