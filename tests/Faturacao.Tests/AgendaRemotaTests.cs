@@ -158,6 +158,22 @@ namespace Faturacao.Tests
             var liquidou = Assert.Single(liq.GetLinhasDocumento(recibo.IDdoc));
             Assert.Equal(faEmitida.IDdoc + " 90 50", liquidou.IdDocOrig + " " + liquidou.ValorRecebido + " " + liquidou.ValorPendente);
             Assert.Equal(reciboLocal.ID, liquidou.DocumentoDeLiquidacaoID);
+
+            // A school whose invoices are "FT" in its invoicing system: the request of such an invoice is not recovered here, and stays sent.
+            var acessoFT = bd.Acesso("509000065");
+            acessoFT.TipoDocs.Find(x => x.CodTipoDoc == "FA").Tipo = "FT";
+            new AcessoAoServico(bd.Cnn).Save(acessoFT);
+            acessoFT = new AcessoAoServico(bd.Cnn).Get(1);
+            var agendaFT = srv.GetAgenda(srv.SaveAgenda(new Agenda(0, 2065, 10066, cliente.Nif), new List<LinhaAgenda>(), "ana"));
+            var visita = Linha("Visita", "VIS10066", new DateTime(2065, 9, 1), 30);
+            var ft = Doc("FA", "2065", cliente, agendaFT, visita);
+            new FaturacaoService().AtribuirGuidsDocumentosLinhaAgenda(new List<Documento> { ft });
+            visita.AgendaID = agendaFT.ID;
+            srv.SaveLinhaAgenda(visita, "ana");
+            bd.Emitir(ComSeries(acessoFT, 2065, "FT"), ft);
+
+            srv.VerificaRecuperaDocumentos(new List<Agenda> { agendaFT }, bd.Cnn, acessoFT, false, "ana");
+            Assert.Equal(ft.DocGuid, srv.GetLinhasAgendas(agendaFT.ID).Single().LinhaGuid);
         }
 
         /// <summary>

@@ -167,6 +167,12 @@ namespace Faturacao.Tests
             var semQuota = srv.GetLinhasAgendas(srv.AplicarPlano(plano.Id, 7309, 2031, new DateTime(2031, 9, 1), "273099999", false, false, bd.Cnn, "ana").ID);
             Assert.Equal(new[] { 0, 0 }, semQuota.Select(x => x.IdResponsavel));
             Assert.Equal(240.00, Math.Round(semQuota.Sum(x => x.Valor), 2));
+            // A manual line stored while the student had no guardian is split by share once he has two.
+            int idManual = srv.SaveAgenda(new Agenda(0, 2031, 7310, "273109999"), new List<LinhaAgenda> { Linha("Visita", 7310, new DateTime(2031, 10, 1), 80) }, "ana");
+            GravaResponsavel(7310, "Luis Matos", "273100011", 50);
+            GravaResponsavel(7310, "Ana Matos", "273100022", 50);
+            srv.AplicarPlano(plano.Id, 7310, 2031, new DateTime(2031, 9, 1), "273109999", false, false, bd.Cnn, "ana");
+            Assert.Equal(new[] { 40.0, 40 }, srv.GetLinhasAgendas(idManual).Where(x => x.IdPlano == 0).Select(x => x.Valor));
 
             srv.RegenerarAgendasComPlano(plano.Id, new DateTime(2031, 11, 15), "9073", "Agendas", "rui", bd.Cnn);
 

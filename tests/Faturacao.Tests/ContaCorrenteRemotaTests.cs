@@ -157,6 +157,12 @@ namespace Faturacao.Tests
             Assert.Equal(re1.IDdoc, v3.GetLinhasLiquidacoesDocumento(ref msg, new List<string> { fa2.IDdoc }).Single().IdRecibo);
             Assert.Equal(new[] { "RE R26/1 2 linhas", "RE R26/2 1 linhas" },
                 v3.GetLiquidacoesDocumento(ref msg, new List<string> { fa2.IDdoc, fa3.IDdoc }).Select(x => x.Recibo.GetNomeDoc() + " " + x.LinhaRecibo.Count + " linhas"));
+            // A receipt kept here with its lines; from a web API that has no such route, nothing is kept and its answer is thrown.
+            var liquidacoes = new DocumentosLiquidacaoService();
+            Assert.Equal(fa3.IDdoc, liquidacoes.GravaReciboLinhas(re2, 0, false, acesso, "ana").Linhas.Single().IdDocOrig);
+            var semRota = new AcessoServico(1, acesso.Nif, "segredo", bd.Servidor.Url + "outra/", false, false);
+            Assert.Equal("Not Found", Assert.Throws<Exception>(() => liquidacoes.GravaReciboLinhas(re1, 0, false, semRota, "ana")).Message);
+            Assert.False(liquidacoes.ExisteDoc(re1.IDdoc));
 
             // The invoice-receipt's own settlement, recovered by series and number, and its type.
             var aul = docs.RecuperaAUL_FaturaRecibo(new DocumentoLiquidacao { TipoDocumento = "AUL", Serie = "2026", Numero = 1 }, out msg);

@@ -103,6 +103,10 @@ namespace Faturacao.Tests
             Assert.Equal("rui", api.Get(mae).ModifiedBy);
             Assert.Equal(new[] { 501, 502 }, api.GetDcIdAlunoResponsaveis(new List<int> { 501, 502, 503 }).Keys.OrderBy(x => x));
             Assert.True(api.PodeApagar(mae));
+
+            // A guardian stored with no NIF is left out of the map by NIF; the others are still there.
+            api.Save(new Responsavel(0, 504, "Lia Costa", null, 100, false, "MAE", "", "", "", "", "", "Mãe", false, "", ""), "ana");
+            Assert.Equal("Eva Costa", api.GetDcNifResp()["222222222"].NomeResponsavel);
         }
 
         [Fact]

@@ -125,9 +125,18 @@ namespace Faturacao.Tests
             var recibo = liquidacoes.SaveDocumento(new DocumentoDeLiquidacao(0, "R.RE.3604", "Clara Sousa", "C3604", "236000011", new DateTime(2026, 10, 5), "RE", "RE", "R", 3604, 20, "NUM", "", null, null, 0), "ana");
             liquidacoes.SaveLinhaDocumento(new LinhaDocumentoDeLiquidacao(0, "R.RE.3604.1", "R.RE.3604", recibo.ID, 20, 0, "FA", "A", 3604, "V.FA.3604"), "ana");
 
+            // Two more invoices of Clara whose agenda lines read the same: series A began its numbering again.
+            int agendaClara = agendas.GetAgenda(3601, 2026).ID;
+            foreach (var id in new[] { "V.FA.3801", "V.FA.3802" })
+            {
+                vendas.SaveDocumento(new DocumentoDeVenda(0, id, "C3601", "Clara Sousa", "236000011", "FA", "FT", "A", 1, new DateTime(2026, 10, 1), new DateTime(2026, 10, 12), 15, false, "", "", "DD", "", null, null, agendaClara, "2026/2027", "", false), "ana");
+                agendas.SaveLinhaAgenda(new LinhaAgenda() { AgendaID = agendaClara, Descricao = "Visita", Valor = 15, IdResponsavel = clara, DataFaturacaoEsperada = new DateTime(2026, 10, 1), DescricaoDocumento = "FT A/1", IDdoc = id }, "ana");
+            }
+
             var remessas = new RemessasBanco(bd.Cnn);
             var docs = remessas.GetDocumentosParaCobrancas().FindAll(x => x.IDdoc.StartsWith("V.FA.36"));
             Assert.Equal(new[] { "V.FA.3601", "V.FA.3602" }, docs.Select(x => x.IDdoc));
+            Assert.Equal(new[] { "V.FA.3801", "V.FA.3802" }, remessas.GetDocumentosParaCobrancas().Select(x => x.IDdoc).Where(x => x.StartsWith("V.FA.38")).OrderBy(x => x));
             Assert.All(docs, x => Assert.Equal("236000011", x.NifResponsavel));
 
             Assert.All(docs, x => Assert.Equal(new DateTime(2026, 10, 12), x.DataVencimento));

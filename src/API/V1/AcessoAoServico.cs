@@ -17,6 +17,11 @@ namespace Faturacao.API.V1
         /// holds the first record loaded and is returned for any id until Save clears it.
         /// </summary>
         static AcessoServico Acess = null;
+        /// <summary>
+        /// Taken around loading and caching in Get and around saving and clearing in Save, so a Get
+        /// that overlaps a Save never caches the record as it was before the Save.
+        /// </summary>
+        static object BloqueioAcess = new object();
         public AcessoServico Get(Int32 id)
         {
             // A cached record is returned even when a different id is requested, so callers
@@ -26,6 +31,7 @@ namespace Faturacao.API.V1
                 return Acess;
             }
 
+            lock (BloqueioAcess)
             using (var db = DB.GetSession())
             {
                 var item = db.GetById<AcessoServico>(id);
@@ -58,6 +64,7 @@ namespace Faturacao.API.V1
 
         public Int32 Save(AcessoServico Dados)
         {
+            lock (BloqueioAcess)
             using (var db = DB.GetSession())
             {
                 // Exists decides between update and insert, so a record with a new id is inserted

@@ -56,14 +56,15 @@ namespace Faturacao.API.V1 {
         }
 
         /// <summary>
-        /// Keyed by NIF. When several guardians share a NIF, only the first one returned is kept.
+        /// Keyed by NIF. When several guardians share a NIF, only the first one returned is kept;
+        /// guardians with no NIF are left out.
         /// </summary>
         public Dictionary<string, Responsavel> GetDcNifResp() {
             Dictionary<string, Responsavel> lstResponsaveis = new Dictionary<string, Responsavel>();
 
             List<Responsavel> lstResps = Get();
             foreach (Responsavel respTemp in lstResps) {
-                if (!lstResponsaveis.ContainsKey(respTemp.Nif)) {
+                if (respTemp.Nif != null && !lstResponsaveis.ContainsKey(respTemp.Nif)) {
                     lstResponsaveis.Add(respTemp.Nif, respTemp);
                 }
             }

@@ -342,10 +342,9 @@ namespace Faturacao.API.V2
 
 
                         List<Faturacao.DBASE.Models.Agenda.LinhaAgenda> LstLinhas = _LstLinhasAgenda.FindAll(x => !string.IsNullOrWhiteSpace(x.IDdoc));
-                        // Keeps only the first line for each document description in an agenda, so
-                        // two lines with the same description but different documents yield just
-                        // one document.
-                        LstLinhas = LstLinhas.GroupBy(x => x.DescricaoDocumento).Select(y => y.First()).ToList();
+                        // Keeps only the first line for each document in an agenda, so an invoice
+                        // billed in several lines is offered once.
+                        LstLinhas = LstLinhas.GroupBy(x => x.IDdoc).Select(y => y.First()).ToList();
                         foreach (Faturacao.DBASE.Models.Agenda.LinhaAgenda linha in LstLinhas)
                         {
                             //buscar documento de venda
@@ -442,10 +441,9 @@ namespace Faturacao.API.V2
                 {
                     if (_dcNifResponsaveisLinhasAgenda.ContainsKey(ext_doc.RefIdAgenda))
                     {
-                        // FirstOrDefault can give null for an empty list, and ContainsKey would
-                        // then throw on a null key.
+                        // A null NIF (no NIF stored, or an empty list) has no mandate.
                         _nif = _dcNifResponsaveisLinhasAgenda[ext_doc.RefIdAgenda].FirstOrDefault();
-                        if (!dcNifsMandAtivos.ContainsKey(_nif))
+                        if (_nif == null || !dcNifsMandAtivos.ContainsKey(_nif))
                         {
                             LstIdsDocRemover.Add(ext_doc.IDdoc);
                             continue;
@@ -458,7 +456,7 @@ namespace Faturacao.API.V2
                 {
                     _nif = dcRes[ext_doc.RefIdResponsavel].Nif;
 
-                    if (!dcNifsMandAtivos.ContainsKey(_nif))
+                    if (_nif == null || !dcNifsMandAtivos.ContainsKey(_nif))
                     {
                         LstIdsDocRemover.Add(ext_doc.IDdoc);
                     }

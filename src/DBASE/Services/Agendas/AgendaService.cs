@@ -306,9 +306,10 @@ namespace Faturacao.DBASE.Services.Agendas
                 // line at the full value with no percentage split (escElimina).
                 List<Responsavel> LsTempResp = LstRespAluno.FindAll(x => x.IdsProdutos.Contains(Linha.IdProduto));
                 List<Responsavel> LstRespCtrb = LstRespAluno;
-                // An existing line re-split without an explicit amount also keeps its full value
-                // per guardian. A new line, or one with a given amount, is split by share.
-                bool escElimina = Li.ID > 0 && !valorLinha.HasValue;
+                // An existing line of a guardian re-split without an explicit amount also keeps its
+                // full value per guardian. A new line, a line of no guardian (guardian 0, which
+                // holds the whole charge), or one with a given amount, is split by share.
+                bool escElimina = Li.ID > 0 && Li.IdResponsavel > 0 && !valorLinha.HasValue;
                 if (LsTempResp.Count > 0)
                 {
                     LstRespCtrb = LsTempResp;
@@ -668,6 +669,11 @@ namespace Faturacao.DBASE.Services.Agendas
                                           Nif, removerPlano, forceApply, CnnStrIdent, Utilizador);
                 }
 
+                // With no plan and no agenda there is nothing to rebuild.
+                if (Agenda == null)
+                {
+                    return null;
+                }
                 // After the plan runs, manual lines (plan 0, no document, no request) are rebuilt
                 // to follow the current guardians.
                 List<LinhaAgenda> LinhasAg = GetLinhasAgendas(Agenda.ID);
@@ -960,7 +966,7 @@ namespace Faturacao.DBASE.Services.Agendas
                     continue;
                 }
                 // Only invoices and invoice-receipts are recovered. Other documents, or ones
-                // missing from local history, keep their request untouched here.
+                // missing from local history, keep their request untouched, here and below.
                 if (Docreq.TipoDoc != TipoDocFatura && Docreq.TipoDoc != TipoDocFaturaRecibo)
                 {
                     continue;
@@ -982,7 +988,7 @@ namespace Faturacao.DBASE.Services.Agendas
 
             CorrigeListaGuidsSemDocumento(LstIdsGuidsAlocados, LinhasAgenda);
             //Verifica se tem alguma linha no historico de agendas com ID referencia mas sem documento
-            List<LinhaAgenda> LstLinhasComIdGuidPorOAlocar = LinhasAgenda.FindAll(x => !string.IsNullOrEmpty(x.LinhaGuid) && string.IsNullOrEmpty(x.IDdoc));
+            List<LinhaAgenda> LstLinhasComIdGuidPorOAlocar = LinhasAgenda.FindAll(x => !string.IsNullOrEmpty(x.LinhaGuid) && string.IsNullOrEmpty(x.IDdoc) && !LGuids.Contains(x.LinhaGuid));
             foreach (var Li in LstLinhasComIdGuidPorOAlocar)
             {
                 Li.LinhaGuid = "";
@@ -1336,6 +1342,7 @@ namespace Faturacao.DBASE.Services.Agendas
             }
             catch
             {
+                throw;
             }
             return LsRespostas;
         }

@@ -78,7 +78,8 @@ namespace Faturacao.DBASE.Services.Documentos
 
 		/// <summary>
 		/// Saves the receipt header first because each line needs the ID generated for it. Lines
-		/// come from the web service; if it returns none, the header is still kept with no lines.
+		/// come from the web service; if it reports an error instead of lines, the header is deleted
+		/// again and the error is thrown with the service's message.
 		/// </summary>
 		public ReciboLinhas GravaReciboLinhas(Documento Rec, int IdAgenda, bool Estorno, AcessoServico DadosAcesso, string Utilizador)
 		{
@@ -94,9 +95,12 @@ namespace Faturacao.DBASE.Services.Documentos
 			DRec = SaveDocumento(DRec, Utilizador);
 
 			string msg="";
-			// msg is filled by the service call but never checked here, so a failed fetch saves no
-			// lines and gives no sign of it.
 			List<LinhasLiquidacao> LstLinRec = wsFat.GetLinhasLiquidacoes(ref msg, new List<string> {Rec.IDdoc});
+			if (LstLinRec == null || (LstLinRec.Count == 0 && !string.IsNullOrEmpty(msg)))
+			{
+				Delete<DocumentoDeLiquidacao>(DRec.ID);
+				throw new System.Exception(msg);
+			}
 			
 			List<LinhaDocumentoDeLiquidacao> LDoc = new List<LinhaDocumentoDeLiquidacao>();
 			LinhaDocumentoDeLiquidacao DL;
