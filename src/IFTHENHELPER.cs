@@ -95,10 +95,10 @@ namespace Faturacao
             valorFaturaMulta = Math.Round(valorFaturaMulta, 2, MidpointRounding.AwayFromZero);
             string valorFaturaStr = valorFatura.ToString();
             string valorFaturMultaStr = valorFaturaMulta.ToString();
-            // The decimal separator is removed so the amount becomes digits only; 102.50 becomes
-            // "10250". The result depends on how the current culture formats the decimal.
-            string valorFaturaSemSeparador = valorFatura.ToString().Replace(",", "").Replace(".", "");
-            string valorFaturaMultasSemSeparador = valorFaturaMulta.ToString().Replace(",", "").Replace(".", "");
+            // The amount is written with two decimals and the separator removed, so it becomes
+            // cents in digits only; 102.5 and 102.50 both become "10250", 120 becomes "12000".
+            string valorFaturaSemSeparador = valorFatura.ToString("0.00").Replace(",", "").Replace(".", "");
+            string valorFaturaMultasSemSeparador = valorFaturaMulta.ToString("0.00").Replace(",", "").Replace(".", "");
 
             // The reference is built from the amount without the surcharge. The surcharged amount
             // is only stored alongside it.

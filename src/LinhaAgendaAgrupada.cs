@@ -95,14 +95,14 @@ namespace Faturacao
 
         /// <summary>
         /// Turns null descriptions into "" so the callers below can test emptiness with != ""
-        /// alone; does nothing when either LinhaPrincipal or Linhas is null.
+        /// alone; does nothing when LinhaPrincipal is null, and only LinhaPrincipal when Linhas is null.
         /// </summary>
         public void AtualizaNulosFatura()
         {
             if (LinhaPrincipal == null) return;
-            if (Linhas == null) return;
 
             if (LinhaPrincipal.DescricaoDocumento == null) LinhaPrincipal.DescricaoDocumento = "";
+            if (Linhas == null) return;
 
             foreach (LinhaAgenda linhaAgenda in Linhas)
             {

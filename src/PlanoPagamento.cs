@@ -63,6 +63,8 @@ namespace Faturacao
             PlanoPagamento P = new PlanoPagamento(0, this.Nome, this.AnoLetivo, lNovas);
             P.CriadoEm = System.DateTime.Now;
             P.Ativo = true;
+            P.UsarOutrasSeries = this.UsarOutrasSeries;
+            P.LstTiposSeries = new List<SeriesDocs>(this.LstTiposSeries);
 
             return P;
         }

@@ -63,7 +63,7 @@ namespace Faturacao.Services
             {
                 // A note already contained anywhere in the existing text is skipped, so repeating
                 // a call adds no duplicate line.
-                if (res.Observacao.Contains(Observ))
+                if ((res.Observacao ?? "").Contains(Observ))
                 {
                     return;
                 }

@@ -109,6 +109,10 @@ namespace Faturacao.Services
             DadosFiltro dadosFiltro = new DadosFiltro(new List<string>(), new DateTime(2000, 01, 01), dataFim, true, new List<string> { "FA" }, listIdDoc, DadosFiltro.DataPesquisa.DataDoc);
             string msg = "";
             List<DocumentosHistorico> lstDocs = WsServiceDoc.GetDocumentosHistorico(ref msg, dadosFiltro);
+            // A failed history call (no list, or none with an error text) is reported, not taken as
+            // invoices already settled.
+            if (lstDocs == null || (lstDocs.Count == 0 && !string.IsNullOrEmpty(msg)))
+                throw new Exception(msg);
             // A document is kept only if it still has an amount pending and is not cancelled, so
             // fully paid or cancelled invoices never produce receipt rows.
             List<DocumentosHistorico> lstDocsPendenteDeLiquida = lstDocs.FindAll(x => x.ValorPendente != 0 && !x.Anulado);
@@ -183,6 +187,8 @@ namespace Faturacao.Services
             DadosFiltro dadosFiltro = new DadosFiltro(new List<string>(), new DateTime(2000, 01, 01), dataFim, true, new List<string> { "FA" }, listIdDoc, DadosFiltro.DataPesquisa.DataDoc);
             string msg = "";
             List<DocumentosHistorico> lstDocs = WsServiceDoc.GetDocumentosHistorico(ref msg, dadosFiltro);
+            if (lstDocs == null || (lstDocs.Count == 0 && !string.IsNullOrEmpty(msg)))
+                throw new Exception(msg);
             List<DocumentosHistorico> lstDocsPendenteDeLiquida = lstDocs.FindAll(x => x.ValorPendente != 0 && !x.Anulado);
             
 

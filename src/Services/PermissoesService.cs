@@ -245,14 +245,14 @@ namespace Faturacao.Services
 
         private List<Funcionario> GetFuncionarios()
         {
-            var idsDocentes = new HashSet<int>(GetDocentes());
-            var pessoalAdm = GetIdsUtilzPerfilPessoalAdministrativo();
-
-            // This check runs after both helper queries have already used the connections.
+            // This check runs before both helper queries use the connections.
             if (string.IsNullOrWhiteSpace(CnnUtilizadores))
             {
                 return new List<Funcionario>();
             }
+
+            var idsDocentes = new HashSet<int>(GetDocentes());
+            var pessoalAdm = GetIdsUtilzPerfilPessoalAdministrativo();
 
             var query = @"select distinct u.PK_Utilizador AS 'PK_Funcionario', nu.Nome,pda.Nome AS NomePerfil
                          from utilizador u 

@@ -61,8 +61,8 @@ namespace Faturacao.Services
             // Validation happens only while the reader advances, so the document is read to the
             // end. Schema problems go to the handler instead of throwing, but malformed XML still
             // throws and no event is raised.
-            XmlReader reader = XmlReader.Create(XmlPath, settings);
-            while (reader.Read());
+            using (XmlReader reader = XmlReader.Create(XmlPath, settings))
+                while (reader.Read());
             // Raised even when nothing was found, so an empty message means no warnings or errors.
             RaiseEvent(EventArgs.Empty);
         }
@@ -88,7 +88,7 @@ namespace Faturacao.Services
             xml.XmlResolver = null;
             xml.LoadXml(Xml);
 
-            XmlReader reader2 = new XmlNodeReader(xml);
+            XmlReader reader2 = XmlReader.Create(new System.IO.StringReader(Xml));
             XmlReader reader = XmlReader.Create(reader2, settings);
             while (reader.Read()) ;
             RaiseEvent(EventArgs.Empty);

@@ -120,6 +120,13 @@ namespace Faturacao.Tests
             Assert.Equal("Agendas", plano.Log.FromMenu);
             Assert.Equal("IDPlano: 44" + Environment.NewLine + "IdsAlunos: 501, 502", plano.DetalhesLog);
             Assert.Contains(todas, x => x.Log.ClassName == "EmissaoFaturaRecibo" && x.DetalhesLog.Contains("IDDoc: V.FR.9"));
+
+            // Each entry is named by its own action.
+            logs.GravaLogEmissaoRecibo(new Faturacao.ExternalServices.Domain.Documento() { IDdoc = "V.RE.4", Numero = 4, TipoDocumento = "RE", Serie = "R" }, "9074", "Recibos", "maria.s");
+            logs.GravaLogAuxInserirDocumentoAgenda(new Faturacao.ExternalServices.Domain.Documento() { IDdoc = "V.FA.5", Numero = 5, TipoDocumento = "FA", Serie = "A" }, 77, "9074", "Agendas", "Fatura posta na agenda", "maria.s");
+            var acoes = logs.ReadAll(DateTime.Today, DateTime.Now.AddMinutes(1), bd.Cnn).Where(x => x.Log.IDUtilizador == "9074").ToList();
+            Assert.Equal("Emissão de recibo", acoes.Single(x => x.Log.ClassName == "EmissaoRecibo").Log.ActionDetailsDescription);
+            Assert.Equal("Auxilio Inseriu documento na agenda", acoes.Single(x => x.Log.ClassName == "AuxInseriuDocAgenda").Log.ActionDetailsDescription);
         }
 
         private int GravaResponsavel(int idAluno, string nome, string nif, double perc, bool inativo = false)
@@ -189,8 +196,11 @@ namespace Faturacao.Tests
             faturada.ValorNC = 15;
             faturada.IdDocNC = "V.NC.7302";
             faturada.DataPrevNC = new DateTime(2031, 9, 15);
+            // A line built without a document description, as the back office's own lines are.
+            var porFaturar = Linha("Seguro", 72, set, 25, 0);
+            porFaturar.DescricaoDocumento = null;
             var agenda = new Agenda(0, 2031, 7302, "273029999");
-            agenda.ID = new AgendaService().SaveAgenda(agenda, new List<LinhaAgenda> { faturada, Linha("Propina", 71, set, 40, 12), Linha("Seguro", 72, set, 25, 0) }, "ana");
+            agenda.ID = new AgendaService().SaveAgenda(agenda, new List<LinhaAgenda> { faturada, Linha("Propina", 71, set, 40, 12), porFaturar }, "ana");
 
             var grupos = new FaturacaoService().DevLinhasAgendaAgrupada(agenda, bd.Cnn, false);
 
@@ -203,6 +213,9 @@ namespace Faturacao.Tests
             var seguro = grupos.Single(x => x.LinhaPrincipal.IdProduto == 72);
             Assert.Null(seguro.Linhas);
             Assert.Equal(25, seguro.DevolveTotal());
+            Assert.Equal(0, seguro.DevolveTotalFaturado());
+            Assert.Equal(1, seguro.DevQuantasFaltamFaturar());
+            Assert.Equal("", seguro.DaDescricaoFaturas(";"));
             var nc = grupos.Single(x => x.SaoNotasDeCredito);
             Assert.Equal(-15, nc.DevolveTotal());
             Assert.Equal("V.NC.7302", nc.LinhaPrincipal.IDdoc);

@@ -91,6 +91,12 @@ namespace Faturacao.Tests
             Assert.Equal("Ines Goncalves", tx.SelectSingleNode("p:Dbtr/p:Nm", ns).InnerText);
 
             Assert.Equal("", Validar(xml));
+            // The file checked by its path can be written again right after.
+            var caminho = Path.GetTempFileName();
+            File.WriteAllText(caminho, xml);
+            new SEPAValidator().ValidarSEPA(caminho);
+            File.WriteAllText(caminho, xml);
+            File.Delete(caminho);
 
             var mndtId = tx.SelectSingleNode("p:DrctDbtTx/p:MndtRltdInf/p:MndtId", ns);
             mndtId.ParentNode.RemoveChild(mndtId);

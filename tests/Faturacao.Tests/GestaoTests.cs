@@ -65,6 +65,8 @@ namespace Faturacao.Tests
             var api = new PlanosDePagamento(bd.Cnn);
             var linha = new LinhasPlano(0, 3, "Cantina", 40, 6, new DateTime(2025, 10, 8), new DateTime(2026, 6, 30), "Cantina outubro", 0, "CNT01", true, 5, new DateTime(2025, 10, 8), false, 0, DateTime.MinValue, 0);
             var plano = new PlanoPagamento(0, "Cantina 5º ano", 20252026, new List<LinhasPlano> { linha });
+            plano.UsarOutrasSeries = true;
+            plano.LstTiposSeries.Add(new SeriesDocs { TipoDoc = "FA", Serie = "CNT" });
             api.Save(plano);
             Assert.True(api.ExisteNomePlano(0, "Cantina 5º ano", 20252026));
             Assert.False(api.ExisteNomePlano(plano.Id, "Cantina 5º ano", 20252026));
@@ -76,6 +78,7 @@ namespace Faturacao.Tests
             Assert.Equal(new DateTime(2026, 10, 8), lida.LinhasPlano[0].DataFaturacaoEsperada);
             Assert.Equal(new DateTime(2026, 10, 8), lida.LinhasPlano[0].DataPrevNC);
             Assert.Equal(copia.Id, lida.LinhasPlano[0].IdPlano);
+            Assert.Equal("CNT", lida.EscolheSeriePlano("FA", "2026"));
             Assert.Equal(new DateTime(2025, 10, 8), api.Get(plano.Id).LinhasPlano[0].DataFaturacaoEsperada);
 
             api.Delete(copia.Id);

@@ -88,6 +88,9 @@ namespace Faturacao.Tests
             Assert.Equal(new[] { "FA 1/2026 45.50 05-10-2026 09:30:00", "FA 2/2026 60.00 05-10-2026 09:30:00" }, lista.Select(x => x.Documento + " " + x.Valor + " " + x.DataPagamento).ToArray());
             Assert.Equal("511 000 232", lista[1].Referencia);
             Assert.Equal("MB", lista[0].DocumentoPrimavera.ModoPag);
+            // The invoicing system cannot be reached at the address set: reported, not taken as invoices settled.
+            acesso.WsUrl = acesso.WsUrl + "sem-servico/";
+            Assert.Equal("Not Found", Assert.Throws<Exception>(() => new PagamentosMBService(acesso, bd.Cnn).GetListaPagamentosParaRecibo(new DateTime(2026, 10, 1), new DateTime(2026, 10, 31))).Message);
         }
 
         [Fact]

@@ -6,13 +6,13 @@ namespace Faturacao.Logs.Models
     {
         public int IdAgenda { get; set; }
         public string Mensagem { get; set; }
-        public new string HumanName { get { return "Auxilio Inseriu documento na agenda"; } }
+        public override string HumanName { get { return "Auxilio Inseriu documento na agenda"; } }
 
         /// <summary>
-        /// A hiding member: only callers that hold the object as AuxInseriuDocAgenda get IdAgenda
-        /// and Mensagem; through IDesc or Documento the base text is used.
+        /// Overrides the base text, so callers that hold the object as IDesc or Documento also get
+        /// IdAgenda and Mensagem.
         /// </summary>
-        public new string GetDescricaoParaLog()
+        public override string GetDescricaoParaLog()
         {
             var a = base.GetDescricaoParaLog();
 

@@ -15,13 +15,13 @@ namespace Faturacao.Logs.Models
         /// <summary>
         /// The fixed label shown for this entry type.
         /// </summary>
-        public string HumanName { get { return "Documento"; } }
+        public virtual string HumanName { get { return "Documento"; } }
 
         /// <summary>
         /// Null fields become empty text in the concatenation, so the four labelled lines always
         /// appear.
         /// </summary>
-        public string GetDescricaoParaLog() {
+        public virtual string GetDescricaoParaLog() {
             return "IDDoc: " + IDDoc +Environment.NewLine+
                    "TipoDoc: " + TipoDoc + Environment.NewLine +
                    "Serie: " + Serie + Environment.NewLine +

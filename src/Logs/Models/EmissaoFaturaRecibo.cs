@@ -11,7 +11,7 @@ namespace Faturacao.Logs.Models
         public string NumDoc { get; set; }
         [IgnoreDataMember]
         public string IDUser { get; set; }
-        public string HumanName { get { return "Emissão de fatura recibo"; } }
+        public virtual string HumanName { get { return "Emissão de fatura recibo"; } }
 
         /// <summary>
         /// Gives four labelled lines with the identity of the issued document.
@@ -26,15 +26,15 @@ namespace Faturacao.Logs.Models
     }
     
     /// <summary>
-    /// Inherits every field and the description text from EmissaoFaturaRecibo and only hides
+    /// Inherits every field and the description text from EmissaoFaturaRecibo and only overrides
     /// HumanName.
     /// </summary>
     public class EmissaoRecibo : EmissaoFaturaRecibo
     {
         /// <summary>
-        /// A hiding member, not an override: code that reaches the object through IDesc or the base
-        /// type still gets "Emissão de fatura recibo".
+        /// An override, so code that reaches the object through IDesc or the base type also gets
+        /// "Emissão de recibo".
         /// </summary>
-        public new string HumanName { get { return "Emissão de recibo"; } }
+        public override string HumanName { get { return "Emissão de recibo"; } }
     }
 }

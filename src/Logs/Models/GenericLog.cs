@@ -16,8 +16,8 @@ namespace Faturacao.Logs.Models
         public DateTime Data { get; set; }
         public string FromMenu { get; set; }//Origem da alteração
         /// <summary>
-        /// Bound through the IDesc constraint, so subclasses that hide HumanName with "new" still
-        /// give the base text here.
+        /// Bound through the IDesc constraint, so a subclass that overrides HumanName gives its own
+        /// text here.
         /// </summary>
         public string ActionDetailsDescription { get { return Model.HumanName; } }//Descrição da alteração
         public T Model { get; set; }
