@@ -345,7 +345,7 @@ namespace Faturacao.Services
            
             try
             {
-                var Objects = JsonConvert.DeserializeObject<Faturacao.ExternalServices.Domain.DDResponse1.RootObject>(NumberJsonString);
+                var Objects = JsonConvert.DeserializeObject<Faturacao.ExternalServices.Domain.DDResponseXml.RootObject>(NumberJsonString);
 
                 if (pct05)
                 {
@@ -445,7 +445,7 @@ namespace Faturacao.Services
 
             try
             {
-                var Objects = JsonConvert.DeserializeObject<Faturacao.ExternalServices.Domain.DDResponse1.RootObject>(NumberJsonString);
+                var Objects = JsonConvert.DeserializeObject<Faturacao.ExternalServices.Domain.DDResponseXml.RootObject>(NumberJsonString);
 
                 if (pct05)
                 {

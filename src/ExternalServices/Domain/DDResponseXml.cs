@@ -3,11 +3,11 @@ using System.Collections.Generic;
 namespace Faturacao.ExternalServices.Domain
 {
 	/// <summary>
-	/// Types nested here are referenced as DDResponse1.RootObject and so on. They mirror a customer
+	/// Types nested here are referenced as DDResponseXml.RootObject and so on. They mirror a customer
 	/// payment status report, one property per element name, so a JSON deserializer can bind them
 	/// by name.
 	/// </summary>
-	public class DDResponse1
+	public class DDResponseXml
 	{		
 		/// <summary>
 		/// Empty class, so the XML declaration node binds without data instead of failing.
