@@ -29,14 +29,12 @@ namespace Faturacao.ExternalServices.Domain
                     ContaCorrente conta = new ContaCorrente();
                     conta.Documento = c.Documento;
                     conta.DataDoc = c.DataDoc;
-                    // Credit, debit and balance are cast to double, so values beyond double
-                    // precision are rounded.
-                    conta.Credito = (double)c.Credito;
-                    conta.Debito = (double)c.Debito;
+                    conta.Credito = c.Credito;
+                    conta.Debito = c.Debito;
                     conta.IdDoc = c.IdDoc;
                     conta.NifCliente = cc.LinhaCabecalho.NifCliente;
                     conta.Numero = c.Numero;
-                    conta.Saldo = (double)c.Saldo;
+                    conta.Saldo = c.Saldo;
                     conta.Serie = c.Serie;
                     conta.TipoDoc = c.TipoDoc;
                     conta.NomeCliente = cc.LinhaCabecalho.NomeCliente;
