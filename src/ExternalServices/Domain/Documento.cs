@@ -366,22 +366,22 @@ namespace Faturacao.ExternalServices.Domain {
 			Documento.SIGE doc = this.ToSIGE(clienteID, serieID);
 			doc.ProdutoList.Clear();
 			doc.LinhasCC = new List<Domain.SIGE.LinhaCC>();
-			double top = 0;
-			foreach (Documento temp in lstDocs) {
+			double total = 0;
+			foreach (Documento docLiquidado in lstDocs) {
 				// A settled document without a description gets one built as "type serie/number",
 				// for example "FT A/12". This is written back to the item in lstDocs.
-				if (String.IsNullOrEmpty(temp.DescricaoDoc))
-					temp.DescricaoDoc = String.Format("{0} {1}/{2}", temp.TipoDocumento, temp.Serie, temp.Numero);
-				doc.LinhasCC.Add(new Domain.SIGE.LinhaCC(Utils.TryLong(temp.IDdoc), (decimal)temp.TotalDocumento, temp.DescricaoDoc));
-				top += temp.TotalDocumento;
+				if (String.IsNullOrEmpty(docLiquidado.DescricaoDoc))
+					docLiquidado.DescricaoDoc = String.Format("{0} {1}/{2}", docLiquidado.TipoDocumento, docLiquidado.Serie, docLiquidado.Numero);
+				doc.LinhasCC.Add(new Domain.SIGE.LinhaCC(Utils.TryLong(docLiquidado.IDdoc), (decimal)docLiquidado.TotalDocumento, docLiquidado.DescricaoDoc));
+				total += docLiquidado.TotalDocumento;
 			}
 			// The sum is rounded to cents, away from zero, so 10.005 becomes 10.01. A treasury
 			// line is added only when this total is positive. If it is zero or negative,
 			// LinhasTesouraria stays unset.
-			top = Math.Round(top, 2, MidpointRounding.AwayFromZero);
-			if (top > 0) {
+			total = Math.Round(total, 2, MidpointRounding.AwayFromZero);
+			if (total > 0) {
 				doc.LinhasTesouraria = new List<Domain.SIGE.LinhaTesouraria>();
-				doc.LinhasTesouraria.Add(new Domain.SIGE.LinhaTesouraria(idModoPag, 0, 0, (decimal)top, ""));
+				doc.LinhasTesouraria.Add(new Domain.SIGE.LinhaTesouraria(idModoPag, 0, 0, (decimal)total, ""));
 			}
 			return doc;
 		}
