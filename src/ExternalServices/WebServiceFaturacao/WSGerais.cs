@@ -38,7 +38,7 @@ public class WsGerais : GeraisBase
             _services = new Dictionary<object, object>();
         }
 
-        if (acesso.Nif == "5417187526")
+        if (acesso.Nif == Services.FaturacaoService.NIFDorbezo)
         {
             _services[typeof(Familias.IFamilias)] = new SIGE.FamiliasService(acesso);
             _services[typeof(Produtos.IProdutos)] = new SIGE.ProdutosService(acesso);

@@ -47,7 +47,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         private bool ISMZ(string nif)
         {
             //preencher quanto tiver esse nif ficar este validado
-            return nif == "600063500";
+            return nif == FaturacaoService.NIFMocambique;
         }
         public DocumentosServiceV2(AcessoServico DadosAcesso)
         {
