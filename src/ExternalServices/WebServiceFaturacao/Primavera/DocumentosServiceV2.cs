@@ -126,13 +126,13 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             string Enidade = "";
             bool Autoliquidacao = false;
             var configTP = DadosAcesso.TipoDocs.Find(x => x.CodTipoDoc == tipoDocumento);
-            bool tipoiFidede = false;
+            bool tipoIdentFaturaRecibo = false;
             // A configured type whose TipoIdent is FaturaRecibo is routed like the built-in
             // invoice-receipt type, even when its code differs.
             if (configTP != null && configTP.TipoIdent == TipoDoc.FaturaRecibo)
-                tipoiFidede = true;
+                tipoIdentFaturaRecibo = true;
 
-            if (tipoDocumento == GetEnumDescription(TipoDocumento.FaturaRecibo) || tipoiFidede)
+            if (tipoDocumento == GetEnumDescription(TipoDocumento.FaturaRecibo) || tipoIdentFaturaRecibo)
             {
 
                 uri += "FaturaRecibo/" + idDocumento + "/";
@@ -162,8 +162,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                     var Ref = ReferenciasServices.DaInfoReferenciaMBDoDocumento(idDocumento);
 
                     uri = "api/Primavera/Documentosv2/imprimir/";
-                    decimal cc = 0;
-                    decimal by = 0;
+                    decimal valorReferencia = 0;
+                    decimal valorReferenciaAuxUm = 0;
                     string refe = "";
                     // If no reference is stored, the reference stays empty and both amounts stay
                     // 0.
@@ -171,9 +171,9 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                     {
                         refe = Ref.ReferenciaGerada;
                         if (Ref.ValorTotalReferenciaGerada != null)
-                            cc = Ref.ValorTotalReferenciaGerada.Value;
+                            valorReferencia = Ref.ValorTotalReferenciaGerada.Value;
                         if (Ref.ValorTotalReferenciaGeradaAuxUm != null)
-                            by = Ref.ValorTotalReferenciaGeradaAuxUm.Value;
+                            valorReferenciaAuxUm = Ref.ValorTotalReferenciaGeradaAuxUm.Value;
                     }
 
                     bool ISNotaPagemanto = false;
@@ -195,8 +195,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                         IDDoc = idDocumento,
                         referencia1 = refe,
                         referencia2 = "",
-                        valor1 = cc,
-                        valor2 = by,
+                        valor1 = valorReferencia,
+                        valor2 = valorReferenciaAuxUm,
                         Via = IdVia
                     };
                     var responsePrint = Post<ConfigPrintHelper>(imPrint, headers, uri);
