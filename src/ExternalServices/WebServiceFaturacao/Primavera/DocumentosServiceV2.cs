@@ -373,7 +373,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             }
             else
             {
-                string Msg = response.Data.Message;
                 if (response.Data.Dados != null)
                     return response.Data.Dados.ToArray();
             }
@@ -435,7 +434,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(Doc, settings);
             request.AddParameter("application/json", json, ParameterType.RequestBody);
             client.Authenticator = new HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
-            var response_PRIMAVERA = new ServerRequest<Documento>();
 
             // Creation can take a long time on the server, so the 5-minute timeout must cover it.
             // A timeout shows as status 0 and is reported as RequestTimeout.
@@ -589,7 +587,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(Doc, settings);
             request.AddParameter("application/json", json, ParameterType.RequestBody);
             client.Authenticator = new HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
-            var response_PRIMAVERA = new ServerRequest<Documento>();
             var response = client.Execute<ServerRequest<Documento>>(request);
 
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
@@ -634,7 +631,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(Doc, settings);
             request.AddParameter("application/json", json, ParameterType.RequestBody);
             client.Authenticator = new HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
-            var response_PRIMAVERA = new ServerRequest<Documento>();
             var response = client.Execute<ServerRequest<Documento>>(request);
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
             {
@@ -648,7 +644,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             }
 
             Msg = response.Data.Message;
-            var dsds = response.Data.Dados;
 
             return response.Data.Dados;
         }
@@ -701,7 +696,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             client.Authenticator = new HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
 
 
-            var response_PRIMAVERA = new ServerRequest<Documento>();
             var response = client.Execute<ServerRequest<Documento>>(request);
 
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
@@ -826,7 +820,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             }
             else
             {
-                string Msg = response.Data.Message;
                 if (response.Data.Dados != null)
                 {
                     if (Mocambique)
@@ -1046,12 +1039,11 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
                 item.ReferenciaMB = refeMB;
             }
-            var dsdds = response.Data.Dados;
-            if (dsdds.Count > 0)
+            if (response.Data.Dados.Count > 0)
             {
                 DocumentosGeralService Srv = new DocumentosGeralService();
                 var lstIDDOCINCOBRAVAEL =  Srv.GetIdsDocsIncobraveis();
-                foreach (var item in dsdds)
+                foreach (var item in response.Data.Dados)
                 {
                     if (lstIDDOCINCOBRAVAEL.Contains(item.IdDoc))
                     {
@@ -1060,7 +1052,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 }
             }
 
-            return dsdds;
+            return response.Data.Dados;
         }
 
         /// <summary>
@@ -1105,7 +1097,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             request.AddParameter("application/json", json, ParameterType.RequestBody);
 
             client.Authenticator = new HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
-            var response_PRIMAVERA = new ServerRequest<string>();
 
             var response = client.Execute<ServerRequest<string>>(request);
 
@@ -1139,7 +1130,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 DicIdDocValorPendente = null;
             }
             string uri = "api/Primavera/Documentosv2/Recibos/estornar";
-            var request = new RestRequest(uri, RestSharp.Method.POST);
 
             var api = new WsService(this.DadosAcesso, uri);
             return api.POST_DadosV1<Documento>(Doc, null);
@@ -1791,7 +1781,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
             {
-                var error = response.StatusDescription;
                 return new List<DocumentosPendentes>();
             }
             if (response.Data == null)
