@@ -209,8 +209,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             string encodedCod = Utils.ToBase64(Cod);
             WsService svc = new WsService(DadosAcesso, "api/Primavera/Produtos/ExistemDocumentosCertificadosArtigo/" + encodedCod);
-            var Coms = svc.GET_Geral<bool>();
-            return Coms;
+            return svc.GET_Geral<bool>();
         }
         #endregion
     }
