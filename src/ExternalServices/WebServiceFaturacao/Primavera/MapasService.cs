@@ -37,23 +37,23 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             // The year goes in the path; the month range, map and document types travel as query
             // parameters.
-            RestRequest client = new RestRequest("api/Primavera/Mapasv2/Estatistica/" + Ano, Method.GET);
+            RestRequest request = new RestRequest("api/Primavera/Mapasv2/Estatistica/" + Ano, Method.GET);
 
             // Document type codes are resolved from the access data, so the service filters by
             // this installation's own series codes rather than fixed ones.
             String TipoFatura = DadosAcesso.GetTipoDocumentoPeloCodigo(TipoDocumento.Fatura.GetEnumDescription());
             String TipoFR = DadosAcesso.GetTipoDocumentoPeloCodigo(TipoDocumento.FaturaRecibo.GetEnumDescription());
             String TipoNC = DadosAcesso.GetTipoDocumentoPeloCodigo(TipoDocumento.NotaDeCredito.GetEnumDescription());
-            client.AddParameter("mesinicial", MesInicial);
-            client.AddParameter("mesfinal", MesFinal);
-            client.AddParameter("map", Mapa);
-            client.AddParameter("tipoft", TipoFatura);
-            client.AddParameter("tipofr", TipoFR);
-            client.AddParameter("tipoNC", TipoNC);
-            client.AddParameter("ia", incluirAnulados);
+            request.AddParameter("mesinicial", MesInicial);
+            request.AddParameter("mesfinal", MesFinal);
+            request.AddParameter("map", Mapa);
+            request.AddParameter("tipoft", TipoFatura);
+            request.AddParameter("tipofr", TipoFR);
+            request.AddParameter("tipoNC", TipoNC);
+            request.AddParameter("ia", incluirAnulados);
 
 
-            client.RequestFormat = DataFormat.Json;
+            request.RequestFormat = DataFormat.Json;
 
 
             // Basic authentication is attached per client; every call in this class sends the same
@@ -62,7 +62,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             // The report arrives as a JSON list of bytes inside the envelope and is converted to
             // an array below.
-            var dadosResposta = Api.Execute<ServerRequest<List<Byte>>>(client);
+            var dadosResposta = Api.Execute<ServerRequest<List<Byte>>>(request);
 
             // Any non-OK status, including transport failures with status 0, yields null rather
             // than an exception.
@@ -102,21 +102,21 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             var Api = new RestClient(DadosAcesso.WsUrl);
 
-            RestRequest client = new RestRequest("api/Primavera/Mapasv2/DocumentosVenda/Emitidos/" + Ano, Method.GET);
+            RestRequest request = new RestRequest("api/Primavera/Mapasv2/DocumentosVenda/Emitidos/" + Ano, Method.GET);
 
-            client.AddParameter("NifCliente", NifCliente);
+            request.AddParameter("NifCliente", NifCliente);
             // Dates are sent as yyyy-MM-dd text, so the time of day is dropped; a range of
             // 2024-03-01 to 2024-03-31 covers whole days.
-            client.AddParameter("di", DataInicio.ToString("yyyy-MM-dd"));
-            client.AddParameter("df", DataFim.ToString("yyyy-MM-dd"));
-            client.AddParameter("ia", IncluirAnulados);
+            request.AddParameter("di", DataInicio.ToString("yyyy-MM-dd"));
+            request.AddParameter("df", DataFim.ToString("yyyy-MM-dd"));
+            request.AddParameter("ia", IncluirAnulados);
 
-            client.RequestFormat = DataFormat.Json;
+            request.RequestFormat = DataFormat.Json;
 
 
             Api.Authenticator = new RestSharp.Authenticators.HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
 
-            var dadosResposta = Api.Execute<ServerRequest<List<Byte>>>(client);
+            var dadosResposta = Api.Execute<ServerRequest<List<Byte>>>(request);
 
             if (dadosResposta.StatusCode != System.Net.HttpStatusCode.OK)
             {
@@ -155,16 +155,16 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             var Api = new RestClient(DadosAcesso.WsUrl);
 
-            RestRequest client = new RestRequest("api/Primavera/Mapasv2/AnaliseLiquidacoes/" + Ano, Method.GET);
+            RestRequest request = new RestRequest("api/Primavera/Mapasv2/AnaliseLiquidacoes/" + Ano, Method.GET);
 
-            client.AddParameter("NifCliente", NifCliente);
+            request.AddParameter("NifCliente", NifCliente);
 
-            client.RequestFormat = DataFormat.Json;
+            request.RequestFormat = DataFormat.Json;
 
 
             Api.Authenticator = new RestSharp.Authenticators.HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
 
-            var dadosResposta = Api.Execute<ServerRequest<List<Byte>>>(client);
+            var dadosResposta = Api.Execute<ServerRequest<List<Byte>>>(request);
 
             if (dadosResposta.StatusCode != System.Net.HttpStatusCode.OK)
             {
@@ -207,26 +207,26 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             var Api = new RestClient(DadosAcesso.WsUrl);
 
-            RestRequest client = new RestRequest("api/Primavera/Mapasv2/DocumentosCC/Emitidos/" + Ano, Method.GET);
+            RestRequest request = new RestRequest("api/Primavera/Mapasv2/DocumentosCC/Emitidos/" + Ano, Method.GET);
 
             // Only receipt and self-settlement document types are requested, both resolved through
             // the access data.
             String TipoRec = DadosAcesso.GetTipoDocumentoPeloCodigo(TipoDocumento.Recibo.GetEnumDescription());
             String TipoAul = DadosAcesso.GetTipoDocumentoPeloCodigo(TipoDocumento.AutoLiquidacao.GetEnumDescription());
 
-            client.AddParameter("NifCliente", NifCliente);
-            client.AddParameter("tiporec", TipoRec);
-            client.AddParameter("tipoaul", TipoAul);
-            client.AddParameter("di", DataInicio.ToString("yyyy-MM-dd"));
-            client.AddParameter("df", DataFim.ToString("yyyy-MM-dd"));
+            request.AddParameter("NifCliente", NifCliente);
+            request.AddParameter("tiporec", TipoRec);
+            request.AddParameter("tipoaul", TipoAul);
+            request.AddParameter("di", DataInicio.ToString("yyyy-MM-dd"));
+            request.AddParameter("df", DataFim.ToString("yyyy-MM-dd"));
 
 
-            client.RequestFormat = DataFormat.Json;
+            request.RequestFormat = DataFormat.Json;
 
 
             Api.Authenticator = new RestSharp.Authenticators.HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
 
-            var dadosResposta = Api.Execute<ServerRequest<List<Byte>>>(client);
+            var dadosResposta = Api.Execute<ServerRequest<List<Byte>>>(request);
 
             if (dadosResposta.StatusCode != System.Net.HttpStatusCode.OK)
             {
@@ -262,14 +262,14 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             var Api = new RestClient(DadosAcesso.WsUrl);
 
-            RestRequest client = new RestRequest("api/Primavera/Mapasv2/Empresa", Method.GET);
+            RestRequest request = new RestRequest("api/Primavera/Mapasv2/Empresa", Method.GET);
 
-            client.RequestFormat = DataFormat.Json;
+            request.RequestFormat = DataFormat.Json;
 
 
             Api.Authenticator = new RestSharp.Authenticators.HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
 
-            var dadosResposta = Api.Execute<ServerRequest<String>>(client);
+            var dadosResposta = Api.Execute<ServerRequest<String>>(request);
 
             if (dadosResposta.StatusCode != System.Net.HttpStatusCode.OK)
             {
@@ -304,19 +304,19 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             var Api = new RestClient(DadosAcesso.WsUrl);
 
-            RestRequest client = new RestRequest("api/Primavera/Mapasv2/Receitas", Method.GET);
+            RestRequest request = new RestRequest("api/Primavera/Mapasv2/Receitas", Method.GET);
 
             // Year and month are sent as request headers here, not as query parameters as in the
             // report calls.
-            client.AddHeader("Ano", Ano.ToString());
-            client.AddHeader("Mes", Mes.ToString());
+            request.AddHeader("Ano", Ano.ToString());
+            request.AddHeader("Mes", Mes.ToString());
 
-            client.RequestFormat = DataFormat.Json;
+            request.RequestFormat = DataFormat.Json;
 
 
             Api.Authenticator = new RestSharp.Authenticators.HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
 
-            var dadosResposta = Api.Execute<ServerRequest<List<EstatReceitas>>>(client);
+            var dadosResposta = Api.Execute<ServerRequest<List<EstatReceitas>>>(request);
 
             if (dadosResposta.StatusCode != System.Net.HttpStatusCode.OK)
             {
@@ -354,16 +354,16 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             var Api = new RestClient(DadosAcesso.WsUrl);
 
-            RestRequest client = new RestRequest("api/Primavera/Mapasv2/MapaIVA", Method.GET);
+            RestRequest request = new RestRequest("api/Primavera/Mapasv2/MapaIVA", Method.GET);
 
             // Dates go in headers as yyyyMMdd with no separators, a different format from the
             // report endpoints.
-            client.AddHeader("DataInicio", DataInicio.ToString("yyyyMMdd"));
-            client.AddHeader("DataFim", DataFim.ToString("yyyyMMdd"));
+            request.AddHeader("DataInicio", DataInicio.ToString("yyyyMMdd"));
+            request.AddHeader("DataFim", DataFim.ToString("yyyyMMdd"));
 
             Api.Authenticator = new RestSharp.Authenticators.HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
 
-            var dadosResposta = Api.Execute<ServerRequest<List<MapaIva>>>(client);
+            var dadosResposta = Api.Execute<ServerRequest<List<MapaIva>>>(request);
 
             if (dadosResposta.StatusCode != System.Net.HttpStatusCode.OK)
             {
@@ -390,8 +390,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         /// </summary>
         public APIResponse<DadosEmpresa> GetDadosEmpresa()
         {
-            var Response = new WsService(DadosAcesso, "api/Primavera/Mapasv2/Empresa/Dados");
-            var Resp = Response.GET_Geral<Faturacao.ExternalServices.Domain.DadosEmpresa>();
+            var ws = new WsService(DadosAcesso, "api/Primavera/Mapasv2/Empresa/Dados");
+            var Resp = ws.GET_Geral<Faturacao.ExternalServices.Domain.DadosEmpresa>();
             return Resp;
         }
     }
