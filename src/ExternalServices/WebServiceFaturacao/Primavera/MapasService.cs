@@ -68,7 +68,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             // than an exception.
             if (dadosResposta.StatusCode != System.Net.HttpStatusCode.OK)
             {
-                var erro = dadosResposta.StatusDescription;
                 return null;
             }
 
@@ -77,7 +76,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 return null;
             }
 
-            var Msg = dadosResposta.Data.Message;
 
             if (dadosResposta.Data.Dados != null)
             {
@@ -120,7 +118,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             if (dadosResposta.StatusCode != System.Net.HttpStatusCode.OK)
             {
-                var erro = dadosResposta.StatusDescription;
                 return null;
             }
             if (dadosResposta.Data == null)
@@ -128,7 +125,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 return null;
             }
 
-            var Msg = dadosResposta.Data.Message;
             if (dadosResposta.Data.Dados != null)
             {
                 return dadosResposta.Data.Dados.ToArray();
@@ -168,7 +164,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             if (dadosResposta.StatusCode != System.Net.HttpStatusCode.OK)
             {
-                var erro = dadosResposta.StatusDescription;
                 return null;
             }
             if (dadosResposta.Data == null)
@@ -176,7 +171,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 return null;
             }
 
-            var Msg = dadosResposta.Data.Message;
             if (dadosResposta.Data.Dados != null)
             {
                 return dadosResposta.Data.Dados.ToArray();
@@ -230,7 +224,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             if (dadosResposta.StatusCode != System.Net.HttpStatusCode.OK)
             {
-                var erro = dadosResposta.StatusDescription;
                 return null;
             }
             if (dadosResposta.Data == null)
@@ -239,7 +232,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             }
 
 
-            var Msg = dadosResposta.Data.Message;
             if (dadosResposta.Data.Dados != null)
             {
                 return dadosResposta.Data.Dados.ToArray();
@@ -367,14 +359,12 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             if (dadosResposta.StatusCode != System.Net.HttpStatusCode.OK)
             {
-                var erro = dadosResposta.StatusDescription;
                 return new List<MapaIva>();
             }
             if (dadosResposta.Data == null)
             {
                 return new List<MapaIva>();
             }
-            var Msg = dadosResposta.Data.Message;
             if (dadosResposta.Data.Dados == null)
             {
                 return new List<MapaIva>();
