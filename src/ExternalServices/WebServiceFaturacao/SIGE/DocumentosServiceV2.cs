@@ -303,8 +303,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
             if (!serieId.HasValue || serieId.Value == 0)
             {
                 string siglaSerie = "Série " + Doc.Serie;
-                DateTime datetime = Doc.DataDoc;
-                DateTime dataInicio = new DateTime(datetime.Year, 1, 1);
+                DateTime dataInicio = new DateTime(Doc.DataDoc.Year, 1, 1);
                 DateTime dataFim = new DateTime(Doc.DataDoc.Year, 12, 31);
                 SeriesDocs serieDocPendente = GravaSerieDocumentoPendente(out Msg,
                     new SeriesDocs(Doc.TipoDocumento, siglaSerie, siglaSerie, Doc.Serie, dataInicio, dataFim, siglaSerie, ""));
@@ -813,9 +812,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.SIGE
 
             foreach (var doc in lstDocs)
             {
-                string Entidade = doc.Entidade;
                 // The fourth date is always DateTime.MinValue and the date list is always empty.
-                lstContaCorrent.Add(new ExtratoDocumentosContaCorrente(doc.Iddoc, doc.DataDoc, doc.DataVenc, DateTime.MinValue, doc.GetNomeDoc(), doc.ValorTotal, doc.ValorPendente, Entidade, doc.NumDoc,
+                lstContaCorrent.Add(new ExtratoDocumentosContaCorrente(doc.Iddoc, doc.DataDoc, doc.DataVenc, DateTime.MinValue, doc.GetNomeDoc(), doc.ValorTotal, doc.ValorPendente, doc.Entidade, doc.NumDoc,
                     doc.TipoDoc, doc.Serie, doc.NomeEnt, doc.ModoPag, doc.filial, doc.ValorDesconto, doc.Anulado, new List<DateTime>(), doc.Entidade, doc.NIF));
             }
             return lstContaCorrent;
