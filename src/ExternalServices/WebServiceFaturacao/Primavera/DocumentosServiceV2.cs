@@ -47,7 +47,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
         private bool ISMZ(string nif)
         {
             //preencher quanto tiver esse nif ficar este validado
-            return nif == "600063500";
+            return nif == FaturacaoService.NIFMocambique;
         }
         public DocumentosServiceV2(AcessoServico DadosAcesso)
         {
@@ -126,13 +126,13 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             string Enidade = "";
             bool Autoliquidacao = false;
             var configTP = DadosAcesso.TipoDocs.Find(x => x.CodTipoDoc == tipoDocumento);
-            bool tipoiFidede = false;
+            bool tipoIdentFaturaRecibo = false;
             // A configured type whose TipoIdent is FaturaRecibo is routed like the built-in
             // invoice-receipt type, even when its code differs.
             if (configTP != null && configTP.TipoIdent == TipoDoc.FaturaRecibo)
-                tipoiFidede = true;
+                tipoIdentFaturaRecibo = true;
 
-            if (tipoDocumento == GetEnumDescription(TipoDocumento.FaturaRecibo) || tipoiFidede)
+            if (tipoDocumento == GetEnumDescription(TipoDocumento.FaturaRecibo) || tipoIdentFaturaRecibo)
             {
 
                 uri += "FaturaRecibo/" + idDocumento + "/";
@@ -162,8 +162,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                     var Ref = ReferenciasServices.DaInfoReferenciaMBDoDocumento(idDocumento);
 
                     uri = "api/Primavera/Documentosv2/imprimir/";
-                    decimal cc = 0;
-                    decimal by = 0;
+                    decimal valorReferencia = 0;
+                    decimal valorReferenciaAuxUm = 0;
                     string refe = "";
                     // If no reference is stored, the reference stays empty and both amounts stay
                     // 0.
@@ -171,9 +171,9 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                     {
                         refe = Ref.ReferenciaGerada;
                         if (Ref.ValorTotalReferenciaGerada != null)
-                            cc = Ref.ValorTotalReferenciaGerada.Value;
+                            valorReferencia = Ref.ValorTotalReferenciaGerada.Value;
                         if (Ref.ValorTotalReferenciaGeradaAuxUm != null)
-                            by = Ref.ValorTotalReferenciaGeradaAuxUm.Value;
+                            valorReferenciaAuxUm = Ref.ValorTotalReferenciaGeradaAuxUm.Value;
                     }
 
                     bool ISNotaPagemanto = false;
@@ -195,8 +195,8 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                         IDDoc = idDocumento,
                         referencia1 = refe,
                         referencia2 = "",
-                        valor1 = cc,
-                        valor2 = by,
+                        valor1 = valorReferencia,
+                        valor2 = valorReferenciaAuxUm,
                         Via = IdVia
                     };
                     var responsePrint = Post<ConfigPrintHelper>(imPrint, headers, uri);
@@ -373,7 +373,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             }
             else
             {
-                string Msg = response.Data.Message;
                 if (response.Data.Dados != null)
                     return response.Data.Dados.ToArray();
             }
@@ -435,7 +434,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(Doc, settings);
             request.AddParameter("application/json", json, ParameterType.RequestBody);
             client.Authenticator = new HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
-            var response_PRIMAVERA = new ServerRequest<Documento>();
 
             // Creation can take a long time on the server, so the 5-minute timeout must cover it.
             // A timeout shows as status 0 and is reported as RequestTimeout.
@@ -589,7 +587,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(Doc, settings);
             request.AddParameter("application/json", json, ParameterType.RequestBody);
             client.Authenticator = new HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
-            var response_PRIMAVERA = new ServerRequest<Documento>();
             var response = client.Execute<ServerRequest<Documento>>(request);
 
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
@@ -634,7 +631,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(Doc, settings);
             request.AddParameter("application/json", json, ParameterType.RequestBody);
             client.Authenticator = new HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
-            var response_PRIMAVERA = new ServerRequest<Documento>();
             var response = client.Execute<ServerRequest<Documento>>(request);
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
             {
@@ -648,7 +644,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             }
 
             Msg = response.Data.Message;
-            var dsds = response.Data.Dados;
 
             return response.Data.Dados;
         }
@@ -701,7 +696,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             client.Authenticator = new HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
 
 
-            var response_PRIMAVERA = new ServerRequest<Documento>();
             var response = client.Execute<ServerRequest<Documento>>(request);
 
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
@@ -826,7 +820,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             }
             else
             {
-                string Msg = response.Data.Message;
                 if (response.Data.Dados != null)
                 {
                     if (Mocambique)
@@ -1046,12 +1039,11 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
                 item.ReferenciaMB = refeMB;
             }
-            var dsdds = response.Data.Dados;
-            if (dsdds.Count > 0)
+            if (response.Data.Dados.Count > 0)
             {
                 DocumentosGeralService Srv = new DocumentosGeralService();
                 var lstIDDOCINCOBRAVAEL =  Srv.GetIdsDocsIncobraveis();
-                foreach (var item in dsdds)
+                foreach (var item in response.Data.Dados)
                 {
                     if (lstIDDOCINCOBRAVAEL.Contains(item.IdDoc))
                     {
@@ -1060,7 +1052,7 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 }
             }
 
-            return dsdds;
+            return response.Data.Dados;
         }
 
         /// <summary>
@@ -1105,7 +1097,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
             request.AddParameter("application/json", json, ParameterType.RequestBody);
 
             client.Authenticator = new HttpBasicAuthenticator(DadosAcesso.Nif, DadosAcesso.Secret);
-            var response_PRIMAVERA = new ServerRequest<string>();
 
             var response = client.Execute<ServerRequest<string>>(request);
 
@@ -1139,7 +1130,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
                 DicIdDocValorPendente = null;
             }
             string uri = "api/Primavera/Documentosv2/Recibos/estornar";
-            var request = new RestRequest(uri, RestSharp.Method.POST);
 
             var api = new WsService(this.DadosAcesso, uri);
             return api.POST_DadosV1<Documento>(Doc, null);
@@ -1791,7 +1781,6 @@ namespace Faturacao.ExternalServices.WebServiceFaturacao.Primavera
 
             if (response.StatusCode != System.Net.HttpStatusCode.OK)
             {
-                var error = response.StatusDescription;
                 return new List<DocumentosPendentes>();
             }
             if (response.Data == null)
