@@ -28,8 +28,7 @@ namespace Faturacao.DBASE
             
             using (System.Data.IDbConnection Conn = DBFactory.OpenDbConnection())
             {
-                var Lst = Conn.Select<T>();
-                return Lst;
+                return Conn.Select<T>();
             }
         }
 
@@ -54,8 +53,7 @@ namespace Faturacao.DBASE
 
                 // The user name is passed along with the entity so the save can record who made
                 // the change.
-                var Item = Conn.Save(e, Utilizador);
-                return Item;
+                return Conn.Save(e, Utilizador);
             }
         }
 

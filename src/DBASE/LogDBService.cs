@@ -18,8 +18,7 @@ namespace Faturacao.DBASE
         {
             using (IDbConnection Db = DBFactory.Open())
             {
-                var list = Db.Select<LogFat>();
-                return list;
+                return Db.Select<LogFat>();
             }
         }
         /// <summary>

@@ -17,8 +17,7 @@ namespace Faturacao.DBASE
         {
             using (var cnn = DBFactory.Open())
             {
-                var res = cnn.Select<ReferenciaGeradaDocFat>();
-                return res;
+                return cnn.Select<ReferenciaGeradaDocFat>();
             }
         }
 

@@ -44,8 +44,7 @@ namespace Faturacao.API.V1
         {
             using (var session = Faturacao.DAL.DB.GetSession())
             {
-                DocumentoObservacoes docObs = session.Query<DocumentoObservacoes>().Where(x => x.IdDoc == IdDoc).ToList().DefaultIfEmpty().FirstOrDefault();
-                return docObs;
+                return session.Query<DocumentoObservacoes>().Where(x => x.IdDoc == IdDoc).ToList().DefaultIfEmpty().FirstOrDefault();
             }
 
         }
@@ -80,9 +79,7 @@ namespace Faturacao.API.V1
             }
                 // The HashSet collapses several notes for the same IdDoc into one entry, e.g.
                 // three notes on two documents give two ids.
-                HashSet<string> idDocs =
-                    new HashSet<string>(listaDocsObs.Select(x => x.IdDoc));
-            return idDocs;
+            return new HashSet<string>(listaDocsObs.Select(x => x.IdDoc));
         }
 
     }

@@ -410,8 +410,7 @@ namespace Faturacao.API.V1
             var cfg = Get(1);
             var service = new ExternalServices.WebServiceFaturacao.Documentos.WsFaturacaoDocumentosV2(cfg);
             var msg = "";
-            var lst =  service.GetSeriesTipoDOC(out msg);
-            return lst;
+            return service.GetSeriesTipoDOC(out msg);
         }
 
         public List<ExternalServices.Domain.SeriesDocs> GetListaSeries(int AnoInicial, int AnoFinal)
@@ -431,8 +430,7 @@ namespace Faturacao.API.V1
             var cfg = Get(1);
             var service = new ExternalServices.WebServiceFaturacao.Documentos.WsFaturacaoDocumentosV2(cfg);
             var msg = "";
-            var lst = service.GetSeriesTipoDOCRE(out msg);
-            return lst;
+            return service.GetSeriesTipoDOCRE(out msg);
         }
 
         /// <summary>

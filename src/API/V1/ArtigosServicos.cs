@@ -66,10 +66,9 @@ namespace Faturacao.API.V1
 
             using (var session = Faturacao.DAL.DB.GetSession())
             {
-                Artigos Art = session.Query<Artigos>()
+                return session.Query<Artigos>()
                     .Where(x => x.Referencia == referencia)
                     .FirstOrDefault();
-                return Art;
             }
         }
 
@@ -125,9 +124,8 @@ namespace Faturacao.API.V1
         public bool ExisteArtigoReferencia(int IdProduto, string Referencia) {
             using (var session = Faturacao.DAL.DB.GetSession())
             {
-                int count =  session.Query<Artigos>()
-                    .Where(x => x.Referencia == Referencia && x.Id != IdProduto).Count();
-                return count > 0;
+                return session.Query<Artigos>()
+                    .Where(x => x.Referencia == Referencia && x.Id != IdProduto).Count() > 0;
             }
         }
 

@@ -13,13 +13,10 @@ namespace Faturacao.API.V2{
 		/// </summary>
 		public ExternalServices.Domain.ConfiguracoesGerais Get()
 		{
-			ExternalServices.Domain.ConfiguracoesGerais Dados = null;
-			
 			using (var session = Faturacao.DAL.DB.GetSession())
 			{
-				Dados = session.Query<ExternalServices.Domain.ConfiguracoesGerais>().ToList().LastOrDefault();
+				return session.Query<ExternalServices.Domain.ConfiguracoesGerais>().ToList().LastOrDefault();
 			}	
-			return Dados;
 		}
 
 		/// <summary>

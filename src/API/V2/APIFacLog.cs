@@ -43,10 +43,8 @@ namespace Faturacao.API.V2
         {
             using (var db = DB.GetSession())
             {
-                // The query is materialised before the session is disposed; the second ToList only
-                // copies the list.
-                var lstDados = db.Query<FacLog>().ToList(); 
-                return lstDados.ToList();
+                // The query is materialised before the session is disposed.
+                return db.Query<FacLog>().ToList();
             }
         }
         

@@ -14,39 +14,30 @@ namespace Faturacao.API.V2{
 
 		public List<ExternalServices.Domain.Familias> GetFamilias()
 		{
-			List<ExternalServices.Domain.Familias> Familias = new List<ExternalServices.Domain.Familias>();
-			
 			// Each call opens a new session and disposes it before returning, so the returned
 			// lists do not depend on an open session.
 			using (var session = Faturacao.DAL.DB.GetSession())
 			{
-				Familias = session.Query<ExternalServices.Domain.Familias>().ToList();
+				return session.Query<ExternalServices.Domain.Familias>().ToList();
 			}	
-			return Familias;
 		}
 		
 		public List<ExternalServices.Domain.SubFamilias> GetSubFamilias(string familia)
 		{
-			List<ExternalServices.Domain.SubFamilias> SubFamilias = new List<ExternalServices.Domain.SubFamilias>();
 			using (var session = Faturacao.DAL.DB.GetSession())
 			{
 				// This is an exact match on the family code. A family with no subfamilies gives an
 				// empty list.
-				SubFamilias = session.Query<ExternalServices.Domain.SubFamilias>().Where(x => x.Familia == familia).ToList();
+				return session.Query<ExternalServices.Domain.SubFamilias>().Where(x => x.Familia == familia).ToList();
 			}
-			return SubFamilias;
 		}
 		
 		public List<ExternalServices.Domain.SubFamilias> GetSubFamilias()
 		{
-			List<ExternalServices.Domain.SubFamilias> SubFamilias = new List<ExternalServices.Domain.SubFamilias>();
-			
 			using (var session = Faturacao.DAL.DB.GetSession())
 			{
-				SubFamilias = session.Query<ExternalServices.Domain.SubFamilias>().ToList();
+				return session.Query<ExternalServices.Domain.SubFamilias>().ToList();
 			}
-			
-			return SubFamilias;
 		}
 		
 		/// <summary>

@@ -117,11 +117,8 @@ namespace Faturacao.API.V2
         /// <returns></returns>
         public List<Mandatos> GetAtivos()
         {
-            List<Mandatos> listaMandatos;
             using (var dbSession = DB.GetSession())
-                listaMandatos = dbSession.Query<Mandatos>().Where(x => x.AutorizacaoAtiva == true).ToList();
-            
-            return listaMandatos;
+                return dbSession.Query<Mandatos>().Where(x => x.AutorizacaoAtiva == true).ToList();
         }
 
         /// <summary>
@@ -130,12 +127,9 @@ namespace Faturacao.API.V2
         /// <returns></returns>
         public List<Mandatos> GetAtivosPrimeiraCobranca()
         {
-            List<Mandatos> listaMandatos;
             using (var dbSession = DB.GetSession())
-                listaMandatos = dbSession.Query<Mandatos>().Where(x => x.AutorizacaoAtiva == true 
+                return dbSession.Query<Mandatos>().Where(x => x.AutorizacaoAtiva == true 
                                                                      && (x.EstadoEnvio == "" || x.EstadoEnvio == "FRST")).ToList();
-
-            return listaMandatos;
         }
 
         /// <summary>
@@ -145,11 +139,8 @@ namespace Faturacao.API.V2
         /// <returns></returns>
         public Mandatos GetNIFAtivo(String NIF)
         {
-            Mandatos mandato;
             using (var dbSession = DB.GetSession())
-                mandato = dbSession.Query<Mandatos>().Where(x => x.NIF == NIF && x.AutorizacaoAtiva == true).FirstOrDefault();
-
-            return mandato;
+                return dbSession.Query<Mandatos>().Where(x => x.NIF == NIF && x.AutorizacaoAtiva == true).FirstOrDefault();
         }
 
         public void Delete(int Id)

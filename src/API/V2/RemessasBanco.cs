@@ -24,8 +24,7 @@ namespace Faturacao.API.V2
         {
             using (ISession sb = DAL.DB.GetSession())
             {
-                var result = sb.GetById<RemessaBancaria>(id);
-                return result;
+                return sb.GetById<RemessaBancaria>(id);
             }
         }
 
@@ -33,9 +32,7 @@ namespace Faturacao.API.V2
         {
             using (ISession sb = DAL.DB.GetSession())
             {
-                var result = sb.Query<RemessaBancaria>().ToList();
-                var list = result.ToList();
-                return list;
+                return sb.Query<RemessaBancaria>().ToList();
             }
         }
 
@@ -43,9 +40,7 @@ namespace Faturacao.API.V2
         {
             using (ISession sb = DAL.DB.GetSession())
             {
-                var result = sb.Query<RemessaBancaria>().Where(r => r.Ano == Ano).ToList();
-                var list = result.ToList();
-                return list;
+                return sb.Query<RemessaBancaria>().Where(r => r.Ano == Ano).ToList();
             }
         }
 
@@ -55,9 +50,7 @@ namespace Faturacao.API.V2
             using (ISession sb = DAL.DB.GetSession())
             {
 
-                var result = sb.Query<RemessaBancaria>().Where(r => r.IdFicheiro > 0).ToList();
-                var list = result.ToList();
-                return list;
+                return sb.Query<RemessaBancaria>().Where(r => r.IdFicheiro > 0).ToList();
 
             }
         }
@@ -67,9 +60,7 @@ namespace Faturacao.API.V2
             using (ISession sb = DAL.DB.GetSession())
             {
 
-                var result = sb.Query<RemessaBancaria>().Where(r => r.IdFicheiro > 0 && r.Ano == Ano).ToList();
-                var list = result.ToList();
-                return list;
+                return sb.Query<RemessaBancaria>().Where(r => r.IdFicheiro > 0 && r.Ano == Ano).ToList();
 
             }
         }
@@ -79,8 +70,7 @@ namespace Faturacao.API.V2
             using (ISession sb = DAL.DB.GetSession())
             {
 
-                var result = sb.Query<RemessaBancaria>().Where(r => r.IdFicheiro > 0 && r.Id == IdRemessa).ToList();
-                return result.ToList().Count > 0;
+                return sb.Query<RemessaBancaria>().Where(r => r.IdFicheiro > 0 && r.Id == IdRemessa).ToList().Count > 0;
 
             }
         }
@@ -101,8 +91,7 @@ namespace Faturacao.API.V2
             using (ISession sb = DAL.DB.GetSession())
             {
 
-                var result = sb.Query<RemessaBancaria>().Where(r => r.Id == IdRemessa && r.IdFicheiro == 0).ToList();
-                return result.ToList().Count > 0;
+                return sb.Query<RemessaBancaria>().Where(r => r.Id == IdRemessa && r.IdFicheiro == 0).ToList().Count > 0;
 
             }
         }

@@ -32,8 +32,7 @@ namespace Faturacao.DBASE.Services
         public Dictionary<string, ConfProdutoCiclo> GetDcIdNivelTipoRefeicaoProduto()
         {
             Dictionary<String, ConfProdutoCiclo> dict = new Dictionary<String, ConfProdutoCiclo>();
-            List<ConfProdutoCiclo> lst = GetAll();
-            foreach (ConfProdutoCiclo Cpc in lst)
+            foreach (ConfProdutoCiclo Cpc in GetAll())
             {
                 // Entries that share a key overwrite earlier ones, so the last one read wins and
                 // each key maps to one setting.

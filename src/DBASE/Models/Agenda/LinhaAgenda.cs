@@ -139,8 +139,7 @@ namespace Faturacao.DBASE.Models.Agenda
         /// </summary>
         public LinhasDocumento ConvertLinhaDocumento(string ReferenciaProd)
         {
-            LinhasDocumento linhadoc = new LinhasDocumento(ReferenciaProd, Descricao, Valor,Iva, Desconto, 1, true, PrSD);
-            return linhadoc;
+            return new LinhasDocumento(ReferenciaProd, Descricao, Valor,Iva, Desconto, 1, true, PrSD);
         }
 
         public void AplicaDocumento(DocumentosHistorico DadosDoc)

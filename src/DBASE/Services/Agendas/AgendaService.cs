@@ -322,10 +322,8 @@ namespace Faturacao.DBASE.Services.Agendas
                 }
                 foreach (var LsResp in LstRespCtrb)
                 {
-                    int NewIdResp = LsResp.Id;
-
                     LinhaAgenda LinhaRC = new LinhaAgenda(0, Agenda.ID, Linha.IdPlano, Linha.IdProduto, Linha.NomeProd,
-                           Linha.Descricao, Linha.Referencia, Linha.Iva, Linha.DataFaturacaoEsperada, Linha.Valor, NewIdResp,
+                           Linha.Descricao, Linha.Referencia, Linha.Iva, Linha.DataFaturacaoEsperada, Linha.Valor, LsResp.Id,
                            Linha.DataAplicavel, Linha.Desconto, "", Linha.PrSD, Linha.Quantidade, Linha.NC, Linha.ValorNC, "", Linha.DataPrevNC,
                            Linha.ND, "", "", Linha.TxDescontoNC, false, "", "", "", Guid.NewGuid().ToString(), "", "",
                            Linha.PrecoUnitario, Linha.QuantVariavel);
@@ -598,9 +596,8 @@ namespace Faturacao.DBASE.Services.Agendas
                         {
                             NidRes = LsResp.Id;
 
-                            double valor = Li.Valor;
                             LinhaAgenda LinhaRC = new LinhaAgenda(0, Agenda.ID, Li.IdPlano, Li.IdProduto, Li.NomeProduto,
-                               Li.Descricao, Li.Referencia, Li.Iva, Li.DataFaturacaoEsperada, valor, NidRes,
+                               Li.Descricao, Li.Referencia, Li.Iva, Li.DataFaturacaoEsperada, Li.Valor, NidRes,
                                Li.AplicavelAte, Li.Desconto, "", Li.PrSD, 1, Li.NotaCredito, Li.ValorNC,
                                "", Li.DataPrevNC, Li.NotaDebito, "", "", Li.TxDescontoNC, false, "", "", "", Guid.NewGuid().ToString(), "", "", 0, false);
 
@@ -759,9 +756,8 @@ namespace Faturacao.DBASE.Services.Agendas
                             else
                             {
                                 //Se entrar em mais do que um responsavel!!
-                                var valrt = Valor;
                                 LinhaAgenda LinhaRC = new LinhaAgenda(0, Li.AgendaID, Li.IdPlano, Li.IdProduto, Li.NomeProd,
-                                   Li.Descricao, Li.Referencia, Li.Iva, Li.DataFaturacaoEsperada, valrt, NidRes,
+                                   Li.Descricao, Li.Referencia, Li.Iva, Li.DataFaturacaoEsperada, Valor, NidRes,
                                    Li.DataAplicavel, Li.Desconto, "", Li.PrSD, Li.Quantidade, Li.NC, Li.ValorNC, "", Li.DataPrevNC,
                                    Li.ND, "", Li.Observacao, Li.TxDescontoNC, false, "", "", "", Guid.NewGuid().ToString(), Li.DescrNC, Li.DescrND,
                                    Li.PrecoUnitario, Li.QuantVariavel);
@@ -877,8 +873,7 @@ namespace Faturacao.DBASE.Services.Agendas
         }
         public List<DocRequestInfo> GetListaGuidPedidosProcessados(List<Agenda> LstAgendas, Dictionary<int, List<LinhaAgenda>> DcIdAgendaLinhas, AcessoServico DadosAcesso)
         {
-            var UrlServico = DadosAcesso;
-            var UrlConsumer = new Faturacao.ExternalServices.WebServiceFaturacao.Documentos.WsFaturacaoDocumentosV2(UrlServico);
+            var UrlConsumer = new Faturacao.ExternalServices.WebServiceFaturacao.Documentos.WsFaturacaoDocumentosV2(DadosAcesso);
             List<GuidPedidos> LstGuids = new List<GuidPedidos>();
             foreach (var Ag in LstAgendas)
             {
@@ -956,13 +951,12 @@ namespace Faturacao.DBASE.Services.Agendas
 
             foreach (var Lag in LstReferencias)
             {
-                var LRef = Lag;
-                DocRequestInfo Docreq = LProcessados.Find(x => x.LinhaAgGuid == LRef.LinhaGuid && string.IsNullOrEmpty(LRef.IDdoc) && string.IsNullOrEmpty(LRef.IdDocNC));
+                DocRequestInfo Docreq = LProcessados.Find(x => x.LinhaAgGuid == Lag.LinhaGuid && string.IsNullOrEmpty(Lag.IDdoc) && string.IsNullOrEmpty(Lag.IdDocNC));
                 if (Docreq == null)
                 {
                     // A request the service did not return is cleared so the line can be billed
                     // again.
-                    LstIdsGuidsAlocados.Add(LRef.LinhaGuid);
+                    LstIdsGuidsAlocados.Add(Lag.LinhaGuid);
                     continue;
                 }
                 // Only invoices and invoice-receipts are recovered. Other documents, or ones
@@ -1032,8 +1026,7 @@ namespace Faturacao.DBASE.Services.Agendas
         public Dictionary<int, List<LinhaAgenda>> GetDicIdAgendaLinhasAgendaPeriodo(DateTime DataInicio, DateTime DataFim)
         {
             var DcIdAgendaLinhasAgenda = new Dictionary<int, List<LinhaAgenda>>();
-            List<LinhaAgenda> TmpLinhsAg = GetLinhasAgendasPeriodo(DataInicio, DataFim);
-            foreach (LinhaAgenda Li in TmpLinhsAg)
+            foreach (LinhaAgenda Li in GetLinhasAgendasPeriodo(DataInicio, DataFim))
             {
                 if (!DcIdAgendaLinhasAgenda.ContainsKey(Li.AgendaID))
                 {
@@ -1046,8 +1039,7 @@ namespace Faturacao.DBASE.Services.Agendas
         public Dictionary<int, List<LinhaAgenda>> GetDicIdAgendaLinhasAgenda()
         {
             var DcIdAgendaLinhasAgenda = new Dictionary<int, List<LinhaAgenda>>();
-            List<LinhaAgenda> TmpLinhsAg = GetLinhasAgendas();
-            foreach (LinhaAgenda Li in TmpLinhsAg)
+            foreach (LinhaAgenda Li in GetLinhasAgendas())
             {
                 if (!DcIdAgendaLinhasAgenda.ContainsKey(Li.AgendaID))
                 {
@@ -1064,8 +1056,7 @@ namespace Faturacao.DBASE.Services.Agendas
             {
                 return DcIdAgendaLinhasAgenda;
             }
-            var TmpLinhsAg = GetLinhasAgendas(LstIdsAgendas);
-            foreach (LinhaAgenda Li in TmpLinhsAg)
+            foreach (LinhaAgenda Li in GetLinhasAgendas(LstIdsAgendas))
             {
                 if (!DcIdAgendaLinhasAgenda.ContainsKey(Li.AgendaID))
                 {
@@ -1143,7 +1134,6 @@ namespace Faturacao.DBASE.Services.Agendas
                     {
                         continue;
                     }
-                    var Obs = "";
                     string Serie = SerieDoc;
 
                     if (DcPlanos.ContainsKey(Lag.IdPlano))
@@ -1164,7 +1154,7 @@ namespace Faturacao.DBASE.Services.Agendas
                         DocRef = new Documento();
                         DocRef.AnoEconomico = Ag.AnoLetivo.ToString();
                         DocRef.RefIdAgenda = Ag.ID;
-                        DocRef.Obs = Obs;
+                        DocRef.Obs = "";
                         DadosCliente Cliente = new DadosCliente();
                         Cliente.Nif = Contribuinte;
                         Cliente.Nome = Nome;
@@ -1325,9 +1315,7 @@ namespace Faturacao.DBASE.Services.Agendas
                     int IdResponsavel = Row.Try("IdResponsavel", 0);
                     // The database row is reported only if an equal line also exists in the list
                     // the caller passed, so only duplicates touching those lines are reported.
-                    var TmpBool = LstAgendaAanalisar.Exists(x => x.AgendaID == IdAgenda && x.IdPlano == IdPlano && x.IdProduto == IdProduto && x.DataFaturacaoEsperada == DataFaturacaoEsperada && x.IdResponsavel == IdResponsavel);
-
-                    if (TmpBool)
+                    if (LstAgendaAanalisar.Exists(x => x.AgendaID == IdAgenda && x.IdPlano == IdPlano && x.IdProduto == IdProduto && x.DataFaturacaoEsperada == DataFaturacaoEsperada && x.IdResponsavel == IdResponsavel))
                     {
                         string DescricaoProduto = Row.Try("Descricao", "");
                         string NomeAluno = Row.Try("NOME", "");

@@ -25,12 +25,10 @@ namespace Faturacao.DBASE.Services.Cliente
         }
         public long GetNumeroAlunosCliente()
         {
-            long NumRegisters = 0;
             using (var db = DBFactory.Open())
             {
-                NumRegisters = db.Count<AlunoCliente>();
+                return db.Count<AlunoCliente>();
             }
-            return NumRegisters;
         }
         public AlunoCliente GetAlunoCliente(int Id)
         {
@@ -75,15 +73,13 @@ namespace Faturacao.DBASE.Services.Cliente
         /// </summary>
         public AlunoEmailInstitucional SaveAlunoEmailInstitucional(AlunoEmailInstitucional p, string Utilizador)
         {
-            AlunoEmailInstitucional Rt;
             lock (Semaforo)
             {
                 var RegAtual = GetAlunoEmailInstitucionalIdAluno(p.IdAluno);
                 if (RegAtual != null) 
                     p.ID = RegAtual.ID;
-                Rt = this.Save(p, Utilizador);
+                return this.Save(p, Utilizador);
             }
-            return Rt;
         }
         public List<AlunoEmailInstitucional> GetAlunosEmailInstitucional()
         {

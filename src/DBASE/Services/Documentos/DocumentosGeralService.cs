@@ -156,7 +156,7 @@ namespace Faturacao.DBASE.Services.Documentos
 
             SaldoCC = ValorDebitar - ValorCreditar;
 
-            var LinhaDoc = new ContaCorrente(
+            return new ContaCorrente(
                 IdentDoc,
                  DataDocumento,
                  Math.Round(ValorDebitar, 2, MidpointRounding.AwayFromZero),
@@ -166,8 +166,6 @@ namespace Faturacao.DBASE.Services.Documentos
                  NomeEntidade,
                  Math.Round(SaldoCC, 2, MidpointRounding.AwayFromZero),
                  ModifiedOnExternal);
-
-            return LinhaDoc;
         }
 
         /// <summary>
@@ -340,8 +338,7 @@ namespace Faturacao.DBASE.Services.Documentos
             var DicDocVenda = GetDicIdDocumentoVenda(HashIdsDocsInc.ToList());
             var ListNomes = DicDocVenda.Values.Select(x => x.GetDescricaoDoc());
 
-            var HashNomes = new HashSet<string>(ListNomes);
-            return HashNomes;
+            return new HashSet<string>(ListNomes);
         }
 
         public DocumentoIncobravel SaveDocumentoIncobravel(DocumentoIncobravel d, string Utilizador)
