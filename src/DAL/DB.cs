@@ -47,11 +47,11 @@ namespace Faturacao.DAL
             {
                 if (Created)
                     return;
-                var x = new SQL2005ComTimeout();
+                var providerFactory = new SQL2005ComTimeout();
                 // Raises the ADO command timeout to 60 seconds from the class default of 15.
-                x.TimeOut = 60;
-                var y = new Sql2005ConnectionInfo(InovarMais.Core.SQL.GetConnectionString(BdItem.Faturacao));
-                Connection = new Sql2005DbFactory().CreateDatabase(y, x);
+                providerFactory.TimeOut = 60;
+                var connectionInfo = new Sql2005ConnectionInfo(InovarMais.Core.SQL.GetConnectionString(BdItem.Faturacao));
+                Connection = new Sql2005DbFactory().CreateDatabase(connectionInfo, providerFactory);
                 // Created is set only after InitializeExisting succeeds. If it throws, the next
                 // call tries again.
                 Connection.InitializeExisting();
@@ -72,9 +72,9 @@ namespace Faturacao.DAL
 
             public override SisoDb.Dac.IAdoDriver GetAdoDriver()
             {
-                SisoDb.Dac.IAdoDriver obj = base.GetAdoDriver();
-                obj.CommandTimeout = TimeOut;
-                return obj;
+                SisoDb.Dac.IAdoDriver driver = base.GetAdoDriver();
+                driver.CommandTimeout = TimeOut;
+                return driver;
             }
         }
     }

@@ -22,15 +22,15 @@ namespace Faturacao.API.V1
         /// </summary>
         public int Save(ArtigoExterno A)
         {
-            using (var DB = Faturacao.DAL.DB.GetSession())
+            using (var session = Faturacao.DAL.DB.GetSession())
             {
-                if (DB.Exists<ArtigoExterno>(A.Id))
+                if (session.Exists<ArtigoExterno>(A.Id))
                 {
-                    DB.Update<ArtigoExterno>(A);
+                    session.Update<ArtigoExterno>(A);
                 }
                 else
                 {
-                    DB.Insert<ArtigoExterno>(A);
+                    session.Insert<ArtigoExterno>(A);
                 }
 
                 return A.Id;
@@ -39,18 +39,18 @@ namespace Faturacao.API.V1
 
         public List<ArtigoExterno> Get()
         {
-            using (var DB = Faturacao.DAL.DB.GetSession())
+            using (var session = Faturacao.DAL.DB.GetSession())
             {
                 // Materialises the whole collection before the session is disposed.
-                return DB.Query<ArtigoExterno>().ToList().ToList();
+                return session.Query<ArtigoExterno>().ToList().ToList();
             }
         }
 
         public ArtigoExterno Get(int IdProduto)
         {
-            using (var DB = Faturacao.DAL.DB.GetSession())
+            using (var session = Faturacao.DAL.DB.GetSession())
             {
-                return DB.GetById<ArtigoExterno>(IdProduto);
+                return session.GetById<ArtigoExterno>(IdProduto);
             }
         }
 
@@ -62,27 +62,27 @@ namespace Faturacao.API.V1
 
         public void Delete(int IdProduto)
         {
-            using (var DB = Faturacao.DAL.DB.GetSession())
+            using (var session = Faturacao.DAL.DB.GetSession())
             {
-                DB.DeleteById<ArtigoExterno>(IdProduto);
+                session.DeleteById<ArtigoExterno>(IdProduto);
             }
         }
 
         public void Delete(ArtigoExterno A)
         {
-            using (var DB = Faturacao.DAL.DB.GetSession())
+            using (var session = Faturacao.DAL.DB.GetSession())
             {
-                DB.DeleteById<ArtigoExterno>(A.Id);
+                session.DeleteById<ArtigoExterno>(A.Id);
             }
         }
 
         public bool ExisteArtigoReferencia(int IdProduto, string Referencia)
         {
-            using (var DB = Faturacao.DAL.DB.GetSession())
+            using (var session = Faturacao.DAL.DB.GetSession())
             {
                 // Excludes the article's own Id, so saving an existing article with its unchanged
                 // reference does not count as a duplicate.
-                return DB.Query<ArtigoExterno>().Where(x => x.Referencia == Referencia && x.Id != IdProduto).Count() > 0;
+                return session.Query<ArtigoExterno>().Where(x => x.Referencia == Referencia && x.Id != IdProduto).Count() > 0;
             }
             
         }
@@ -102,9 +102,9 @@ namespace Faturacao.API.V1
         /// </summary>
         public void ClearTable()
         {
-            using (var DB = Faturacao.DAL.DB.GetSession())
+            using (var session = Faturacao.DAL.DB.GetSession())
             {
-                DB.Clear<ArtigoExterno>();
+                session.Clear<ArtigoExterno>();
             }
         }
     }

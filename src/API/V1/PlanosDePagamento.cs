@@ -85,9 +85,9 @@ namespace Faturacao.API.V1 {
 			}
 			// Whole years to move every line date, e.g. from 20232024 to 20252026 gives 2, so a
 			// line due in September 2023 becomes September 2025.
-			int Ida = DestAnoLetivo - OrigemAnoLetivo;
+			int DiferencaAnos = DestAnoLetivo - OrigemAnoLetivo;
 			PlanoPagamento NewPlano = Plano.Clone();
-			// Copying into the same academic year appends " (1)" to the name, and Ida is then
+			// Copying into the same academic year appends " (1)" to the name, and DiferencaAnos is then
 			// zero, so the line dates stay as they were.
 			if (Plano.AnoLetivo == AnoLetivoDestino) {
 				NewPlano.Nome = NewPlano.Nome + " (1)"; // Adicionar uma extensão (1) para o nome não ficar repetido
@@ -100,8 +100,8 @@ namespace Faturacao.API.V1 {
 			foreach (LinhasPlano rowePlano in NewPlano.LinhasPlano) {
 				// AddYears keeps the month and day, except that 29 February becomes 28 February
 				// when the target year is not a leap year.
-				rowePlano.AplicavelAte = rowePlano.AplicavelAte.AddYears(Ida);
-				rowePlano.DataFaturacaoEsperada = rowePlano.DataFaturacaoEsperada.AddYears(Ida);
+				rowePlano.AplicavelAte = rowePlano.AplicavelAte.AddYears(DiferencaAnos);
+				rowePlano.DataFaturacaoEsperada = rowePlano.DataFaturacaoEsperada.AddYears(DiferencaAnos);
 				// For credit note lines, the expected credit note date follows the shifted billing
 				// date instead of being shifted on its own.
 				if (rowePlano.NotaCredito) {

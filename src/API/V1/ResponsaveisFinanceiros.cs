@@ -97,8 +97,8 @@ namespace Faturacao.API.V1 {
         }
 
         public void SaveAll(List<Responsavel> LstResp, string UtilizadorLog) {
-            foreach (Responsavel all in LstResp) {
-                Save(all, UtilizadorLog);
+            foreach (Responsavel resp in LstResp) {
+                Save(resp, UtilizadorLog);
             }
         }
 

@@ -312,7 +312,7 @@ namespace Faturacao.API.V2
             }
 
 
-            List<int> _idsResponsaveis = DcRes.Select(x => x.Value.IdAluno).Distinct().ToList();
+            List<int> _idsAlunos = DcRes.Select(x => x.Value.IdAluno).Distinct().ToList();
 
             List<Faturacao.ExternalServices.Domain.Documento> LstDoc = new List<Documento>();
 
@@ -321,7 +321,7 @@ namespace Faturacao.API.V2
             Dictionary<int, List<DBASE.Models.Agenda.LinhaAgenda>> dcAgendaLinhas = agendaService.GetDicIdAgendaLinhasAgenda(LstAgendas.Select(x => x.ID).ToList());
             foreach (Faturacao.DBASE.Models.Agenda.Agenda ag in LstAgendas)
             {
-                if (_idsResponsaveis.Contains(ag.IdAluno) && dcAgendaLinhas.ContainsKey(ag.ID))
+                if (_idsAlunos.Contains(ag.IdAluno) && dcAgendaLinhas.ContainsKey(ag.ID))
                 {
 
 

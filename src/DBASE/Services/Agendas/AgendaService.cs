@@ -677,20 +677,20 @@ namespace Faturacao.DBASE.Services.Agendas
                 List<LinhaAgenda> LinhasAgendaSemPlano = LinhasAg.Where(x => x.IdPlano == 0 && string.IsNullOrEmpty(x.IDdoc) && string.IsNullOrEmpty(x.LinhaGuid)).ToList();
 
                 ArtigosServicos ServService = new ArtigosServicos(CnnStrIdent);
-                List<LinhaAgenda> LsLinahasParaRepetirSemOCalor = new List<LinhaAgenda>();
+                List<LinhaAgenda> LsLinhasRepartidas = new List<LinhaAgenda>();
                 // With more than one guardian, lines already split are summed back to the whole
                 // before re-splitting. For example, shares of 30 and 70 give 100 again.
                 if (LstRespAluno.Count > 1)
                 {
-                    LsLinahasParaRepetirSemOCalor = LinhasAgendaSemPlano.FindAll(x => x.IdResponsavel > 0);
+                    LsLinhasRepartidas = LinhasAgendaSemPlano.FindAll(x => x.IdResponsavel > 0);
                 }
                 foreach (LinhaAgenda item in LinhasAgendaSemPlano)
                 {
 
                     double? valorLinha = null;
-                    if (LsLinahasParaRepetirSemOCalor.Count > 0)
+                    if (LsLinhasRepartidas.Count > 0)
                     {
-                        var TmpList = LsLinahasParaRepetirSemOCalor.FindAll(x => x.IdProduto == item.IdProduto && x.DataFaturacaoEsperada == item.DataFaturacaoEsperada
+                        var TmpList = LsLinhasRepartidas.FindAll(x => x.IdProduto == item.IdProduto && x.DataFaturacaoEsperada == item.DataFaturacaoEsperada
                            && x.Descricao == item.Descricao && x.NC == item.NC);
                         // The sum is rounded to 2 decimals, away from zero. A sum of 0 becomes
                         // null, and the line's own value is then used.
@@ -1380,7 +1380,7 @@ namespace Faturacao.DBASE.Services.Agendas
 
             var idsAgenda = LstAgendas.Select(ag => ag.ID).Distinct().ToList();
 
-            var tmpLinhsAg = GetLinhasAgendasParaFaturar(idsAgenda, inicio, fim);
+            var linhasParaFaturar = GetLinhasAgendasParaFaturar(idsAgenda, inicio, fim);
 
             foreach (Agenda ag in LstAgendas)
             {
@@ -1392,15 +1392,15 @@ namespace Faturacao.DBASE.Services.Agendas
                 }
                 // Lines are grouped by student. A student with several agendas, for example one
                 // per school year, gets all of their lines in one list.
-                List<LinhaAgenda> TmpLinhsAg = tmpLinhsAg.FindAll(x => x.AgendaID == ag.ID);
-                if (TmpLinhsAg.Count > 0)
+                List<LinhaAgenda> linhasDaAgenda = linhasParaFaturar.FindAll(x => x.AgendaID == ag.ID);
+                if (linhasDaAgenda.Count > 0)
                 {
-                    res[ag.IdAluno].AddRange(TmpLinhsAg);
-                    foreach (var item in TmpLinhsAg)
+                    res[ag.IdAluno].AddRange(linhasDaAgenda);
+                    foreach (var item in linhasDaAgenda)
                     {
                         // Lines already assigned are removed so later agendas search a smaller
                         // list. Each line lands under exactly one student.
-                        tmpLinhsAg.Remove(item);
+                        linhasParaFaturar.Remove(item);
                     }
                 }
             }
@@ -1431,27 +1431,27 @@ namespace Faturacao.DBASE.Services.Agendas
                 Faturacao.API.V1.ResponsaveisFinanceiros servResps = new Faturacao.API.V1.ResponsaveisFinanceiros(db.ConnectionString);
 
                 // filtro validos
-                List<DocumentosEmail> lstDocsEsF = lstDocsEs.FindAll(x => x.IdResponsavel > 0);
+                List<DocumentosEmail> lstDocsComResp = lstDocsEs.FindAll(x => x.IdResponsavel > 0);
 
                 //idsRespAuxDEST
-                List<int> lstIdsResps = lstDocsEsF.Select(x => x.IdResponsavel).Distinct().ToList();
+                List<int> lstIdsResps = lstDocsComResp.Select(x => x.IdResponsavel).Distinct().ToList();
 
                 //responsaveisDEST
-                Dictionary<int, Responsavel> drespsFF = servResps.GetDc(lstIdsResps);
+                Dictionary<int, Responsavel> dcResps = servResps.GetDc(lstIdsResps);
 
-                Responsavel respS;
-                foreach (DocumentosEmail dE in lstDocsEsF)
+                Responsavel resp;
+                foreach (DocumentosEmail dE in lstDocsComResp)
                 {
-                    if (!string.IsNullOrEmpty(dE.IDdoc) && dE.IdResponsavel > 0 && drespsFF.ContainsKey(dE.IdResponsavel))
+                    if (!string.IsNullOrEmpty(dE.IDdoc) && dE.IdResponsavel > 0 && dcResps.ContainsKey(dE.IdResponsavel))
                     {
-                        respS = drespsFF[dE.IdResponsavel];
+                        resp = dcResps[dE.IdResponsavel];
                         // An inactive guardian is never added. The document then stays without an
                         // entry here and can be filled by a later lookup type. The first active
                         // guardian found for a document wins, and any later rows for the same
                         // document are ignored.
-                        if (!dc.ContainsKey(dE.IDdoc) && !respS.Inativo) // so adiciona se tiver ativo, logo o c# assume um activo como default no ext site
+                        if (!dc.ContainsKey(dE.IDdoc) && !resp.Inativo) // so adiciona se tiver ativo, logo o c# assume um activo como default no ext site
                         {
-                            dc.Add(dE.IDdoc, respS);
+                            dc.Add(dE.IDdoc, resp);
                         }
                     }
                 }
