@@ -77,7 +77,7 @@ namespace Faturacao.API.V1
         /// </summary>
         public Dictionary<int, Artigos> GetDcArtigos(bool ApenasAtivos)
         {
-            return Get(ApenasAtivos).ToDictionary(key => key.Id, v => v); ;
+            return Get(ApenasAtivos).ToDictionary(key => key.Id, v => v);
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace Faturacao.API.V1
         /// chosen by ApenasAtivos matters.
         /// </summary>
         public Dictionary<string, Artigos> GetDcArtigosReferencia(bool ApenasAtivos) {
-            return Get(ApenasAtivos).ToDictionary(key => key.Referencia, v => v); ;
+            return Get(ApenasAtivos).ToDictionary(key => key.Referencia, v => v);
         }
 
         /// <summary>

@@ -325,7 +325,7 @@ namespace Faturacao.API.V2
                 {
 
 
-                    List<Faturacao.DBASE.Models.Agenda.LinhaAgenda> _LstLinhasAgenda = dcAgendaLinhas[ag.ID] as List<DBASE.Models.Agenda.LinhaAgenda>;
+                    List<Faturacao.DBASE.Models.Agenda.LinhaAgenda> _LstLinhasAgenda = dcAgendaLinhas[ag.ID];
                     if (_LstLinhasAgenda != null)
                     {
 

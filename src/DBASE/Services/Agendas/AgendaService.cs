@@ -288,7 +288,7 @@ namespace Faturacao.DBASE.Services.Agendas
         {
             List<LinhaAgenda> Lis = new List<LinhaAgenda>();
             // The checks below run on a clone, so the caller's line is not modified by them.
-            LinhaAgenda Linha = (LinhaAgenda)Li.Clone(false);
+            LinhaAgenda Linha = Li.Clone(false);
             if (Linha.DescricaoDocumento != "")
             {
                 return null;
