@@ -178,10 +178,10 @@ namespace Faturacao.DBASE.Models.Agenda
 
             // At 100% discount, PrSD keeps its previous value, because dividing by 1 − 1 would
             // divide by zero.
-            if (this.Desconto < 100)
+            if (this.Desconto < FAT_PRECENTAGEM_MAXIMA)
                 this.PrSD = ValorRespo;
 
-            if (this.Desconto > 0 && this.Desconto < 100)
+            if (this.Desconto > 0 && this.Desconto < FAT_PRECENTAGEM_MAXIMA)
                 this.PrSD = ValorRespo / (1 - this.Desconto / FAT_PRECENTAGEM_MAXIMA);
 
             Valor = ValorRespo;
@@ -204,7 +204,7 @@ namespace Faturacao.DBASE.Models.Agenda
 
             // PrSD here holds the scaled unit price, not a line total as it does in the
             // fixed-quantity case.
-            if (this.Desconto < 100)
+            if (this.Desconto < FAT_PRECENTAGEM_MAXIMA)
                 this.PrSD = this.PrecoUnitario;
 
             Valor = ValorRespo;

@@ -888,7 +888,7 @@ namespace Faturacao.DBASE.Services.Agendas
             // The web service is called only when some line has a pending request.
             if (LstGuids.Count > 0)
             {
-                bool NifEspecial = DadosAcesso.Nif == "600063500";
+                bool NifEspecial = DadosAcesso.Nif == FaturacaoService.NIFMocambique;
                 LstProcessados = UrlConsumer.VerificarPedidos(LstGuids, NifEspecial);
             }
             return LstProcessados;
