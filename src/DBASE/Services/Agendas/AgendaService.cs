@@ -537,7 +537,7 @@ namespace Faturacao.DBASE.Services.Agendas
             }
             Lis = GetLinhasAgendas(Agenda.ID);
             // All unbilled lines of this plan are dropped and rebuilt from the plan. Invoiced
-            // lines are kept and are never rebuilt twice, because of the match at 516.
+            // lines are kept and are never rebuilt twice, because of the match below.
             Lis.RemoveAll(x => x.DescricaoDocumento == "" && x.IdPlano == Plano.Id);
             if (forceApply)
             {
@@ -564,7 +564,7 @@ namespace Faturacao.DBASE.Services.Agendas
             foreach (LinhasPlano Li in Plano.LinhasPlano)
             {
                 // A plan line already present for the same product, date and plan, which is
-                // necessarily invoiced after 494, is not added again.
+                // necessarily invoiced after the removal above, is not added again.
                 LinhaAgenda LsAgenda = Lis.Find(x => x.IdProduto == Li.IdProduto && x.DataFaturacaoEsperada == Li.DataFaturacaoEsperada && x.IdPlano == Li.IdPlano);
                 if (LsAgenda == null && (Li.AplicavelAte >= new DateTime(DataInicial.Year, DataInicial.Month, DataInicial.Day)))
                 {
