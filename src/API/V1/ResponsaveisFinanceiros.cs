@@ -60,16 +60,16 @@ namespace Faturacao.API.V1 {
         /// guardians with no NIF are left out.
         /// </summary>
         public Dictionary<string, Responsavel> GetDcNifResp() {
-            Dictionary<string, Responsavel> lstResponsaveis = new Dictionary<string, Responsavel>();
+            Dictionary<string, Responsavel> dcNifResponsaveis = new Dictionary<string, Responsavel>();
 
             List<Responsavel> lstResps = Get();
             foreach (Responsavel respTemp in lstResps) {
-                if (respTemp.Nif != null && !lstResponsaveis.ContainsKey(respTemp.Nif)) {
-                    lstResponsaveis.Add(respTemp.Nif, respTemp);
+                if (respTemp.Nif != null && !dcNifResponsaveis.ContainsKey(respTemp.Nif)) {
+                    dcNifResponsaveis.Add(respTemp.Nif, respTemp);
                 }
             }
 
-            return lstResponsaveis;
+            return dcNifResponsaveis;
         }
 
         /// <summary>
@@ -171,8 +171,8 @@ namespace Faturacao.API.V1 {
         }
 
         public bool PodeApagar(Int32 IdResponsavel) {
-            Faturacao.DBASE.Services.Agendas.AgendaService AgendaWS = new DBASE.Services.Agendas.AgendaService();
-            return !AgendaWS.ExisteResponsavelAgendas(IdResponsavel);
+            Faturacao.DBASE.Services.Agendas.AgendaService ServAgendas = new DBASE.Services.Agendas.AgendaService();
+            return !ServAgendas.ExisteResponsavelAgendas(IdResponsavel);
         }
 
         public void ClearAll() {
