@@ -66,10 +66,9 @@ namespace Faturacao.API.V1
 
             using (var session = Faturacao.DAL.DB.GetSession())
             {
-                Artigos Art = session.Query<Artigos>()
+                return session.Query<Artigos>()
                     .Where(x => x.Referencia == referencia)
                     .FirstOrDefault();
-                return Art;
             }
         }
 
@@ -78,7 +77,7 @@ namespace Faturacao.API.V1
         /// </summary>
         public Dictionary<int, Artigos> GetDcArtigos(bool ApenasAtivos)
         {
-            return Get(ApenasAtivos).ToDictionary(key => key.Id, v => v); ;
+            return Get(ApenasAtivos).ToDictionary(key => key.Id, v => v);
         }
 
         /// <summary>
@@ -86,7 +85,7 @@ namespace Faturacao.API.V1
         /// chosen by ApenasAtivos matters.
         /// </summary>
         public Dictionary<string, Artigos> GetDcArtigosReferencia(bool ApenasAtivos) {
-            return Get(ApenasAtivos).ToDictionary(key => key.Referencia, v => v); ;
+            return Get(ApenasAtivos).ToDictionary(key => key.Referencia, v => v);
         }
 
         /// <summary>
@@ -125,9 +124,8 @@ namespace Faturacao.API.V1
         public bool ExisteArtigoReferencia(int IdProduto, string Referencia) {
             using (var session = Faturacao.DAL.DB.GetSession())
             {
-                int count =  session.Query<Artigos>()
-                    .Where(x => x.Referencia == Referencia && x.Id != IdProduto).Count();
-                return count > 0;
+                return session.Query<Artigos>()
+                    .Where(x => x.Referencia == Referencia && x.Id != IdProduto).Count() > 0;
             }
         }
 

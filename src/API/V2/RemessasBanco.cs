@@ -24,8 +24,7 @@ namespace Faturacao.API.V2
         {
             using (ISession sb = DAL.DB.GetSession())
             {
-                var result = sb.GetById<RemessaBancaria>(id);
-                return result;
+                return sb.GetById<RemessaBancaria>(id);
             }
         }
 
@@ -33,9 +32,7 @@ namespace Faturacao.API.V2
         {
             using (ISession sb = DAL.DB.GetSession())
             {
-                var result = sb.Query<RemessaBancaria>().ToList();
-                var list = result.ToList();
-                return list;
+                return sb.Query<RemessaBancaria>().ToList();
             }
         }
 
@@ -43,9 +40,7 @@ namespace Faturacao.API.V2
         {
             using (ISession sb = DAL.DB.GetSession())
             {
-                var result = sb.Query<RemessaBancaria>().Where(r => r.Ano == Ano).ToList();
-                var list = result.ToList();
-                return list;
+                return sb.Query<RemessaBancaria>().Where(r => r.Ano == Ano).ToList();
             }
         }
 
@@ -55,9 +50,7 @@ namespace Faturacao.API.V2
             using (ISession sb = DAL.DB.GetSession())
             {
 
-                var result = sb.Query<RemessaBancaria>().Where(r => r.IdFicheiro > 0).ToList();
-                var list = result.ToList();
-                return list;
+                return sb.Query<RemessaBancaria>().Where(r => r.IdFicheiro > 0).ToList();
 
             }
         }
@@ -67,9 +60,7 @@ namespace Faturacao.API.V2
             using (ISession sb = DAL.DB.GetSession())
             {
 
-                var result = sb.Query<RemessaBancaria>().Where(r => r.IdFicheiro > 0 && r.Ano == Ano).ToList();
-                var list = result.ToList();
-                return list;
+                return sb.Query<RemessaBancaria>().Where(r => r.IdFicheiro > 0 && r.Ano == Ano).ToList();
 
             }
         }
@@ -79,8 +70,7 @@ namespace Faturacao.API.V2
             using (ISession sb = DAL.DB.GetSession())
             {
 
-                var result = sb.Query<RemessaBancaria>().Where(r => r.IdFicheiro > 0 && r.Id == IdRemessa).ToList();
-                return result.ToList().Count > 0;
+                return sb.Query<RemessaBancaria>().Where(r => r.IdFicheiro > 0 && r.Id == IdRemessa).ToList().Count > 0;
 
             }
         }
@@ -101,8 +91,7 @@ namespace Faturacao.API.V2
             using (ISession sb = DAL.DB.GetSession())
             {
 
-                var result = sb.Query<RemessaBancaria>().Where(r => r.Id == IdRemessa && r.IdFicheiro == 0).ToList();
-                return result.ToList().Count > 0;
+                return sb.Query<RemessaBancaria>().Where(r => r.Id == IdRemessa && r.IdFicheiro == 0).ToList().Count > 0;
 
             }
         }
@@ -323,7 +312,7 @@ namespace Faturacao.API.V2
             }
 
 
-            List<int> _idsResponsaveis = DcRes.Select(x => x.Value.IdAluno).Distinct().ToList();
+            List<int> _idsAlunos = DcRes.Select(x => x.Value.IdAluno).Distinct().ToList();
 
             List<Faturacao.ExternalServices.Domain.Documento> LstDoc = new List<Documento>();
 
@@ -332,11 +321,11 @@ namespace Faturacao.API.V2
             Dictionary<int, List<DBASE.Models.Agenda.LinhaAgenda>> dcAgendaLinhas = agendaService.GetDicIdAgendaLinhasAgenda(LstAgendas.Select(x => x.ID).ToList());
             foreach (Faturacao.DBASE.Models.Agenda.Agenda ag in LstAgendas)
             {
-                if (_idsResponsaveis.Contains(ag.IdAluno) && dcAgendaLinhas.ContainsKey(ag.ID))
+                if (_idsAlunos.Contains(ag.IdAluno) && dcAgendaLinhas.ContainsKey(ag.ID))
                 {
 
 
-                    List<Faturacao.DBASE.Models.Agenda.LinhaAgenda> _LstLinhasAgenda = dcAgendaLinhas[ag.ID] as List<DBASE.Models.Agenda.LinhaAgenda>;
+                    List<Faturacao.DBASE.Models.Agenda.LinhaAgenda> _LstLinhasAgenda = dcAgendaLinhas[ag.ID];
                     if (_LstLinhasAgenda != null)
                     {
 

@@ -139,8 +139,7 @@ namespace Faturacao.DBASE.Models.Agenda
         /// </summary>
         public LinhasDocumento ConvertLinhaDocumento(string ReferenciaProd)
         {
-            LinhasDocumento linhadoc = new LinhasDocumento(ReferenciaProd, Descricao, Valor,Iva, Desconto, 1, true, PrSD);
-            return linhadoc;
+            return new LinhasDocumento(ReferenciaProd, Descricao, Valor,Iva, Desconto, 1, true, PrSD);
         }
 
         public void AplicaDocumento(DocumentosHistorico DadosDoc)
@@ -179,10 +178,10 @@ namespace Faturacao.DBASE.Models.Agenda
 
             // At 100% discount, PrSD keeps its previous value, because dividing by 1 − 1 would
             // divide by zero.
-            if (this.Desconto < 100)
+            if (this.Desconto < FAT_PRECENTAGEM_MAXIMA)
                 this.PrSD = ValorRespo;
 
-            if (this.Desconto > 0 && this.Desconto < 100)
+            if (this.Desconto > 0 && this.Desconto < FAT_PRECENTAGEM_MAXIMA)
                 this.PrSD = ValorRespo / (1 - this.Desconto / FAT_PRECENTAGEM_MAXIMA);
 
             Valor = ValorRespo;
@@ -205,7 +204,7 @@ namespace Faturacao.DBASE.Models.Agenda
 
             // PrSD here holds the scaled unit price, not a line total as it does in the
             // fixed-quantity case.
-            if (this.Desconto < 100)
+            if (this.Desconto < FAT_PRECENTAGEM_MAXIMA)
                 this.PrSD = this.PrecoUnitario;
 
             Valor = ValorRespo;

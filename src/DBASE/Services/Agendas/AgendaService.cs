@@ -288,7 +288,7 @@ namespace Faturacao.DBASE.Services.Agendas
         {
             List<LinhaAgenda> Lis = new List<LinhaAgenda>();
             // The checks below run on a clone, so the caller's line is not modified by them.
-            LinhaAgenda Linha = (LinhaAgenda)Li.Clone(false);
+            LinhaAgenda Linha = Li.Clone(false);
             if (Linha.DescricaoDocumento != "")
             {
                 return null;
@@ -322,10 +322,8 @@ namespace Faturacao.DBASE.Services.Agendas
                 }
                 foreach (var LsResp in LstRespCtrb)
                 {
-                    int NewIdResp = LsResp.Id;
-
                     LinhaAgenda LinhaRC = new LinhaAgenda(0, Agenda.ID, Linha.IdPlano, Linha.IdProduto, Linha.NomeProd,
-                           Linha.Descricao, Linha.Referencia, Linha.Iva, Linha.DataFaturacaoEsperada, Linha.Valor, NewIdResp,
+                           Linha.Descricao, Linha.Referencia, Linha.Iva, Linha.DataFaturacaoEsperada, Linha.Valor, LsResp.Id,
                            Linha.DataAplicavel, Linha.Desconto, "", Linha.PrSD, Linha.Quantidade, Linha.NC, Linha.ValorNC, "", Linha.DataPrevNC,
                            Linha.ND, "", "", Linha.TxDescontoNC, false, "", "", "", Guid.NewGuid().ToString(), "", "",
                            Linha.PrecoUnitario, Linha.QuantVariavel);
@@ -539,7 +537,7 @@ namespace Faturacao.DBASE.Services.Agendas
             }
             Lis = GetLinhasAgendas(Agenda.ID);
             // All unbilled lines of this plan are dropped and rebuilt from the plan. Invoiced
-            // lines are kept and are never rebuilt twice, because of the match at 516.
+            // lines are kept and are never rebuilt twice, because of the match below.
             Lis.RemoveAll(x => x.DescricaoDocumento == "" && x.IdPlano == Plano.Id);
             if (forceApply)
             {
@@ -566,7 +564,7 @@ namespace Faturacao.DBASE.Services.Agendas
             foreach (LinhasPlano Li in Plano.LinhasPlano)
             {
                 // A plan line already present for the same product, date and plan, which is
-                // necessarily invoiced after 494, is not added again.
+                // necessarily invoiced after the removal above, is not added again.
                 LinhaAgenda LsAgenda = Lis.Find(x => x.IdProduto == Li.IdProduto && x.DataFaturacaoEsperada == Li.DataFaturacaoEsperada && x.IdPlano == Li.IdPlano);
                 if (LsAgenda == null && (Li.AplicavelAte >= new DateTime(DataInicial.Year, DataInicial.Month, DataInicial.Day)))
                 {
@@ -598,9 +596,8 @@ namespace Faturacao.DBASE.Services.Agendas
                         {
                             NidRes = LsResp.Id;
 
-                            double valor = Li.Valor;
                             LinhaAgenda LinhaRC = new LinhaAgenda(0, Agenda.ID, Li.IdPlano, Li.IdProduto, Li.NomeProduto,
-                               Li.Descricao, Li.Referencia, Li.Iva, Li.DataFaturacaoEsperada, valor, NidRes,
+                               Li.Descricao, Li.Referencia, Li.Iva, Li.DataFaturacaoEsperada, Li.Valor, NidRes,
                                Li.AplicavelAte, Li.Desconto, "", Li.PrSD, 1, Li.NotaCredito, Li.ValorNC,
                                "", Li.DataPrevNC, Li.NotaDebito, "", "", Li.TxDescontoNC, false, "", "", "", Guid.NewGuid().ToString(), "", "", 0, false);
 
@@ -680,20 +677,20 @@ namespace Faturacao.DBASE.Services.Agendas
                 List<LinhaAgenda> LinhasAgendaSemPlano = LinhasAg.Where(x => x.IdPlano == 0 && string.IsNullOrEmpty(x.IDdoc) && string.IsNullOrEmpty(x.LinhaGuid)).ToList();
 
                 ArtigosServicos ServService = new ArtigosServicos(CnnStrIdent);
-                List<LinhaAgenda> LsLinahasParaRepetirSemOCalor = new List<LinhaAgenda>();
+                List<LinhaAgenda> LsLinhasRepartidas = new List<LinhaAgenda>();
                 // With more than one guardian, lines already split are summed back to the whole
                 // before re-splitting. For example, shares of 30 and 70 give 100 again.
                 if (LstRespAluno.Count > 1)
                 {
-                    LsLinahasParaRepetirSemOCalor = LinhasAgendaSemPlano.FindAll(x => x.IdResponsavel > 0);
+                    LsLinhasRepartidas = LinhasAgendaSemPlano.FindAll(x => x.IdResponsavel > 0);
                 }
                 foreach (LinhaAgenda item in LinhasAgendaSemPlano)
                 {
 
                     double? valorLinha = null;
-                    if (LsLinahasParaRepetirSemOCalor.Count > 0)
+                    if (LsLinhasRepartidas.Count > 0)
                     {
-                        var TmpList = LsLinahasParaRepetirSemOCalor.FindAll(x => x.IdProduto == item.IdProduto && x.DataFaturacaoEsperada == item.DataFaturacaoEsperada
+                        var TmpList = LsLinhasRepartidas.FindAll(x => x.IdProduto == item.IdProduto && x.DataFaturacaoEsperada == item.DataFaturacaoEsperada
                            && x.Descricao == item.Descricao && x.NC == item.NC);
                         // The sum is rounded to 2 decimals, away from zero. A sum of 0 becomes
                         // null, and the line's own value is then used.
@@ -759,9 +756,8 @@ namespace Faturacao.DBASE.Services.Agendas
                             else
                             {
                                 //Se entrar em mais do que um responsavel!!
-                                var valrt = Valor;
                                 LinhaAgenda LinhaRC = new LinhaAgenda(0, Li.AgendaID, Li.IdPlano, Li.IdProduto, Li.NomeProd,
-                                   Li.Descricao, Li.Referencia, Li.Iva, Li.DataFaturacaoEsperada, valrt, NidRes,
+                                   Li.Descricao, Li.Referencia, Li.Iva, Li.DataFaturacaoEsperada, Valor, NidRes,
                                    Li.DataAplicavel, Li.Desconto, "", Li.PrSD, Li.Quantidade, Li.NC, Li.ValorNC, "", Li.DataPrevNC,
                                    Li.ND, "", Li.Observacao, Li.TxDescontoNC, false, "", "", "", Guid.NewGuid().ToString(), Li.DescrNC, Li.DescrND,
                                    Li.PrecoUnitario, Li.QuantVariavel);
@@ -877,8 +873,7 @@ namespace Faturacao.DBASE.Services.Agendas
         }
         public List<DocRequestInfo> GetListaGuidPedidosProcessados(List<Agenda> LstAgendas, Dictionary<int, List<LinhaAgenda>> DcIdAgendaLinhas, AcessoServico DadosAcesso)
         {
-            var UrlServico = DadosAcesso;
-            var UrlConsumer = new Faturacao.ExternalServices.WebServiceFaturacao.Documentos.WsFaturacaoDocumentosV2(UrlServico);
+            var UrlConsumer = new Faturacao.ExternalServices.WebServiceFaturacao.Documentos.WsFaturacaoDocumentosV2(DadosAcesso);
             List<GuidPedidos> LstGuids = new List<GuidPedidos>();
             foreach (var Ag in LstAgendas)
             {
@@ -893,7 +888,7 @@ namespace Faturacao.DBASE.Services.Agendas
             // The web service is called only when some line has a pending request.
             if (LstGuids.Count > 0)
             {
-                bool NifEspecial = DadosAcesso.Nif == "600063500";
+                bool NifEspecial = DadosAcesso.Nif == FaturacaoService.NIFMocambique;
                 LstProcessados = UrlConsumer.VerificarPedidos(LstGuids, NifEspecial);
             }
             return LstProcessados;
@@ -956,13 +951,12 @@ namespace Faturacao.DBASE.Services.Agendas
 
             foreach (var Lag in LstReferencias)
             {
-                var LRef = Lag;
-                DocRequestInfo Docreq = LProcessados.Find(x => x.LinhaAgGuid == LRef.LinhaGuid && string.IsNullOrEmpty(LRef.IDdoc) && string.IsNullOrEmpty(LRef.IdDocNC));
+                DocRequestInfo Docreq = LProcessados.Find(x => x.LinhaAgGuid == Lag.LinhaGuid && string.IsNullOrEmpty(Lag.IDdoc) && string.IsNullOrEmpty(Lag.IdDocNC));
                 if (Docreq == null)
                 {
                     // A request the service did not return is cleared so the line can be billed
                     // again.
-                    LstIdsGuidsAlocados.Add(LRef.LinhaGuid);
+                    LstIdsGuidsAlocados.Add(Lag.LinhaGuid);
                     continue;
                 }
                 // Only invoices and invoice-receipts are recovered. Other documents, or ones
@@ -1032,8 +1026,7 @@ namespace Faturacao.DBASE.Services.Agendas
         public Dictionary<int, List<LinhaAgenda>> GetDicIdAgendaLinhasAgendaPeriodo(DateTime DataInicio, DateTime DataFim)
         {
             var DcIdAgendaLinhasAgenda = new Dictionary<int, List<LinhaAgenda>>();
-            List<LinhaAgenda> TmpLinhsAg = GetLinhasAgendasPeriodo(DataInicio, DataFim);
-            foreach (LinhaAgenda Li in TmpLinhsAg)
+            foreach (LinhaAgenda Li in GetLinhasAgendasPeriodo(DataInicio, DataFim))
             {
                 if (!DcIdAgendaLinhasAgenda.ContainsKey(Li.AgendaID))
                 {
@@ -1046,8 +1039,7 @@ namespace Faturacao.DBASE.Services.Agendas
         public Dictionary<int, List<LinhaAgenda>> GetDicIdAgendaLinhasAgenda()
         {
             var DcIdAgendaLinhasAgenda = new Dictionary<int, List<LinhaAgenda>>();
-            List<LinhaAgenda> TmpLinhsAg = GetLinhasAgendas();
-            foreach (LinhaAgenda Li in TmpLinhsAg)
+            foreach (LinhaAgenda Li in GetLinhasAgendas())
             {
                 if (!DcIdAgendaLinhasAgenda.ContainsKey(Li.AgendaID))
                 {
@@ -1064,8 +1056,7 @@ namespace Faturacao.DBASE.Services.Agendas
             {
                 return DcIdAgendaLinhasAgenda;
             }
-            var TmpLinhsAg = GetLinhasAgendas(LstIdsAgendas);
-            foreach (LinhaAgenda Li in TmpLinhsAg)
+            foreach (LinhaAgenda Li in GetLinhasAgendas(LstIdsAgendas))
             {
                 if (!DcIdAgendaLinhasAgenda.ContainsKey(Li.AgendaID))
                 {
@@ -1143,7 +1134,6 @@ namespace Faturacao.DBASE.Services.Agendas
                     {
                         continue;
                     }
-                    var Obs = "";
                     string Serie = SerieDoc;
 
                     if (DcPlanos.ContainsKey(Lag.IdPlano))
@@ -1164,7 +1154,7 @@ namespace Faturacao.DBASE.Services.Agendas
                         DocRef = new Documento();
                         DocRef.AnoEconomico = Ag.AnoLetivo.ToString();
                         DocRef.RefIdAgenda = Ag.ID;
-                        DocRef.Obs = Obs;
+                        DocRef.Obs = "";
                         DadosCliente Cliente = new DadosCliente();
                         Cliente.Nif = Contribuinte;
                         Cliente.Nome = Nome;
@@ -1325,9 +1315,7 @@ namespace Faturacao.DBASE.Services.Agendas
                     int IdResponsavel = Row.Try("IdResponsavel", 0);
                     // The database row is reported only if an equal line also exists in the list
                     // the caller passed, so only duplicates touching those lines are reported.
-                    var TmpBool = LstAgendaAanalisar.Exists(x => x.AgendaID == IdAgenda && x.IdPlano == IdPlano && x.IdProduto == IdProduto && x.DataFaturacaoEsperada == DataFaturacaoEsperada && x.IdResponsavel == IdResponsavel);
-
-                    if (TmpBool)
+                    if (LstAgendaAanalisar.Exists(x => x.AgendaID == IdAgenda && x.IdPlano == IdPlano && x.IdProduto == IdProduto && x.DataFaturacaoEsperada == DataFaturacaoEsperada && x.IdResponsavel == IdResponsavel))
                     {
                         string DescricaoProduto = Row.Try("Descricao", "");
                         string NomeAluno = Row.Try("NOME", "");
@@ -1392,7 +1380,7 @@ namespace Faturacao.DBASE.Services.Agendas
 
             var idsAgenda = LstAgendas.Select(ag => ag.ID).Distinct().ToList();
 
-            var tmpLinhsAg = GetLinhasAgendasParaFaturar(idsAgenda, inicio, fim);
+            var linhasParaFaturar = GetLinhasAgendasParaFaturar(idsAgenda, inicio, fim);
 
             foreach (Agenda ag in LstAgendas)
             {
@@ -1404,15 +1392,15 @@ namespace Faturacao.DBASE.Services.Agendas
                 }
                 // Lines are grouped by student. A student with several agendas, for example one
                 // per school year, gets all of their lines in one list.
-                List<LinhaAgenda> TmpLinhsAg = tmpLinhsAg.FindAll(x => x.AgendaID == ag.ID);
-                if (TmpLinhsAg.Count > 0)
+                List<LinhaAgenda> linhasDaAgenda = linhasParaFaturar.FindAll(x => x.AgendaID == ag.ID);
+                if (linhasDaAgenda.Count > 0)
                 {
-                    res[ag.IdAluno].AddRange(TmpLinhsAg);
-                    foreach (var item in TmpLinhsAg)
+                    res[ag.IdAluno].AddRange(linhasDaAgenda);
+                    foreach (var item in linhasDaAgenda)
                     {
                         // Lines already assigned are removed so later agendas search a smaller
                         // list. Each line lands under exactly one student.
-                        tmpLinhsAg.Remove(item);
+                        linhasParaFaturar.Remove(item);
                     }
                 }
             }
@@ -1443,27 +1431,27 @@ namespace Faturacao.DBASE.Services.Agendas
                 Faturacao.API.V1.ResponsaveisFinanceiros servResps = new Faturacao.API.V1.ResponsaveisFinanceiros(db.ConnectionString);
 
                 // filtro validos
-                List<DocumentosEmail> lstDocsEsF = lstDocsEs.FindAll(x => x.IdResponsavel > 0);
+                List<DocumentosEmail> lstDocsComResp = lstDocsEs.FindAll(x => x.IdResponsavel > 0);
 
                 //idsRespAuxDEST
-                List<int> lstIdsResps = lstDocsEsF.Select(x => x.IdResponsavel).Distinct().ToList();
+                List<int> lstIdsResps = lstDocsComResp.Select(x => x.IdResponsavel).Distinct().ToList();
 
                 //responsaveisDEST
-                Dictionary<int, Responsavel> drespsFF = servResps.GetDc(lstIdsResps);
+                Dictionary<int, Responsavel> dcResps = servResps.GetDc(lstIdsResps);
 
-                Responsavel respS;
-                foreach (DocumentosEmail dE in lstDocsEsF)
+                Responsavel resp;
+                foreach (DocumentosEmail dE in lstDocsComResp)
                 {
-                    if (!string.IsNullOrEmpty(dE.IDdoc) && dE.IdResponsavel > 0 && drespsFF.ContainsKey(dE.IdResponsavel))
+                    if (!string.IsNullOrEmpty(dE.IDdoc) && dE.IdResponsavel > 0 && dcResps.ContainsKey(dE.IdResponsavel))
                     {
-                        respS = drespsFF[dE.IdResponsavel];
+                        resp = dcResps[dE.IdResponsavel];
                         // An inactive guardian is never added. The document then stays without an
                         // entry here and can be filled by a later lookup type. The first active
                         // guardian found for a document wins, and any later rows for the same
                         // document are ignored.
-                        if (!dc.ContainsKey(dE.IDdoc) && !respS.Inativo) // so adiciona se tiver ativo, logo o c# assume um activo como default no ext site
+                        if (!dc.ContainsKey(dE.IDdoc) && !resp.Inativo) // so adiciona se tiver ativo, logo o c# assume um activo como default no ext site
                         {
-                            dc.Add(dE.IDdoc, respS);
+                            dc.Add(dE.IDdoc, resp);
                         }
                     }
                 }
