@@ -79,7 +79,6 @@ namespace Faturacao
             }
             string mes = dataDoc.Month.ToString();
             string entidade = BRARATIXHelper.EntidadeDaData1();
-            string entidade2 = BRARATIXHelper.EntidadeDaData2();
             decimal valorFatura = totalDoc;
             // When ValorPagar is supplied, it replaces the document total for both the reference
             // and the surcharge.
@@ -93,12 +92,9 @@ namespace Faturacao
             // Rounded to cents, with half cents going away from zero, so that 10.005 becomes
             // 10.01.
             valorFaturaMulta = Math.Round(valorFaturaMulta, 2, MidpointRounding.AwayFromZero);
-            string valorFaturaStr = valorFatura.ToString();
-            string valorFaturMultaStr = valorFaturaMulta.ToString();
             // The amount is written with two decimals and the separator removed, so it becomes
             // cents in digits only; 102.5 and 102.50 both become "10250", 120 becomes "12000".
             string valorFaturaSemSeparador = valorFatura.ToString("0.00").Replace(",", "").Replace(".", "");
-            string valorFaturaMultasSemSeparador = valorFaturaMulta.ToString("0.00").Replace(",", "").Replace(".", "");
 
             // The reference is built from the amount without the surcharge. The surcharged amount
             // is only stored alongside it.

@@ -503,11 +503,10 @@ namespace Faturacao.Logs
         }
 
         /// <summary>
-        /// Returns the raw rows without deserializing them; the list declared here is never filled.
+        /// Returns the raw rows without deserializing them.
         /// </summary>
         public IEnumerable<LogFat> GetSincRefeicoesSIGE()
         {
-            var list = new List<RefeicoesConsumidas>();
             var names = new String[] { new RefeicoesConsumidas().GetType().Name};
             var logss = new LogDBService().ReadAll(names);
 

@@ -74,7 +74,6 @@ namespace Faturacao.Services
 
                 //vamos buscar o total das notas de crédito ativas
                 var lstLinhasNcr = doc.LinhasPendentes.Where(x => x.TemNotaDeCreditoAssociada && x.CabecalhoNotaDeCreditoAtiva);
-                var totalDocumento = doc.LinhasPendentes.Where(x => x.TemNotaDeCreditoAssociada && x.CabecalhoNotaDeCreditoAtiva);
                 Double totalNotasCreditoAtivas = 0;
                 if (lstLinhasNcr.Any())
                 {

@@ -2295,7 +2295,6 @@ namespace Faturacao.Services
             {
                 string ExternalIDdoc = Linha.Try("ExternalIDdoc", "");
                 int NumeroProcesso = Linha.Try("NumeroProcesso", 0);
-                string NIFEnt = Linha.Try("NIFEntidade", "");
                 string IBAN_Dedicado = Utils.CalculaIBAN_Dedicado(IBAN_Entidade, NumeroProcesso.ToString());
 
                 // A document is mapped only when the computed dedicated IBAN is valid. Duplicate

@@ -81,7 +81,6 @@ namespace Faturacao.Services
             }
 
 
-            var GlobalSettings = DBASE.BaseService.DBFactory.ConnectionString;
 
 
 

@@ -82,7 +82,6 @@ namespace Faturacao.Services
             // up in the previous year, so payments made early in the year can still match
             // references created the year before.
             Dictionary<string, string> reLstCompleta = referencialService.GetDocumntosDasReferencias(listRef.ToList(), ate.Year);
-            var listRefOld = reLstCompleta.Values.ToList();
             var referenciasEncontrtada = reLstCompleta.Keys.ToList();
             var referenciasNaoEncontradas = listRef.Except(referenciasEncontrtada);
             if (referenciasNaoEncontradas.Any())
