@@ -40,8 +40,7 @@ namespace Faturacao
             int restoFinal = resto * 10 % 97;
             int controlo = 98 - restoFinal;
             string digitosControlo = controlo.ToString().PadLeft(2, '0');
-            string referencia = numerofaturacodigoestudante + "1" + digitosControlo;
-            return referencia;
+            return numerofaturacodigoestudante + "1" + digitosControlo;
         }
     }
    

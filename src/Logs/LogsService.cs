@@ -54,8 +54,7 @@ namespace Faturacao.Logs
         public Dictionary<string, string> GetDicNomeUtilizador(string conUsers,string[] logName, DateTime start, DateTime ends)
         {
             var idsUser = new LogDBService().Users(logName, start, ends);
-            var users = PermissoesService.GetUtilizadores(idsUser, conUsers);
-            return users;
+            return PermissoesService.GetUtilizadores(idsUser, conUsers);
         }
 
         /// <summary>
@@ -508,9 +507,7 @@ namespace Faturacao.Logs
         public IEnumerable<LogFat> GetSincRefeicoesSIGE()
         {
             var names = new String[] { new RefeicoesConsumidas().GetType().Name};
-            var logss = new LogDBService().ReadAll(names);
-
-            return logss;
+            return new LogDBService().ReadAll(names);
         }
 
         public void GravaLogEmailAvisoFaturacao(string IDUtilizador, string fromMenu, string detalhes, string erro,List<int> idsLinhaAgenda,int idAluno,int processo,string nomeAluno, string responsavel,string email, string utilizador)

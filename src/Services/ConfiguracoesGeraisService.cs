@@ -70,8 +70,7 @@ namespace Faturacao.Services
 
             // Except also drops duplicates, so a method object appearing twice in ListaModos ends
             // up only once among the tail.
-            var intersect = ListaModos.Except(res);
-            res.AddRange(intersect);
+            res.AddRange(ListaModos.Except(res));
 
             return res;
         }

@@ -264,7 +264,6 @@ namespace Faturacao.Services
             //se não foi definida nenhuma multa então não multar
             var multaInfo = confMultas.FirstOrDefault(x => dias >= x.DiaDe && dias <= x.DiaAte);
             MultaCobrar multaCobrar = new MultaCobrar();
-            decimal taxa;
             if (multaInfo != null)
             {
                 if (multaInfo.ByMontante)
@@ -276,8 +275,7 @@ namespace Faturacao.Services
                 {
                     // Taxa is stored as a percentage and turned into a fraction here, so 2 becomes
                     // 0.02. For a fixed amount, Montante is used as it stands.
-                    taxa = (multaInfo.Taxa / 100);
-                    multaCobrar.Multa = taxa;
+                    multaCobrar.Multa = (multaInfo.Taxa / 100);
                     multaCobrar.ByMontante = false;
                 }
                 return Tuple.Create(dias, multaCobrar);
@@ -293,8 +291,7 @@ namespace Faturacao.Services
                 }
                 else
                 {
-                    taxa = (multaInfo.Taxa / 100);
-                    multaCobrar.Multa = taxa;
+                    multaCobrar.Multa = (multaInfo.Taxa / 100);
                     multaCobrar.ByMontante = false;
                 }
                 return Tuple.Create(dias, multaCobrar);

@@ -586,8 +586,7 @@ namespace Faturacao.Services
 
             AcessoAoServico AccessoServ = new AcessoAoServico(CnnIdent);
             AcessoServico DadosAcesso = AccessoServ.Get(1);
-            string Serie = GetSeriePorDefeito(DadosAcesso, false, tipoDoc);
-            return Serie;
+            return GetSeriePorDefeito(DadosAcesso, false, tipoDoc);
 
 
         }
@@ -1040,8 +1039,7 @@ namespace Faturacao.Services
             // Gera ficheiro sepa
             CEPAservice servCepa = new CEPAservice();
 
-            string raiz = PhysicalWebPath;
-            string fileWitPath = Path.Combine(raiz, "FICHEIROS_SEPA");
+            string fileWitPath = Path.Combine(PhysicalWebPath, "FICHEIROS_SEPA");
             if (!Directory.Exists(fileWitPath))
             {
                 Directory.CreateDirectory(fileWitPath);
@@ -1191,9 +1189,7 @@ namespace Faturacao.Services
             }
 
             API.V2.RemessasBanco RespRemessasDeb = new API.V2.RemessasBanco(CnnIdent);
-            RemessaBancaria Rem = RespRemessasDeb.ProcessaRemBancariaAgendaDocs(Ano, LstDocsDebDir, DataVenc);
-
-            return Rem;
+            return RespRemessasDeb.ProcessaRemBancariaAgendaDocs(Ano, LstDocsDebDir, DataVenc);
         }
 
         /// <summary>
@@ -1594,12 +1590,9 @@ namespace Faturacao.Services
                             StringBuilder SBlder = new StringBuilder();
                             foreach (LinhasLiq Linha in Pendentes)
                             {
-                                string TipoDocOrig = Linha.TipoDocOrig;
-                                string SerieOrig = Linha.SerieOrig;
-                                int NumDocOrig = Linha.NumDocOrig;
                                 // Each source document is written on its own line as type, series,
                                 // a backslash, then the number.
-                                SBlder.AppendLine(string.Format("{0} {1}\\{2}", TipoDocOrig, SerieOrig, NumDocOrig));
+                                SBlder.AppendLine(string.Format("{0} {1}\\{2}", Linha.TipoDocOrig, Linha.SerieOrig, Linha.NumDocOrig));
                             }
                             LinhasDetalhe.Obs = SBlder.ToString();
                         }
@@ -2322,8 +2315,7 @@ namespace Faturacao.Services
             string query = "SELECT NumeroProcesso FROM I_IdentAluno WHERE NFiscal = '" + NifAluno.EscapeToSql() + "'";
             DataTable dt = SQL.Q(BdItem.EscolaFull, query);
             if (dt.Rows.Count == 0) return "";
-            string resultado = dt.Rows[0].Try("NumeroProcesso", "");
-            return resultado;
+            return dt.Rows[0].Try("NumeroProcesso", "");
         }
 
         public string GetNumeroProcessoAlunoRecibos(string IdDoc)
@@ -2337,8 +2329,7 @@ namespace Faturacao.Services
             string query = "SELECT NumeroProcesso FROM I_IdentAluno WHERE NFiscal = '" + NifAluno.EscapeToSql() + "'";
             DataTable dt = SQL.Q(BdItem.EscolaFull, query);
             if (dt.Rows.Count == 0) return "";
-            string resultado = dt.Rows[0].Try("NumeroProcesso", "");
-            return resultado;
+            return dt.Rows[0].Try("NumeroProcesso", "");
         }
 
         public string GetNumeroProcessoAlunoDocsCC(string IdDoc)
@@ -2352,8 +2343,7 @@ namespace Faturacao.Services
             string query = "SELECT NumeroProcesso FROM I_IdentAluno WHERE NFiscal = '" + NifAluno.EscapeToSql() + "'";
             DataTable dt = SQL.Q(BdItem.EscolaFull, query);
             if (dt.Rows.Count == 0) return "";
-            string resultado = dt.Rows[0].Try("NumeroProcesso", "");
-            return resultado;
+            return dt.Rows[0].Try("NumeroProcesso", "");
         }
 
         public string GetNumeroProcessoAluno(int idAluno)
@@ -2361,8 +2351,7 @@ namespace Faturacao.Services
             string query = "SELECT NumeroProcesso FROM I_IdentAluno WHERE PK_IdentAluno = " + idAluno;
             DataTable dt = SQL.Q(BdItem.EscolaFull, query);
             if (dt.Rows.Count == 0) return "";
-            string resultado = dt.Rows[0].Try("NumeroProcesso", "");
-            return resultado;
+            return dt.Rows[0].Try("NumeroProcesso", "");
         }
 
         public APIResponse<bool> MBwayAtivo(string cnnIdent)

@@ -122,8 +122,7 @@ namespace Faturacao.Services {
 			AcessoServico eWP = Ap.Get(1);
 			WsFaturacaoDocumentosV2 ws = new WsFaturacaoDocumentosV2(eWP);
 			string sError = "";
-			List<CodigosIVA> ListaTaxasIva = ws.GetCodigosIVA(ref sError);
-			return ListaTaxasIva;
+			return ws.GetCodigosIVA(ref sError);
 		}
 
 

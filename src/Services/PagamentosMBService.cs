@@ -70,8 +70,7 @@ namespace Faturacao.Services
                     string sRef1 = new string(sRef.Take(3).ToArray());
                     string sRef2 = new string(sRef.Skip(3).Take(3).ToArray());
                     string sRef3 = new string(sRef.Skip(6).Take(3).ToArray());
-                    string sRef4 = string.Join(" ", sRef1, sRef2, sRef3);
-                    x.Referencia = sRef4;
+                    x.Referencia = string.Join(" ", sRef1, sRef2, sRef3);
                 }
             }
 

@@ -148,7 +148,7 @@ namespace Faturacao.Services
                 }
                 listasTotais.Add(p);
             }
-            return listasTotais; ;
+            return listasTotais;
         }
 
         /// <summary>

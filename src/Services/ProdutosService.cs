@@ -39,10 +39,7 @@ namespace Faturacao.Services
 
         public List<string> CriaProdutosNoPrimavera()
         {
-            var ListaArtigos = GetProdutos();
-            var lst = CriaProdutosNoPrimavera(ListaArtigos);
-
-            return lst;
+            return CriaProdutosNoPrimavera(GetProdutos());
         }
 
         /// <summary>

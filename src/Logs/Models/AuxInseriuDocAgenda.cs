@@ -14,9 +14,7 @@ namespace Faturacao.Logs.Models
         /// </summary>
         public override string GetDescricaoParaLog()
         {
-            var a = base.GetDescricaoParaLog();
-
-            return a + Environment.NewLine +
+            return base.GetDescricaoParaLog() + Environment.NewLine +
                    "IdAgenda: " + IdAgenda + Environment.NewLine +
                    "Mensagem: " + Mensagem;
         }
