@@ -32,8 +32,6 @@ namespace Faturacao
             this.Id = Id;
             this.NomeFicheiro = NomeFicheiro;
             this.DataCriacao = DataCriacao;
-            // This assigns MsgId to itself; SetMsgId on the next line overwrites it anyway.
-            this.MsgId = MsgId;
             this.PathFile = PathFile;
             SetMsgId();
         }
