@@ -313,15 +313,15 @@ namespace Faturacao.Services
             if (acesso == null) return codigosClientes;
 
             // Obtém os códigos dos clientes
-            Tuple<string,string> dadosAluno2 = GetNumeroProcessoNifAluno(cnnIdent, alunoId);
-            if (dadosAluno2 == null) return codigosClientes;
-            string nif = dadosAluno2.Item2;
+            Tuple<string,string> dadosAluno = GetNumeroProcessoNifAluno(cnnIdent, alunoId);
+            if (dadosAluno == null) return codigosClientes;
+            string nif = dadosAluno.Item2;
             // Item1 is the process number and Item2 is the NIF, as built by
             // GetNumeroProcessoNifAluno.
             if ( acesso.Nif == NIFDorbezo )
             { //Nesta escola a consulta é feita pelo número de processo, para que o webservice devolva 
                 // os documentos com data de vencimento até ao fim do ano.
-                nif = dadosAluno2.Item1;
+                nif = dadosAluno.Item1;
             }
 
             // "0" is treated as no NIF, the same as blank.
@@ -388,21 +388,21 @@ namespace Faturacao.Services
             // password.
             rClient.Authenticator = new RestSharp.Authenticators.HttpBasicAuthenticator(acesso.Nif, acesso.Secret);
 
-            RestRequest r2 = new RestRequest("api/Primavera/Documentosv2/ExtratoCCGeral/" + nif, Method.GET);
+            RestRequest request = new RestRequest("api/Primavera/Documentosv2/ExtratoCCGeral/" + nif, Method.GET);
 
-            var response2 = rClient.Execute<ServerRequest<List<ContaCorrenteEstruturada>>>(r2);
+            var response = rClient.Execute<ServerRequest<List<ContaCorrenteEstruturada>>>(request);
 
             // The three checks are kept apart so the caller sees the HTTP status text, a generic
             // message for an empty body, or the service's own message, in that order.
-            if (response2.StatusCode != System.Net.HttpStatusCode.OK)
+            if (response.StatusCode != System.Net.HttpStatusCode.OK)
             {
                 return new APIResponse<List<ContaCorrenteEstruturada>>()
                 {
                     Success = false,
-                    Message = response2.StatusDescription
+                    Message = response.StatusDescription
                 };
             }
-            if (response2.Data == null)
+            if (response.Data == null)
             {
                 return new APIResponse<List<ContaCorrenteEstruturada>>()
                 {
@@ -410,16 +410,16 @@ namespace Faturacao.Services
                     Message = "Erro ao Processar Pedido"
                 };
             }
-            if (!response2.Data.Success)
+            if (!response.Data.Success)
             {
                 return new APIResponse<List<ContaCorrenteEstruturada>>()
                 {
                     Success = false,
-                    Message = response2.Data.Message
+                    Message = response.Data.Message
                 };
             }
 
-            List<ContaCorrenteEstruturada> ListaCCRes = response2.Data.Dados;
+            List<ContaCorrenteEstruturada> ListaCCRes = response.Data.Dados;
             #region Remover Linhas de Incobraveis
             // Documents marked uncollectable in the local database are removed from the detail.
             // The header totals are then rebuilt from what is left.
@@ -1294,32 +1294,32 @@ namespace Faturacao.Services
                 // Lines whose mandate has no previous collection are not checked against history.
                 if (dcMandatoUltimaCobranca.ContainsKey(Linha.Mandato))
                 {
-                    EstadoCobranca EstadoCblanca = dcMandatoUltimaCobranca[Linha.Mandato];
+                    EstadoCobranca UltimaCobranca = dcMandatoUltimaCobranca[Linha.Mandato];
 
                     // A previous collection with reversal code RS01 blocks a recurring collection
                     // on the same mandate.
-                    if (EstadoCblanca.CodigoReversao == "RS01" && Linha.EstadoCobranca == "RCUR")
+                    if (UltimaCobranca.CodigoReversao == "RS01" && Linha.EstadoCobranca == "RCUR")
                     {
                         LstErrosRes.Add("O Mandato Nº" + Linha.Mandato + ", estado da cobrança " + Linha.EstadoCobranca + ", não será válido para ficheiro. Recomenda-se que se crie um novo mandato.");
                         ListaErrosNifs.Add(Linha.NIF);
                     }
-                    else if (Rem.DataCobranca == EstadoCblanca.DataCobranca && Linha.EstadoCobranca == "FRST" && EstadoCblanca.EstadoTipoCobranca == "FRST")
+                    else if (Rem.DataCobranca == UltimaCobranca.DataCobranca && Linha.EstadoCobranca == "FRST" && UltimaCobranca.EstadoTipoCobranca == "FRST")
                     {
                         LstErrosRes.Add("O Mandato Nº" + Linha.Mandato + ", já tem uma cobrança inicial nesta data e não pode ser cobrado.");
                         ListaErrosNifs.Add(Linha.NIF);
                     }
                     else
-                        if (Linha.EstadoCobranca == "FRST" && EstadoCblanca.EstadoTipoCobranca == "RCUR")
+                        if (Linha.EstadoCobranca == "FRST" && UltimaCobranca.EstadoTipoCobranca == "RCUR")
                     {
-                        string Mensagem = "O Mandato Nº" + Linha.Mandato + ", tem como ultima cobrança o estado " + EstadoCblanca.EstadoTipoCobranca + ", na data " + EstadoCblanca.DataCobranca.ToString("dd-MM-yyyy") + "\r\n";
+                        string Mensagem = "O Mandato Nº" + Linha.Mandato + ", tem como ultima cobrança o estado " + UltimaCobranca.EstadoTipoCobranca + ", na data " + UltimaCobranca.DataCobranca.ToString("dd-MM-yyyy") + "\r\n";
                         Mensagem += "e foi alterado para FRST. Esta alteração irá dar origem a rejeição no CEPA.";
                         LstErrosRes.Add(Mensagem);
                         ListaErrosNifs.Add(Linha.NIF);
                     }
                     else
-                            if (Linha.EstadoCobranca == "FRST" && EstadoCblanca.EstadoTipoCobranca == "FRST")
+                            if (Linha.EstadoCobranca == "FRST" && UltimaCobranca.EstadoTipoCobranca == "FRST")
                     {
-                        string Mensagem = "O Mandato Nº" + Linha.Mandato + ", tem como ultima cobrança o estado " + EstadoCblanca.EstadoTipoCobranca + ", na data " + EstadoCblanca.DataCobranca.ToString("dd-MM-yyyy") + ".\r\n";
+                        string Mensagem = "O Mandato Nº" + Linha.Mandato + ", tem como ultima cobrança o estado " + UltimaCobranca.EstadoTipoCobranca + ", na data " + UltimaCobranca.DataCobranca.ToString("dd-MM-yyyy") + ".\r\n";
                         Mensagem += "Deve alterar este estado para RCUR, ou criar um novo mandato.";
                         LstErrosRes.Add(Mensagem);
                         ListaErrosNifs.Add(Linha.NIF);
@@ -1328,37 +1328,37 @@ namespace Faturacao.Services
                     {
                         // The branches above already catch every FRST line whose last state is
                         // FRST or RCUR. So only RCUR lines reach this part.
-                        if (Linha.EstadoCobranca == "RCUR" && EstadoCblanca.EstadoTipoCobranca == "FRST")
+                        if (Linha.EstadoCobranca == "RCUR" && UltimaCobranca.EstadoTipoCobranca == "FRST")
                         {
-                            int Dias = (Rem.DataCobranca - EstadoCblanca.DataCobranca).Days;
+                            int Dias = (Rem.DataCobranca - UltimaCobranca.DataCobranca).Days;
                             // RCUR after FRST needs at least 4 days. For example, a FRST on
                             // 2024-03-01 allows RCUR from 2024-03-05.
                             if (Dias < 4)
                             {
-                                string Mensagem = "O Mandato Nº" + Linha.Mandato + ", tem uma cobrança inicial em " + EstadoCblanca.DataCobranca.ToString("dd-MM-yyyy") + " e está a tentar fazer uma cobrança recorrente em " + Rem.DataCobranca.ToString("dd-MM-yyyy") + "\r\n";
-                                Mensagem += "Esta cobrança deve ser efetuada a partir de " + EstadoCblanca.DataCobranca.AddDays(4).ToString("dd-MM-yyyy");
+                                string Mensagem = "O Mandato Nº" + Linha.Mandato + ", tem uma cobrança inicial em " + UltimaCobranca.DataCobranca.ToString("dd-MM-yyyy") + " e está a tentar fazer uma cobrança recorrente em " + Rem.DataCobranca.ToString("dd-MM-yyyy") + "\r\n";
+                                Mensagem += "Esta cobrança deve ser efetuada a partir de " + UltimaCobranca.DataCobranca.AddDays(4).ToString("dd-MM-yyyy");
                                 LstErrosRes.Add(Mensagem);
                                 ListaErrosNifs.Add(Linha.NIF);
                             }
                         }
-                        else if (Linha.EstadoCobranca == "RCUR" && EstadoCblanca.EstadoTipoCobranca == "RCUR")
+                        else if (Linha.EstadoCobranca == "RCUR" && UltimaCobranca.EstadoTipoCobranca == "RCUR")
                         {
-                            int Dias = (Rem.DataCobranca - EstadoCblanca.DataCobranca).Days;
+                            int Dias = (Rem.DataCobranca - UltimaCobranca.DataCobranca).Days;
                             if (Dias < 0)
                             {
-                                string Mensagem = "O Mandato Nº" + Linha.Mandato + ", tem uma cobrança anterior em " + EstadoCblanca.DataCobranca.ToString("dd-MM-yyyy") + "\r\n";
-                                Mensagem += "A data de cobrança deve ser superior ou igual a " + EstadoCblanca.DataCobranca.ToString("dd-MM-yyyy");
+                                string Mensagem = "O Mandato Nº" + Linha.Mandato + ", tem uma cobrança anterior em " + UltimaCobranca.DataCobranca.ToString("dd-MM-yyyy") + "\r\n";
+                                Mensagem += "A data de cobrança deve ser superior ou igual a " + UltimaCobranca.DataCobranca.ToString("dd-MM-yyyy");
                                 LstErrosRes.Add(Mensagem);
                                 ListaErrosNifs.Add(Linha.NIF);
                             }
                         }
-                        else if (Linha.EstadoCobranca == "FRST" && EstadoCblanca.EstadoTipoCobranca == "RCUR")
+                        else if (Linha.EstadoCobranca == "FRST" && UltimaCobranca.EstadoTipoCobranca == "RCUR")
                         {
-                            int Dias = (Rem.DataCobranca - EstadoCblanca.DataCobranca).Days;
+                            int Dias = (Rem.DataCobranca - UltimaCobranca.DataCobranca).Days;
                             if (Dias < 0)
                             {
-                                string Mensagem = "O Mandato Nº" + Linha.Mandato + ", tem uma cobrança anterior em " + EstadoCblanca.DataCobranca.ToString("dd-MM-yyyy") + "\r\n";
-                                Mensagem += "A data de cobrança deve ser superior ou igual a " + EstadoCblanca.DataCobranca.ToString("dd-MM-yyyy");
+                                string Mensagem = "O Mandato Nº" + Linha.Mandato + ", tem uma cobrança anterior em " + UltimaCobranca.DataCobranca.ToString("dd-MM-yyyy") + "\r\n";
+                                Mensagem += "A data de cobrança deve ser superior ou igual a " + UltimaCobranca.DataCobranca.ToString("dd-MM-yyyy");
                                 LstErrosRes.Add(Mensagem);
                                 ListaErrosNifs.Add(Linha.NIF);
                             }
@@ -1370,7 +1370,7 @@ namespace Faturacao.Services
                             {
                                 // The message uses the date of the last stored collection, not the
                                 // date of this remittance.
-                                Mess = "O Mandato Nº" + Linha.Mandato + ", tem mais que uma cobrança INICIAL para " + EstadoCblanca.DataCobranca.ToString("dd-MM-yyyy") + "\r\n";
+                                Mess = "O Mandato Nº" + Linha.Mandato + ", tem mais que uma cobrança INICIAL para " + UltimaCobranca.DataCobranca.ToString("dd-MM-yyyy") + "\r\n";
                                 Mess += "Só pode enviar uma cobrança INICIAL nesta data para o Mandato Nº " + Linha.Mandato;
                                 LstErrosRes.Add(Mess);
                                 ListaErrosNifs.Add(Linha.NIF);
@@ -1635,17 +1635,17 @@ namespace Faturacao.Services
             List<ConfigTipoDoc> lstListaDocsCorrida = DadosAcesso.TipoDocs.FindAll(x => ltCons.Contains(x.TipoIdent));
 
             List<string> lstTiposRAD = new List<string>();
-            List<ConfigTipoDoc> Fts1 = lstListaDocsCorrida.FindAll(x => x.TipoIdent == TipoDoc.Adiantamento);
-            if (Fts1.Count > 0)
+            List<ConfigTipoDoc> ConfigsAdiantamento = lstListaDocsCorrida.FindAll(x => x.TipoIdent == TipoDoc.Adiantamento);
+            if (ConfigsAdiantamento.Count > 0)
             {
-                lstTiposRAD = Fts1.Select(x => x.CodTipoDoc).ToList();
+                lstTiposRAD = ConfigsAdiantamento.Select(x => x.CodTipoDoc).ToList();
             }
 
             List<string> FTRs = new List<string>();
-            List<ConfigTipoDoc> Fts2 = lstListaDocsCorrida.FindAll(x => x.TipoIdent == TipoDoc.FaturaRecibo);
-            if (Fts2.Count > 0)
+            List<ConfigTipoDoc> ConfigsFaturaRecibo = lstListaDocsCorrida.FindAll(x => x.TipoIdent == TipoDoc.FaturaRecibo);
+            if (ConfigsFaturaRecibo.Count > 0)
             {
-                FTRs = Fts2.Select(x => x.CodTipoDoc).ToList();
+                FTRs = ConfigsFaturaRecibo.Select(x => x.CodTipoDoc).ToList();
             }
 
 
@@ -2400,25 +2400,25 @@ namespace Faturacao.Services
             WsMBwayService wsMBway = new WsMBwayService();
             string Referencia = WsMBwayService.GetReferenciaMBWay(tipoDocumento, serie, numero);
 
-            MBWayRespPedido log = wsMBway.SetPedido(DadosAcesso.MBwayKey, telemovel, Referencia, valor);
+            MBWayRespPedido respPedido = wsMBway.SetPedido(DadosAcesso.MBwayKey, telemovel, Referencia, valor);
             bool Sucesso = false;
 
             // Status "000" is taken as success. Only then is the request saved locally, so that
             // its receipt can be made later.
-            if (log != null && log.Estado == "000")
+            if (respPedido != null && respPedido.Estado == "000")
             {
                 Sucesso = true;
 
                 MBWayPedidosService srvMBway = new MBWayPedidosService();
-                MBWayPedidos pedido = new MBWayPedidos(idDocumento, log.IdPedido, tipoDocumento, serie, numero, valor, Referencia, telemovel);
+                MBWayPedidos pedido = new MBWayPedidos(idDocumento, respPedido.IdPedido, tipoDocumento, serie, numero, valor, Referencia, telemovel);
                 srvMBway.SavePedido(pedido, utilizador);
             }
 
             return new APIResponse<MBWayRespPedido>()
             {
                 Success = Sucesso,
-                Message = log != null ? log.MsgDescricao : "",
-                Dados = log
+                Message = respPedido != null ? respPedido.MsgDescricao : "",
+                Dados = respPedido
             };
         }
 
