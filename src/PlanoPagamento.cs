@@ -82,13 +82,11 @@ namespace Faturacao
                 Ac = Acesso.Get(1);
             }
 
-            // TipoDocumento.Fatura is matched here although the variable is named ftAnulada; it
-            // yields the "Fatura" entry.
-            string ftAnulada = Utils.GetEnumDescription(TipoDocumento.Fatura);
+            string fatura = Utils.GetEnumDescription(TipoDocumento.Fatura);
             string notaCred = Utils.GetEnumDescription(TipoDocumento.NotaDeCredito);
             string ftRec = Utils.GetEnumDescription(TipoDocumento.FaturaRecibo);
 
-            List<string> Tipos = new List<string>() { ftAnulada, notaCred, ftRec };
+            List<string> Tipos = new List<string>() { fatura, notaCred, ftRec };
 
             // Replaces any existing series list. Document types with no configuration in
             // Ac.TipoDocs get no entry.
@@ -100,7 +98,7 @@ namespace Faturacao
             {
                 Desc = "";
                 DescFiscal = "";
-                if (C.CodTipoDoc == ftAnulada)
+                if (C.CodTipoDoc == fatura)
                 {
                     Desc = "Fatura";
                     DescFiscal = "Factura";

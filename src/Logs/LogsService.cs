@@ -583,12 +583,12 @@ namespace Faturacao.Logs
         public List<LogGeral> ReadAll(DateTime DataInicio, DateTime DataFim, string CnnUtilizadores)
         {
             var list = new List<LogGeral>();
-            var names1 = new EmissaoFaturaRecibo().GetType().Name;
-            var names2 = new EmissaoRecibo().GetType().Name;
-            var names = new String[] { names1, names2};
+            var nomeFaturaRecibo = new EmissaoFaturaRecibo().GetType().Name;
+            var nomeRecibo = new EmissaoRecibo().GetType().Name;
+            var names = new String[] { nomeFaturaRecibo, nomeRecibo};
             var logss = new LogDBService().ReadAll(DataInicio,DataFim);
 
-            string AnularDocLog = new Documento().GetType().Name;
+            string DocumentoLog = new Documento().GetType().Name;
             string EmissaoDocLog = new EmissaoDocumento().GetType().Name;
             string EmissaoPendenteLog = new EmissaoPendente().GetType().Name;
             string EnvioEmailLog = new EnvioDeEmail().GetType().Name;
@@ -630,7 +630,7 @@ namespace Faturacao.Logs
                     obj.IDUser = item.IDUtilizador;
                     list.Add(new LogGeral(item, obj.GetDescricaoParaLog()));
                 }
-                else if (item.ClassName == AnularDocLog)
+                else if (item.ClassName == DocumentoLog)
                 {
                     Documento obj = item.DataMember.FromJson<Documento>();
                     obj.IDUser = item.IDUtilizador;

@@ -330,24 +330,24 @@ namespace Faturacao.Services
             // Json.NET turns a single repeated element into a JSON object rather than an array,
             // which would not deserialize into the list. Adding an empty sibling forces an array,
             // and the dummy is removed again after deserializing.
-            bool pct05 = xmlDoc.GetElementsByTagName("TxInfAndSts").Count == 1;
+            bool umaSoTransacao = xmlDoc.GetElementsByTagName("TxInfAndSts").Count == 1;
 
-            if (pct05)
+            if (umaSoTransacao)
             {
                 XmlNodeList xmlItemNode = xmlDoc.GetElementsByTagName("TxInfAndSts");
                 xmlItemNode[0].ParentNode.AppendChild(xmlDoc.CreateNode("element", "TxInfAndSts", ""));
             }
 
-            var NumberJsonString = JsonConvert.SerializeXmlNode(xmlDoc);
+            var json = JsonConvert.SerializeXmlNode(xmlDoc);
 
             // Loads the code-to-description tables that the lookups below rely on.
             CodigosDD.Iniciar();
            
             try
             {
-                var Objects = JsonConvert.DeserializeObject<Faturacao.ExternalServices.Domain.DDResponseXml.RootObject>(NumberJsonString);
+                var Objects = JsonConvert.DeserializeObject<Faturacao.ExternalServices.Domain.DDResponseXml.RootObject>(json);
 
-                if (pct05)
+                if (umaSoTransacao)
                 {
                     // Removes the empty element that was added above. Index 1 is the dummy because
                     // it was appended after the only real entry.
@@ -431,23 +431,23 @@ namespace Faturacao.Services
             xmlDoc.XmlResolver = null;
             xmlDoc.LoadXml(Xml);
             // Same single-entry array workaround as in GetRetornoDD.
-            bool pct05 = xmlDoc.GetElementsByTagName("TxInfAndSts").Count == 1;
+            bool umaSoTransacao = xmlDoc.GetElementsByTagName("TxInfAndSts").Count == 1;
 
-            if (pct05)
+            if (umaSoTransacao)
             {
                 XmlNodeList xmlItemNode = xmlDoc.GetElementsByTagName("TxInfAndSts");
                 xmlItemNode[0].ParentNode.AppendChild(xmlDoc.CreateNode("element", "TxInfAndSts", ""));
             }
 
-            var NumberJsonString = JsonConvert.SerializeXmlNode(xmlDoc);
+            var json = JsonConvert.SerializeXmlNode(xmlDoc);
 
             CodigosDD.Iniciar();
 
             try
             {
-                var Objects = JsonConvert.DeserializeObject<Faturacao.ExternalServices.Domain.DDResponseXml.RootObject>(NumberJsonString);
+                var Objects = JsonConvert.DeserializeObject<Faturacao.ExternalServices.Domain.DDResponseXml.RootObject>(json);
 
-                if (pct05)
+                if (umaSoTransacao)
                 {
                     // Drops the empty element added to force an array.
                     Objects.Document.CstmrPmtStsRpt.OrgnlPmtInfAndSts.TxInfAndSts.RemoveAt(1);

@@ -42,8 +42,8 @@ namespace Faturacao.Services
         /// </summary>
         public List<DocumentoComMulta> GetDocumentosPendentesComMulta()
         {
-            MultasServices muitasSrv = new MultasServices(CnnIdent);
-            List<Multa> confMultas = muitasSrv.GetMultas();
+            MultasServices multasSrv = new MultasServices(CnnIdent);
+            List<Multa> confMultas = multasSrv.GetMultas();
 
             //calcular os artigos validos (com dim válida)
             ArtigosServicos srcArt = new ArtigosServicos(CnnIdent);
@@ -159,8 +159,8 @@ namespace Faturacao.Services
         public List<ResultadoOperacao> CriarMultas(string Serie, List<DocumentoComMulta> documentosAMultar, string utilizador)
         {
 
-            MultasServices muitasSrv = new MultasServices(CnnIdent);
-            List<Multa> confMultas = muitasSrv.GetMultas();
+            MultasServices multasSrv = new MultasServices(CnnIdent);
+            List<Multa> confMultas = multasSrv.GetMultas();
             //tem que estar forçosamente definidas as configurações de multas
             //pq não temos! byebye
             if (confMultas == null || !confMultas.Any())

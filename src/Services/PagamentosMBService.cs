@@ -195,7 +195,7 @@ namespace Faturacao.Services
                 var sRef = pagamento.referencia.Numero.ToString() + "#" + pagamento.referencia.Id;
                 // The output row shows the plain reference number, without the "#id" part used for
                 // matching.
-                var sRef2 = pagamento.referencia.Numero.ToString();
+                var sRefNumero = pagamento.referencia.Numero.ToString();
                 if (dicReferenciaDoc.ContainsKey(sRef))
                 {
                     var idoc = dicReferenciaDoc[sRef];
@@ -209,7 +209,7 @@ namespace Faturacao.Services
                         var dtDataDoc = docEsta.DataDoc;
                         var documentoPrimavera = new Documento(docEsta);
                         documentoPrimavera.ModoPag = "MB";
-                        DadosMB dadosMB = new DadosMB { Data = dtDataDoc, DataPagamento = sDataPag, Documento = sDocumento, Processo = sCliente, Referencia = sRef2, IDDocumento = idoc, Valor = dValor.ToString("0.00"), NomeCliente = docEsta.NomeEnt, NIF = docEsta.NIF, DocumentoPrimavera = documentoPrimavera };
+                        DadosMB dadosMB = new DadosMB { Data = dtDataDoc, DataPagamento = sDataPag, Documento = sDocumento, Processo = sCliente, Referencia = sRefNumero, IDDocumento = idoc, Valor = dValor.ToString("0.00"), NomeCliente = docEsta.NomeEnt, NIF = docEsta.NIF, DocumentoPrimavera = documentoPrimavera };
                         lstDadosMB.Add(dadosMB);
                     }
                 }
