@@ -39,7 +39,7 @@ namespace Faturacao.Services
             if (values == null || values.Count() == 0)
                 return "('')";
 
-            dynamic builder = "";
+            string builder = "";
             foreach (var x in values)
                 builder += ", '" + (x ?? "").Replace("'", "''") + "'";
 
