@@ -119,8 +119,8 @@ namespace Faturacao.Services {
 			AcessoAoServico Ap = new AcessoAoServico(CnnIdent);
 			// The web service is reached with the access settings that have Id 1. Any error text
 			// returned through sError is not passed to the caller.
-			AcessoServico eWP = Ap.Get(1);
-			WsFaturacaoDocumentosV2 ws = new WsFaturacaoDocumentosV2(eWP);
+			AcessoServico DadosAcesso = Ap.Get(1);
+			WsFaturacaoDocumentosV2 ws = new WsFaturacaoDocumentosV2(DadosAcesso);
 			string sError = "";
 			return ws.GetCodigosIVA(ref sError);
 		}
