@@ -54,8 +54,7 @@ namespace Faturacao.Logs
         public Dictionary<string, string> GetDicNomeUtilizador(string conUsers,string[] logName, DateTime start, DateTime ends)
         {
             var idsUser = new LogDBService().Users(logName, start, ends);
-            var users = PermissoesService.GetUtilizadores(idsUser, conUsers);
-            return users;
+            return PermissoesService.GetUtilizadores(idsUser, conUsers);
         }
 
         /// <summary>
@@ -503,15 +502,12 @@ namespace Faturacao.Logs
         }
 
         /// <summary>
-        /// Returns the raw rows without deserializing them; the list declared here is never filled.
+        /// Returns the raw rows without deserializing them.
         /// </summary>
         public IEnumerable<LogFat> GetSincRefeicoesSIGE()
         {
-            var list = new List<RefeicoesConsumidas>();
             var names = new String[] { new RefeicoesConsumidas().GetType().Name};
-            var logss = new LogDBService().ReadAll(names);
-
-            return logss;
+            return new LogDBService().ReadAll(names);
         }
 
         public void GravaLogEmailAvisoFaturacao(string IDUtilizador, string fromMenu, string detalhes, string erro,List<int> idsLinhaAgenda,int idAluno,int processo,string nomeAluno, string responsavel,string email, string utilizador)
@@ -587,12 +583,12 @@ namespace Faturacao.Logs
         public List<LogGeral> ReadAll(DateTime DataInicio, DateTime DataFim, string CnnUtilizadores)
         {
             var list = new List<LogGeral>();
-            var names1 = new EmissaoFaturaRecibo().GetType().Name;
-            var names2 = new EmissaoRecibo().GetType().Name;
-            var names = new String[] { names1, names2};
+            var nomeFaturaRecibo = new EmissaoFaturaRecibo().GetType().Name;
+            var nomeRecibo = new EmissaoRecibo().GetType().Name;
+            var names = new String[] { nomeFaturaRecibo, nomeRecibo};
             var logss = new LogDBService().ReadAll(DataInicio,DataFim);
 
-            string AnularDocLog = new Documento().GetType().Name;
+            string DocumentoLog = new Documento().GetType().Name;
             string EmissaoDocLog = new EmissaoDocumento().GetType().Name;
             string EmissaoPendenteLog = new EmissaoPendente().GetType().Name;
             string EnvioEmailLog = new EnvioDeEmail().GetType().Name;
@@ -634,7 +630,7 @@ namespace Faturacao.Logs
                     obj.IDUser = item.IDUtilizador;
                     list.Add(new LogGeral(item, obj.GetDescricaoParaLog()));
                 }
-                else if (item.ClassName == AnularDocLog)
+                else if (item.ClassName == DocumentoLog)
                 {
                     Documento obj = item.DataMember.FromJson<Documento>();
                     obj.IDUser = item.IDUtilizador;

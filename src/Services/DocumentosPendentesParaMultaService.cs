@@ -42,8 +42,8 @@ namespace Faturacao.Services
         /// </summary>
         public List<DocumentoComMulta> GetDocumentosPendentesComMulta()
         {
-            MultasServices muitasSrv = new MultasServices(CnnIdent);
-            List<Multa> confMultas = muitasSrv.GetMultas();
+            MultasServices multasSrv = new MultasServices(CnnIdent);
+            List<Multa> confMultas = multasSrv.GetMultas();
 
             //calcular os artigos validos (com dim válida)
             ArtigosServicos srcArt = new ArtigosServicos(CnnIdent);
@@ -74,7 +74,6 @@ namespace Faturacao.Services
 
                 //vamos buscar o total das notas de crédito ativas
                 var lstLinhasNcr = doc.LinhasPendentes.Where(x => x.TemNotaDeCreditoAssociada && x.CabecalhoNotaDeCreditoAtiva);
-                var totalDocumento = doc.LinhasPendentes.Where(x => x.TemNotaDeCreditoAssociada && x.CabecalhoNotaDeCreditoAtiva);
                 Double totalNotasCreditoAtivas = 0;
                 if (lstLinhasNcr.Any())
                 {
@@ -160,8 +159,8 @@ namespace Faturacao.Services
         public List<ResultadoOperacao> CriarMultas(string Serie, List<DocumentoComMulta> documentosAMultar, string utilizador)
         {
 
-            MultasServices muitasSrv = new MultasServices(CnnIdent);
-            List<Multa> confMultas = muitasSrv.GetMultas();
+            MultasServices multasSrv = new MultasServices(CnnIdent);
+            List<Multa> confMultas = multasSrv.GetMultas();
             //tem que estar forçosamente definidas as configurações de multas
             //pq não temos! byebye
             if (confMultas == null || !confMultas.Any())
@@ -265,7 +264,6 @@ namespace Faturacao.Services
             //se não foi definida nenhuma multa então não multar
             var multaInfo = confMultas.FirstOrDefault(x => dias >= x.DiaDe && dias <= x.DiaAte);
             MultaCobrar multaCobrar = new MultaCobrar();
-            decimal taxa;
             if (multaInfo != null)
             {
                 if (multaInfo.ByMontante)
@@ -277,8 +275,7 @@ namespace Faturacao.Services
                 {
                     // Taxa is stored as a percentage and turned into a fraction here, so 2 becomes
                     // 0.02. For a fixed amount, Montante is used as it stands.
-                    taxa = (multaInfo.Taxa / 100);
-                    multaCobrar.Multa = taxa;
+                    multaCobrar.Multa = (multaInfo.Taxa / 100);
                     multaCobrar.ByMontante = false;
                 }
                 return Tuple.Create(dias, multaCobrar);
@@ -294,8 +291,7 @@ namespace Faturacao.Services
                 }
                 else
                 {
-                    taxa = (multaInfo.Taxa / 100);
-                    multaCobrar.Multa = taxa;
+                    multaCobrar.Multa = (multaInfo.Taxa / 100);
                     multaCobrar.ByMontante = false;
                 }
                 return Tuple.Create(dias, multaCobrar);

@@ -39,7 +39,7 @@ namespace Faturacao.Services
             if (values == null || values.Count() == 0)
                 return "('')";
 
-            dynamic builder = "";
+            string builder = "";
             foreach (var x in values)
                 builder += ", '" + (x ?? "").Replace("'", "''") + "'";
 
@@ -70,8 +70,7 @@ namespace Faturacao.Services
                     string sRef1 = new string(sRef.Take(3).ToArray());
                     string sRef2 = new string(sRef.Skip(3).Take(3).ToArray());
                     string sRef3 = new string(sRef.Skip(6).Take(3).ToArray());
-                    string sRef4 = string.Join(" ", sRef1, sRef2, sRef3);
-                    x.Referencia = sRef4;
+                    x.Referencia = string.Join(" ", sRef1, sRef2, sRef3);
                 }
             }
 
@@ -82,7 +81,6 @@ namespace Faturacao.Services
             // up in the previous year, so payments made early in the year can still match
             // references created the year before.
             Dictionary<string, string> reLstCompleta = referencialService.GetDocumntosDasReferencias(listRef.ToList(), ate.Year);
-            var listRefOld = reLstCompleta.Values.ToList();
             var referenciasEncontrtada = reLstCompleta.Keys.ToList();
             var referenciasNaoEncontradas = listRef.Except(referenciasEncontrtada);
             if (referenciasNaoEncontradas.Any())
@@ -197,7 +195,7 @@ namespace Faturacao.Services
                 var sRef = pagamento.referencia.Numero.ToString() + "#" + pagamento.referencia.Id;
                 // The output row shows the plain reference number, without the "#id" part used for
                 // matching.
-                var sRef2 = pagamento.referencia.Numero.ToString();
+                var sRefNumero = pagamento.referencia.Numero.ToString();
                 if (dicReferenciaDoc.ContainsKey(sRef))
                 {
                     var idoc = dicReferenciaDoc[sRef];
@@ -211,7 +209,7 @@ namespace Faturacao.Services
                         var dtDataDoc = docEsta.DataDoc;
                         var documentoPrimavera = new Documento(docEsta);
                         documentoPrimavera.ModoPag = "MB";
-                        DadosMB dadosMB = new DadosMB { Data = dtDataDoc, DataPagamento = sDataPag, Documento = sDocumento, Processo = sCliente, Referencia = sRef2, IDDocumento = idoc, Valor = dValor.ToString("0.00"), NomeCliente = docEsta.NomeEnt, NIF = docEsta.NIF, DocumentoPrimavera = documentoPrimavera };
+                        DadosMB dadosMB = new DadosMB { Data = dtDataDoc, DataPagamento = sDataPag, Documento = sDocumento, Processo = sCliente, Referencia = sRefNumero, IDDocumento = idoc, Valor = dValor.ToString("0.00"), NomeCliente = docEsta.NomeEnt, NIF = docEsta.NIF, DocumentoPrimavera = documentoPrimavera };
                         lstDadosMB.Add(dadosMB);
                     }
                 }
